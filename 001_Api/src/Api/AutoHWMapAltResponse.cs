@@ -1,0 +1,23 @@
+using System;
+
+namespace Api {
+  [Serializable]
+  public class AutoHWMapAltResponse : ApiError {
+    public string response = "";
+    public string cycles_done = "";
+
+    /// <summary>
+    /// Reads the total from a "done/all" string. Example: "3/7" gives 7; a value with no slash or
+    /// not a number gives 0.
+    /// </summary>
+    public int AllCyclesCount
+    {
+      get
+      {
+        string[] tmp = cycles_done.Split('/');
+        if (tmp.Length > 1 && int.TryParse(tmp[1], out int result)) return result;
+        return 0; 
+      }
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Login reply; data carries the matching user records.
+/// </summary>
+[Serializable]
+public class AuthResponse
+{
+    public AuthUser[] data;
+    public string info;
+}

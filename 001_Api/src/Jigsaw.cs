@@ -1,0 +1,333 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+[System.Serializable]
+public class Piece
+{
+    public SideType top;
+    public SideType right;
+    public SideType bottom;
+    public SideType left;
+    public int x = -1, y = -1;
+    public GameObject pieceObj;
+
+    public Piece topConnect;
+    public Piece rightConnect;
+    public Piece bottomConnect;
+    public Piece leftConnect;
+
+    /// <summary>
+    /// Four digits, one per side in top, right, bottom, left order; Generate matches prefab names
+    /// against this text.
+    /// </summary>
+    public override string ToString()
+    {
+        return ((int)top).ToString() + ((int)right).ToString() + ((int)bottom).ToString() + ((int)left).ToString();
+    }
+
+
+    /// <summary>
+    /// Debug text of the four linked neighbours, with "null" for an unlinked side.
+    /// </summary>
+    public string GetLinks()
+    {
+        string s = "";
+
+        if (topConnect != null)
+        {
+            s += topConnect.ToString();
+        }
+        else
+        {
+            s += "null";
+        }
+        s += "-";
+
+        if (rightConnect != null)
+        {
+            s += rightConnect.ToString();
+        }
+        else
+        {
+            s += "null";
+        }
+        s += "-";
+
+        if (bottomConnect != null)
+        {
+            s += bottomConnect.ToString();
+        }
+        else
+        {
+            s += "null";
+        }
+        s += "-";
+
+        if (leftConnect != null)
+        {
+            s += leftConnect.ToString();
+        }
+        else
+        {
+            s += "null";
+        }
+
+        return s;
+    }
+}
+
+public class Jigsaw : MonoBehaviour
+{
+    public Transform[] jigsawPiecePrefabs;
+    public Texture2D pic;
+    public int jigsawWidth = 6, jigsawHeight = 6;
+    private List<List<Transform>> pieceObjs = new List<List<Transform>>();
+
+    private Piece[,] pieces;
+    public Piece[,] Pieces
+    {
+        get { return pieces; }
+    }
+
+    private bool solved;
+
+    public static Jigsaw Instance { get; private set; }
+
+    /// <summary>
+    /// The newest Jigsaw replaces and destroys any earlier instance, so Instance always points at
+    /// the last one awakened.
+    /// </summary>
+    private void Awake()
+    {
+        if (Instance != null)
+        {
+            Destroy(Instance.gameObject);
+        }
+
+        Instance = this;
+    }
+
+    private void OnGUI()
+    {
+        if (solved)
+        {
+            if (GUI.Button(new Rect(Screen.width * 0.5f - 100, Screen.height * 0.5f - 20, 200, 40), "Jigsaw solved!"))
+            {
+                Application.Quit();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Linear scan over every cell; returns null when no piece owns the object.
+    /// </summary>
+    public Piece GetPieceByGameObject(GameObject go)
+    {
+        Piece[,] array2D = pieces;
+        int ubound0 = array2D.GetUpperBound(0);
+        int ubound1 = array2D.GetUpperBound(1);
+
+        for (int i = array2D.GetLowerBound(0); i <= ubound0; i++)
+        {
+            for (int j = array2D.GetLowerBound(1); j <= ubound1; j++)
+            {
+                Piece p = array2D[i, j];
+
+                if (p.pieceObj == go)
+                {
+                    return p;
+                }
+            }
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// Solved only when every non-flat side links to the grid neighbour on that side. Border sides
+    /// are NONE, so the neighbour index never leaves the array.
+    /// </summary>
+    public void CheckFinish()
+    {
+        solved = true;
+
+        for (int i = 0; i < jigsawHeight; i++)
+        {
+            for (int j = 0; j < jigsawWidth; j++)
+            {
+                if (pieces[i, j].top != SideType.NONE)
+                {
+                    if (pieces[i, j].topConnect == null || (pieces[i, j].topConnect != pieces[i - 1, j]))
+                    {
+                        solved = false;
+                        // Break leaves only the inner loop; the outer rows still run, but solved
+                        // stays false.
+                        break;
+                    }
+                }
+
+                if (pieces[i, j].right != SideType.NONE)
+                {
+                    if (pieces[i, j].rightConnect == null || (pieces[i, j].rightConnect != pieces[i, j + 1]))
+                    {
+                        solved = false;
+                        break;
+                    }
+                }
+
+                if (pieces[i, j].bottom != SideType.NONE)
+                {
+                    if (pieces[i, j].bottomConnect == null || (pieces[i, j].bottomConnect != pieces[i + 1, j]))
+                    {
+                        solved = false;
+                        break;
+                    }
+                }
+
+                if (pieces[i, j].left != SideType.NONE)
+                {
+                    if (pieces[i, j].leftConnect == null || (pieces[i, j].leftConnect != pieces[i, j - 1]))
+                    {
+                        solved = false;
+                        break;
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Rows run top to bottom and columns left to right, so the left and top neighbours already
+    /// exist when a cell copies their sides.
+    /// </summary>
+    public void Generate()
+    {
+        pieces = new Piece[jigsawHeight, jigsawWidth];
+
+        for (int i = 0; i < jigsawHeight; i++)
+        {
+            List<Transform> pices = new List<Transform>();
+
+            for (int j = 0; j < jigsawWidth; j++)
+            {
+                pieces[i, j] = new Piece();
+
+                if (j > 0)
+                {
+                    // Side values add up to 3 across a joint, so the left side is the complement
+                    // of the neighbour's right: right 1 gives left 2.
+                    pieces[i, j].left = (SideType)(3 - (int)pieces[i, j - 1].right);
+                }
+
+                if (j < jigsawWidth - 1)
+                {
+                    // Random.Range with ints excludes the upper bound, so this yields only 1 or 2
+                    // and never NONE on an inner edge.
+                    pieces[i, j].right = (SideType)(UnityEngine.Random.Range(1, 3)); 
+                }
+
+                if (i > 0)
+                {
+                    pieces[i, j].top = (SideType)(3 - (int)pieces[i - 1, j].bottom);
+                }
+
+                if (i < jigsawHeight - 1)
+                {
+                    pieces[i, j].bottom = (SideType)(UnityEngine.Random.Range(1, 3)); 
+                }
+                
+                // A prefab whose name contains the four-digit side code provides the mesh; when
+                // none matches, the cell gets no object.
+                foreach (Transform t in jigsawPiecePrefabs)
+                {
+                    if (t.name.Contains(pieces[i, j].ToString()))
+                    {
+                        // Centres the grid on the parent: with width 6, column 0 sits at x = -2.5
+                        // and column 5 at 2.5.
+                        float x = -jigsawWidth * 0.5f + j + 0.5f;
+                        float z = -jigsawHeight * 0.5f - i + 1.5f;
+
+                        Transform e = GameObject.Instantiate(t, transform) as Transform;
+                        e.localPosition = new Vector3(x, 0, z);
+                        e.localEulerAngles = Vector3.zero;
+                        e.localScale = Vector3.one / 10;
+                        e.name = pieces[i, j].ToString();
+
+                        Renderer r = e.GetComponentInChildren<Renderer>(true);
+                        // Extra texture margin for the tab on that side: 20 for convex, 10
+                        // otherwise, 0 on a flat border, in a 100-unit cell.
+                        int a = pieces[i, j].left == SideType.NONE ? 0 : (pieces[i, j].left == SideType.CONVEX ? 20 : 10);
+                        int b = pieces[i, j].top == SideType.NONE ? 0 : (pieces[i, j].top == SideType.CONVEX ? 20 : 10);
+
+                        // Pixels per cell unit, taken from the shorter image side so the grid
+                        // fits: a 600 px high picture with 6 rows gives f = 1.
+                        float f;
+                        if (pic.width > pic.height)
+                        {
+                           f = (float)pic.height / jigsawHeight / 100;                           
+                        }
+                        else
+                        {
+                            f = (float)pic.width / jigsawWidth / 100;
+                        }
+
+                        int xx = (int)((100 * j - a) * f);
+                        int yy = (int)((100 * i - b) * f);
+                        int width = (int)((100 + a + (pieces[i, j].right == SideType.NONE ? 0 : (pieces[i, j].right == SideType.CONVEX ? 20 : 10))) * f);
+                        int height = (int)((100 + b + (pieces[i, j].bottom == SideType.NONE ? 0 : (pieces[i, j].bottom == SideType.CONVEX ? 20 : 10))) * f);
+
+                        // Clamps the crop so it never reads past the right or lower edge of the
+                        // picture.
+                        if (xx + width > pic.width)
+                        {
+                            width = pic.width - xx;
+                        }
+
+                        if (yy + height > pic.height)
+                        {
+                            height = pic.height - yy;
+                        }
+
+                        // GetPixels counts y from the bottom, so the top-down row offset is
+                        // flipped.
+                        Color[] colors = pic.GetPixels(xx, pic.height - yy - height, width, height);
+
+                        Texture2D texture = new Texture2D(width, height);
+                        texture.SetPixels(0, 0, width, height, colors);
+                        texture.Apply();
+
+                        r.materials[0].mainTexture = texture;
+
+                        pieces[i, j].pieceObj = e.gameObject;
+                        // x holds the row and y the column.
+                        pieces[i, j].x = i;
+                        pieces[i, j].y = j;
+
+                        pices.Add(e);
+                    }
+                }
+            }
+
+            pieceObjs.Add(pices);
+        }
+    }
+
+    internal void Generate(int width, int height)
+    {
+        this.jigsawWidth = width;
+        this.jigsawHeight = height;
+        Generate();
+    }
+
+    void MixPieces()
+    {
+        foreach (List<Transform> pieces_ in pieceObjs)
+        {
+            foreach (Transform p in pieces_)
+            {
+                Vector3 p1 = Camera.main.ScreenToWorldPoint(new Vector3(Random.Range(100, Screen.width - 100), Random.Range(100, Screen.height - 100), 80));
+                p.position = new Vector3(p1.x, p1.y, p1.z);
+            }
+        }
+    }
+}

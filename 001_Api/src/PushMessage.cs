@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Text of a push notification.
+/// </summary>
+[Serializable]
+public class PushMessage
+{
+	public string text = string.Empty;
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Wraps the topic id array so it serializes as an object.
+/// </summary>
+[Serializable]
+public class Topic
+{
+
+	public int[] data;
+}
