@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
-using Soroban.Tools;
-using Soroban.Exercises;
 using System.Diagnostics;
 
 namespace Soroban

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Soroban.Generators;
-using Soroban.Util;
 
 namespace Soroban.Statistics
 {

@@ -1,5 +1,4 @@
 using System;
-using Soroban.Util;
 
 namespace Soroban.Statistics
 {
