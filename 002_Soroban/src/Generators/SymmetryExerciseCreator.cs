@@ -153,9 +153,9 @@ namespace Soroban.Generators
             int f = SMALL_FINE;
 
             OpCodeQuality prevSubphase0 = edges[step-1, op.From, 0];
-            Debug.Assert(prevSubphase0.OpCode.To == op.From);
             if (!prevSubphase0.HasFiniteFine)
                 return f;
+            Debug.Assert(prevSubphase0.OpCode.To == op.From);
             f = prevSubphase0.Fine;
             // Without a mirror, the best previous edge has no extra cost.
             if (!op.IsMirror(prevSubphase0.OpCode))
@@ -166,7 +166,7 @@ namespace Soroban.Generators
             f = mirrorFines[step] + f;
 
             OpCodeQuality prevSubphase1 = edges[step-1, op.From, 1];
-            Debug.Assert(prevSubphase1.OpCode.To == op.From);
+            Debug.Assert(!prevSubphase1.HasFiniteFine || prevSubphase1.OpCode.To == op.From);
             if (prevSubphase1.Fine<f)
                 f = prevSubphase1.Fine;
 
@@ -244,7 +244,7 @@ namespace Soroban.Generators
             }
             // Prefix steps are output first by the recursion, and only those within outputLength
             // are committed.
-            if (step<=outputLength)
+            if (step<outputLength)
             {
                 OutputStep(op);
             }
