@@ -1,7 +1,5 @@
 using System.Linq;
 using System.IO;
-using Api.Client;
-using Api.StatGathering;
 using Api.Types;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -299,7 +297,7 @@ public class AudioController : Singleton<AudioController>
         return ASource.clip.length;
     }
 
-    public float PlayDance(int id)
+    public float PlayDance(int id = 0)
     {
         AudioClip clip = Resources.Load<AudioClip>(Path.Combine(Session.AUDIO_PATH, "SorobanDance"));
 

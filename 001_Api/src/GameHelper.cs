@@ -18,7 +18,7 @@ public static class GameHelper
     /// </summary>
     public static void ResetTextLanguage()
     {
-        TMP_Text[] tmpTexts = SorobanUtility.FindAllObjectsOfType<TextMeshProUGUI>();
+        TMP_Text[] tmpTexts = SorobanUtility.FindAllObjectsOfType<TextMeshProUGUI>().ToArray();
         foreach (TMP_Text obj in tmpTexts)
         {
             string text = Session.GetLanguageString(obj.name);
@@ -30,7 +30,7 @@ public static class GameHelper
             }
         }
 
-        Text[] uiTexts = SorobanUtility.FindAllObjectsOfType<Text>();
+        Text[] uiTexts = SorobanUtility.FindAllObjectsOfType<Text>().ToArray();
         foreach (Text obj in uiTexts)
         {
             string text = Session.GetLanguageString(obj.name);

@@ -202,6 +202,17 @@ public class Jigsaw : MonoBehaviour
     /// </summary>
     public void Generate()
     {
+        // The pieces of an earlier card are detached before the deferred Destroy, so the new
+        // pieces are the jigsaw's children 0..n-1.
+        foreach (List<Transform> row in pieceObjs)
+        {
+            foreach (Transform old in row)
+            {
+                old.SetParent(null);
+                Destroy(old.gameObject);
+            }
+        }
+        pieceObjs.Clear();
         pieces = new Piece[jigsawHeight, jigsawWidth];
 
         for (int i = 0; i < jigsawHeight; i++)

@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Net;
 using System.Net.Mail;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using UnityEngine;
 
@@ -17,10 +19,20 @@ public class MailSender : Singleton<MailSender>
     {
         this.callback = callback;
 
+        // SOROBAN_SMTP ("host:port") points the client at another server, such as the stand-in on this machine.
+        string[] server = (Environment.GetEnvironmentVariable("SOROBAN_SMTP") ?? "mail.example:25025").Split(':');
+        // SOROBAN_SMTP_CERT names that server's certificate: it alone is trusted past an untrusted chain.
+        string certPath = Environment.GetEnvironmentVariable("SOROBAN_SMTP_CERT");
+        if (certPath != null)
+        {
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None
+                || errors == SslPolicyErrors.RemoteCertificateChainErrors && certificate.GetCertHashString() == X509CertificateLoader.LoadCertificateFromFile(certPath).GetCertHashString();
+        }
+
         SmtpClient client = new SmtpClient
         {
-            Host = "mail.example",
-            Port = 25025,
+            Host = server[0],
+            Port = int.Parse(server[1]),
             EnableSsl = true,
             DeliveryMethod = SmtpDeliveryMethod.Network,
             UseDefaultCredentials = false,
@@ -38,10 +50,10 @@ public class MailSender : Singleton<MailSender>
         message.SubjectEncoding = Encoding.UTF8;
 
         client.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
+        client.SendCompleted += (sender, e) => message.Dispose();
 
         string userState = subject;
         client.SendAsync(message, userState);
-        message.Dispose();
     }
 
     private void SendCompletedCallback(object sender, AsyncCompletedEventArgs e)

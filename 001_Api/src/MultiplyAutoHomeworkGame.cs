@@ -70,7 +70,7 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
             Singleton<Session>.I.ResetWinStreak();
         }
 
-        float time = Time.time - activeCallbacks.StartAction;
+        float time = Time.time - activeCallbacks.StartAction.y;
 
         bool replayed = ((Replay)host).IsReplay;
         // A wrong answer in a replay is not recorded or shown, so the player can try again.

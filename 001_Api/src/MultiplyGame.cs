@@ -12,7 +12,7 @@ public abstract class MultiplyGame : IGame
         get { return GameType.Multiply; }
     }
 
-    protected object host;
+    protected UISorobanMultiplyPanel host;
     protected GameSettings gameSettings;
     protected ActiveCallbacks activeCallbacks;
 
@@ -34,7 +34,7 @@ public abstract class MultiplyGame : IGame
     /// </summary>
     public virtual void Init(params object[] args)
     {
-        host = args[0];
+        host = (UISorobanMultiplyPanel)args[0];
         gameSettings = (GameSettings)args[1];
         activeCallbacks = (ActiveCallbacks)args[2];
         currentResponse = (SequenceMultiplyResponse)args[3];

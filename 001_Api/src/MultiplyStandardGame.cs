@@ -1,5 +1,4 @@
 using UnityEngine;
-using ua.org.ixveto.abc.util;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ua.org.ixveto.abc.util;
 
 /// <summary>
 /// Keeps per-game and per-day answer counts under keys built from date, user and game settings, and

@@ -167,5 +167,9 @@ public enum SceneCameraPlace
 	CorrectRecord,
 	GameResult,
 	GameActionOverallView,
-	Puzzle
+	Puzzle,
+	PreGame,
+	GameSelection,
+	Settings,
+	GameActionCloseView
 }

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using AR;
+using RoomController = School.NewRoomController;
 
 [RequireComponent(typeof(Collider))]
 public class SchoolBoard : Clickable

@@ -7,8 +7,6 @@ using Api;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using School;
-using Status;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
@@ -1046,6 +1044,10 @@ public class Session : Singleton<Session>
 		{
 			OlympiadApi.GetStat(levelId, callback);
 		}
+		else
+		{
+			StartCoroutine(GetOlympicStatCrt(callback, levelId));
+		}
 	}
 
 	public void RequestCurrentCard(Action<CardResponse> callback)
@@ -1573,7 +1575,7 @@ public class Session : Singleton<Session>
 		if (IsNullSeq(currentSequenceResponse))
 		{
 			StartCoroutine(GetGameSequenceCrt(sequenceReq, callback));
-			yield return null;
+			yield break;
 		}
 
 		callback.Invoke(currentSequenceResponse);

@@ -440,7 +440,7 @@ public static class SorobanUtility
     return result;
   }
 
-  public static string GetTranslit(string sourceText)
+  public static string GetTranslit(this string sourceText)
   {
     // The table is built on first use.
     if (transliter == null)
@@ -611,6 +611,7 @@ public static class SorobanUtility
       if (topics[i] != 0)
       {
         max = i;
+        break;
       }
     }
 

@@ -43,7 +43,7 @@ public class UINextSetPanel : MonoBehaviour
 
 		if (gameLevel)
 		{
-			gameLevel.text = gameLevel.ToString();
+			gameLevel.text = string.Empty;
 			gameLevel.transform.parent.gameObject.SetActive(false);
 		}
 	}

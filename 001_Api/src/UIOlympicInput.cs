@@ -165,9 +165,9 @@ public class UIOlympicInput : MonoBehaviour, INumpadInput
 			}
 		}
 
-		// The upper bound of Random.Range(int,int) is exclusive, so the correct answer is never
-		// placed last.
-		answers.Insert(Random.Range(0, answers.Count), answer);
+		// The upper bound of Random.Range(int,int) is exclusive, so Count + 1 lets the correct
+		// answer land on any button, the last one included.
+		answers.Insert(Random.Range(0, answers.Count + 1), answer);
 
 		TextMeshProUGUI[] texts = MyObject.GetComponentsInChildren<TextMeshProUGUI>();
 		for (int i = 0; i < texts.Length && i < answers.Count; i++)

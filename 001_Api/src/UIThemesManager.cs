@@ -186,7 +186,7 @@ public class UIThemesManager : Singleton<UIThemesManager> {
         }
         // Runs on every branch, so the homework id follows the game type even when only the first
         // step was confirmed.
-        Singleton<Session>.I.SetHomeworkId(gameSettings.GameType);
+        Singleton<Session>.I.SetHomeworkId(gameSettings.GameType, string.Empty);
     }
 
     public void UpdateRandomBtn(bool value) {

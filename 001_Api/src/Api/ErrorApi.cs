@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Api.Types;
-using Api.Types.HomeworkMap;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Saves;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Api.Types;
-using Api.Types.HomeworkMap;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Saves;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Api.Types;
-using Api.Types.HomeworkMap;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

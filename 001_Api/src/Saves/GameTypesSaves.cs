@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using JetBrains.Annotations;
-using Soroban.Scripts.Api.Response;
 
 namespace Saves
 {
@@ -16,7 +15,7 @@ namespace Saves
         public void Add([CanBeNull] StatisticsRequest statReq, [CanBeNull] MultStatisticsRequest multStatReq)
         {
             long date = (long) DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
-            GameType gameType = statReq?.gameType ?? GameType.Mult;
+            GameType gameType = statReq?.gameType ?? GameType.Multiply;
             if (stat == null)
                 stat = new Dictionary<GameType, List<string[]>>();
             

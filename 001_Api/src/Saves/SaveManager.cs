@@ -93,7 +93,7 @@ namespace Saves
 
         public static bool InitSaveFile()
         {
-            if (currentSave == null || currentSave.name != UserName)
+            if (currentSave == null || currentSave.name != SaveName)
             {
                 currentSave = SaveManager.CreateSave<SaveFile>(SaveName, UserName, !TestHelper.TestSaves);
                 return true;

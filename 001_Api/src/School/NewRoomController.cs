@@ -7,7 +7,6 @@ using Api;
 using Api.Types;
 using Newtonsoft.Json;
 using Saves;
-using Soroban.Scripts.Api.Response;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,6 +29,8 @@ namespace School
 
         public SchoolType[] schoolTypes;
         public AbacusController abacus;
+        // The board's examples are played on the room's abacus (SchoolBoard's RoomController).
+        public AbacusController abacusAnimator => abacus;
         public GameObject submitButton;
         public GameObject multipleHelpButton;
 
@@ -69,7 +70,7 @@ namespace School
 
         public SceneCamera sceneCamera;
         private HomeworkResult lastResult;
-        private bool resultSaved = false;
+        private bool resultSaved = true;
 
         private void Update()
         {
@@ -266,7 +267,7 @@ namespace School
             }
             else if (Session.I != null)
             {
-                Singleton<UIPrimeController>.I.GoLoadingPanel();
+                Singleton<UIPrimeController>.I.GoLoadingPanel(true);
                 HomeworkApi.WriteResult(homeworkResults, (@base) =>
                 {
                     Singleton<UIPrimeController>.I.GoLoadingPanel(false);
@@ -279,7 +280,7 @@ namespace School
                     {
                         this.Invoke(() =>
                         {
-                            Singleton<UIPrimeController>.I.GoSorobanNewStatPanel();
+                            Singleton<UIPrimeController>.I.GoSorobanNewStatPanel(true);
                         }, 1);
                     }
                 });
@@ -621,7 +622,7 @@ namespace School
                 }
                 else
                 {
-                    Singleton<UIPrimeController>.I?.ShowProfilePanel();
+                    Singleton<UIPrimeController>.I?.ShowProfilePanel(true);
                     Singleton<UIPrimeController>.I?.homeworkPanel.gameObject.SetActive(true);
                 }
             }
@@ -706,7 +707,7 @@ namespace School
         {
             if (sequence == null || sequence.operations == null)
             {
-                Singleton<UIPrimeController>.I?.GoOfflinePanel();
+                Singleton<UIPrimeController>.I?.GoOfflinePanel(true);
                 Singleton<UIPrimeController>.I.offlinePanel.ChangePingText("error_request");
                 Singleton<UIPrimeController>.I.offlinePanel.ShowExitButton();
                 Debug.LogException(new Exception("CurrentSequenceResponse or operations == null"));

@@ -40,7 +40,7 @@ namespace School
             string text;
             if (dateTime.Hour >= 1)
             {
-                text = dateTime.ToString("hh:mm:ss", CultureInfo.InvariantCulture);
+                text = dateTime.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
             }
             else
             {

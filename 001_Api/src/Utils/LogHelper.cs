@@ -18,7 +18,7 @@ namespace Utils
             "panel/error/save"
         };
 
-        public static void ProcessResponse(UnityWebRequest req, bool goodResponse = true)
+        public static void ProcessResponse(this UnityWebRequest req, bool goodResponse = true)
         {
             var responseData = string.Empty;
 

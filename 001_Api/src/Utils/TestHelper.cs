@@ -53,7 +53,7 @@ public class TestHelper
                     {
                         done = true;
                     },
-                    new int[1], GameType.Minus, 4, 0, 0, 0, 0, false);
+                    new int[1], GameType.Minus, 4, 0, 0, 0, 0, false, "", "", 1);
 
 
                 yield return new WaitUntil(() => done);

@@ -1,5 +1,4 @@
 using Api;
-using Api.Errors;
 using Api.Types;
 using AR;
 using AR.Utils;

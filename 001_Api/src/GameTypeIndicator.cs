@@ -1,0 +1,50 @@
+using UnityEngine;
+
+/// <summary>
+/// Sign in the scene that shows which game is being played: one marker per game type (PlusMinus,
+/// Plus, Minus, GuessNumber, Multiply), the homework kinds showing the marker of their game.
+/// </summary>
+public class GameTypeIndicator : Singleton<GameTypeIndicator>
+{
+	[SerializeField] private GameObject[] indicators;
+
+	private GameObject current;
+
+	public void PlaceIndicator(GameType gameType)
+	{
+		for (int i = 0; i < indicators.Length; i++)
+		{
+			indicators[i].SetActive(false);
+		}
+		current = indicators[(int)ToGameOfMarker(gameType)];
+		current.SetActive(true);
+	}
+
+	/// <summary>
+	/// Shows or hides the marker placed last; a game that is left hides it.
+	/// </summary>
+	public void ToggleTrigger(bool isVisible = false)
+	{
+		if (current != null)
+		{
+			current.SetActive(isVisible);
+		}
+	}
+
+	private static GameType ToGameOfMarker(GameType gameType)
+	{
+		switch (gameType)
+		{
+			case GameType.Ded:
+				return GameType.PlusMinus;
+			case GameType.Flash:
+				return GameType.Plus;
+			case GameType.FlashMinus:
+				return GameType.Minus;
+			case GameType.Mult:
+				return GameType.Multiply;
+			default:
+				return gameType;
+		}
+	}
+}

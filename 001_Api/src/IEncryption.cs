@@ -1,0 +1,8 @@
+/// <summary>
+/// Password-based string encryption.
+/// </summary>
+public interface IEncryption
+{
+    string Encrypt(string plainText, string password);
+    bool TryDecrypt(string cipherText, string password, out string plainText);
+}

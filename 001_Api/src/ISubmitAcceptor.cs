@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives the submit of an answer pad.
+/// </summary>
+public interface ISubmitAcceptor
+{
+    void OnSubmit();
+}

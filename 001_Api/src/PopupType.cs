@@ -1,0 +1,9 @@
+/// <summary>
+/// Kind of popup; the value indexes PopupController.warningPanels.
+/// </summary>
+public enum PopupType
+{
+    Default,
+    Classic,
+    Buttons
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// On-screen keyboard panel; UIPrimeController only shows and hides it.
+/// </summary>
+public class UIKeyboardInput : MonoBehaviour
+{
+}

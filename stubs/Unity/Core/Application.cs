@@ -1,0 +1,433 @@
+// Stand-in for the Unity engine: Application, Debug, Time, PlayerPrefs, Screen, SystemInfo,
+// QualitySettings and their enums.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13
+    }
+
+    // Unity's numbering: the game casts these values to and from its own enums.
+    public enum SystemLanguage
+    {
+        Afrikaans = 0,
+        Arabic = 1,
+        Basque = 2,
+        Belarusian = 3,
+        Bulgarian = 4,
+        Catalan = 5,
+        Chinese = 6,
+        Czech = 7,
+        Danish = 8,
+        Dutch = 9,
+        English = 10,
+        Estonian = 11,
+        Faroese = 12,
+        Finnish = 13,
+        French = 14,
+        German = 15,
+        Greek = 16,
+        Hebrew = 17,
+        Hungarian = 18,
+        Icelandic = 19,
+        Indonesian = 20,
+        Italian = 21,
+        Japanese = 22,
+        Korean = 23,
+        Latvian = 24,
+        Lithuanian = 25,
+        Norwegian = 26,
+        Polish = 27,
+        Portuguese = 28,
+        Romanian = 29,
+        Russian = 30,
+        SerboCroatian = 31,
+        Slovak = 32,
+        Slovenian = 33,
+        Spanish = 34,
+        Swedish = 35,
+        Thai = 36,
+        Turkish = 37,
+        Ukrainian = 38,
+        Vietnamese = 39,
+        ChineseSimplified = 40,
+        ChineseTraditional = 41,
+        Unknown = 42
+    }
+
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
+    }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+
+        internal static volatile bool quitRequested;
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            LogCallback handler = logMessageReceived;
+            if (handler == null)
+                return;
+            try
+            {
+                handler(condition, stackTrace, type);
+            }
+            catch (Exception e)
+            {
+                Console.Out.WriteLine("[Exception] in logMessageReceived: " + e);
+            }
+        }
+
+        // SOROBAN_DATA, or ~/.local/share/soroban.
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable("SOROBAN_DATA");
+                if (string.IsNullOrEmpty(path))
+                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "soroban");
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        public static string streamingAssetsPath
+        {
+            get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
+        }
+
+        public static string version
+        {
+            get { return "1.0.0"; }
+        }
+
+        public static string productName
+        {
+            get { return "Soroban"; }
+        }
+
+        public static string identifier
+        {
+            get { return "com.soroban.game"; }
+        }
+
+        public static RuntimePlatform platform
+        {
+            get
+            {
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                    return RuntimePlatform.WindowsPlayer;
+                if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+                    return RuntimePlatform.OSXPlayer;
+                return RuntimePlatform.LinuxPlayer;
+            }
+        }
+
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
+        public static bool isPlaying
+        {
+            get { return true; }
+        }
+
+        public static SystemLanguage systemLanguage
+        {
+            get { return SystemLanguage.English; }
+        }
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static void OpenURL(string url)
+        {
+            Console.Out.WriteLine("OpenURL: " + url);
+        }
+
+        public static void Quit()
+        {
+            quitRequested = true;
+        }
+    }
+
+    public static class Debug
+    {
+        private static void Write(string prefix, object message, LogType type, string stackTrace)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            Console.Out.WriteLine(prefix + text);
+            Application.RaiseLog(text, stackTrace, type);
+        }
+
+        public static void Log(object message)
+        {
+            Write("", message, LogType.Log, "");
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write("[Warning] ", message, LogType.Warning, "");
+        }
+
+        public static void LogError(object message)
+        {
+            Write("[Error] ", message, LogType.Error, Environment.StackTrace);
+        }
+
+        public static void LogException(Exception exception)
+        {
+            string condition = exception.GetType().Name + ": " + exception.Message;
+            Console.Out.WriteLine("[Exception] " + exception);
+            Application.RaiseLog(condition, exception.StackTrace ?? "", LogType.Exception);
+        }
+    }
+
+    public static class Time
+    {
+        private static float scale = 1f;
+
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static int frameCount { get; private set; }
+
+        public static float timeScale
+        {
+            get { return scale; }
+            set { scale = value < 0f ? 0f : value; }
+        }
+
+        internal static void Advance(float dt)
+        {
+            frameCount++;
+            unscaledDeltaTime = dt;
+            deltaTime = dt * scale;
+            unscaledTime += dt;
+            time += deltaTime;
+        }
+
+        internal static void Reset()
+        {
+            time = 0f;
+            deltaTime = 0f;
+            unscaledTime = 0f;
+            unscaledDeltaTime = 0f;
+            frameCount = 0;
+            scale = 1f;
+        }
+    }
+
+    // Kept as JSON in <persistentDataPath>/PlayerPrefs.json, written on every change.
+    public static class PlayerPrefs
+    {
+        private sealed class Store
+        {
+            public Dictionary<string, int> ints = new Dictionary<string, int>();
+            public Dictionary<string, float> floats = new Dictionary<string, float>();
+            public Dictionary<string, string> strings = new Dictionary<string, string>();
+        }
+
+        private static readonly object sync = new object();
+        private static Store store;
+        private static string filePath;
+
+        private static Store Data
+        {
+            get
+            {
+                if (store == null)
+                    Reload();
+                return store;
+            }
+        }
+
+        internal static void Reload()
+        {
+            lock (sync)
+            {
+                filePath = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+                store = null;
+                if (File.Exists(filePath))
+                {
+                    try
+                    {
+                        store = JsonConvert.DeserializeObject<Store>(File.ReadAllText(filePath));
+                    }
+                    catch (JsonException e)
+                    {
+                        Console.Out.WriteLine("[Warning] PlayerPrefs file unreadable, starting empty: " + e.Message);
+                    }
+                }
+                if (store == null)
+                    store = new Store();
+            }
+        }
+
+        public static void Save()
+        {
+            lock (sync)
+            {
+                if (store == null)
+                    return;
+                File.WriteAllText(filePath, JsonConvert.SerializeObject(store, Formatting.Indented));
+            }
+        }
+
+        private static void Remove(Store s, string key)
+        {
+            s.ints.Remove(key);
+            s.floats.Remove(key);
+            s.strings.Remove(key);
+        }
+
+        public static void SetInt(string key, int value)
+        {
+            lock (sync)
+            {
+                Store s = Data;
+                Remove(s, key);
+                s.ints[key] = value;
+                Save();
+            }
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            lock (sync)
+            {
+                Store s = Data;
+                Remove(s, key);
+                s.floats[key] = value;
+                Save();
+            }
+        }
+
+        public static void SetString(string key, string value)
+        {
+            lock (sync)
+            {
+                Store s = Data;
+                Remove(s, key);
+                s.strings[key] = value ?? "";
+                Save();
+            }
+        }
+
+        public static int GetInt(string key)
+        {
+            return GetInt(key, 0);
+        }
+
+        public static int GetInt(string key, int defaultValue)
+        {
+            lock (sync)
+            {
+                int v;
+                return Data.ints.TryGetValue(key, out v) ? v : defaultValue;
+            }
+        }
+
+        public static float GetFloat(string key)
+        {
+            return GetFloat(key, 0f);
+        }
+
+        public static float GetFloat(string key, float defaultValue)
+        {
+            lock (sync)
+            {
+                float v;
+                return Data.floats.TryGetValue(key, out v) ? v : defaultValue;
+            }
+        }
+
+        public static string GetString(string key)
+        {
+            return GetString(key, "");
+        }
+
+        public static string GetString(string key, string defaultValue)
+        {
+            lock (sync)
+            {
+                string v;
+                return Data.strings.TryGetValue(key, out v) ? v : defaultValue;
+            }
+        }
+
+        public static bool HasKey(string key)
+        {
+            lock (sync)
+            {
+                Store s = Data;
+                return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
+            }
+        }
+
+        public static void DeleteKey(string key)
+        {
+            lock (sync)
+            {
+                Remove(Data, key);
+                Save();
+            }
+        }
+    }
+
+    public static class Screen
+    {
+        public static int width
+        {
+            get { return 1920; }
+        }
+
+        public static int height
+        {
+            get { return 1080; }
+        }
+
+        public static int sleepTimeout { get; set; } = -2;
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceModel
+        {
+            get { return "PC (" + RuntimeInformation.OSDescription + ")"; }
+        }
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+}

@@ -1,0 +1,341 @@
+// Stand-in for the Unity engine: AssetBundle and Caching.
+//
+// BUNDLE FORMAT of this stand-in (what the server stand-in serves for a bundle URL): one UTF-8 JSON document
+//
+//   {"assets":[
+//       {"name":"DedSoroban","type":"GameObject","components":["Animator"]},
+//       {"name":"Hello","type":"AnimationClip","length":2.5},
+//       {"name":"StaticEnvironment","type":"GameObject"}
+//   ]}
+//
+// - "name": the asset's name; LoadAsset matches it without regard to case, also against the last part of a
+//   path ("assets/prefabs/dedsoroban.prefab" finds "DedSoroban").
+// - "type": the UnityEngine type's simple name: GameObject, AnimationClip, AudioClip, Texture2D, Sprite,
+//   Material, TextAsset, RuntimeAnimatorController.
+// - "length" (optional, seconds, default 1): for AnimationClip and AudioClip.
+// - "components" (optional, GameObject only): names of component types (simple or full names, searched in the
+//   loaded assemblies) added to the placeholder object.
+// - "text" (optional, TextAsset only): its text.
+// Loading an asset gives a blank placeholder of that type named after it; a name that is not listed, or a
+// type that does not fit, gives null. Bytes that are not such a document are not a bundle (LoadFromMemory
+// gives null; a bundle download then ends with a data processing error).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    public class AssetBundle : Object
+    {
+        sealed class Entry
+        {
+            public string name;
+            public string type;
+            public float length = 1f;
+            public List<string> components = new List<string>();
+            public string text;
+            public Object asset;
+        }
+
+        static readonly List<AssetBundle> loadedBundles = new List<AssetBundle>();
+        readonly List<Entry> entries = new List<Entry>();
+
+        AssetBundle()
+        {
+        }
+
+        public bool isStreamedSceneAssetBundle
+        {
+            get { return false; }
+        }
+
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            return LoadFromMemory(binary, 0u);
+        }
+
+        public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
+        {
+            AssetBundle bundle = Parse(binary);
+            if (bundle == null)
+                Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'.");
+            return bundle;
+        }
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            return LoadFromFile(path, 0u);
+        }
+
+        public static AssetBundle LoadFromFile(string path, uint crc)
+        {
+            if (!File.Exists(path))
+            {
+                Debug.LogError("Unable to open archive file: " + path);
+                return null;
+            }
+            AssetBundle bundle = Parse(File.ReadAllBytes(path));
+            if (bundle == null)
+                Debug.LogError("Failed to read data for the AssetBundle '" + Path.GetFileName(path) + "'.");
+            else
+                bundle.name = Path.GetFileName(path);
+            return bundle;
+        }
+
+        static AssetBundle Parse(byte[] binary)
+        {
+            if (binary == null || binary.Length == 0)
+                return null;
+            JObject doc;
+            try
+            {
+                int start = binary.Length >= 3 && binary[0] == 0xEF && binary[1] == 0xBB && binary[2] == 0xBF ? 3 : 0;
+                doc = JObject.Parse(Encoding.UTF8.GetString(binary, start, binary.Length - start));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            if (!(doc["assets"] is JArray assets))
+                return null;
+            var bundle = new AssetBundle();
+            foreach (JToken item in assets)
+            {
+                if (!(item is JObject o) || o["name"] == null || o["type"] == null)
+                    continue;
+                var entry = new Entry { name = (string)o["name"], type = (string)o["type"], text = (string)o["text"] };
+                if (o["length"] != null && o["length"].Type != JTokenType.Null)
+                    entry.length = (float)o["length"];
+                if (o["components"] is JArray comps)
+                {
+                    foreach (JToken c in comps)
+                        entry.components.Add((string)c);
+                }
+                bundle.entries.Add(entry);
+            }
+            loadedBundles.Add(bundle);
+            return bundle;
+        }
+
+        static Type TypeOf(Entry e)
+        {
+            switch (e.type)
+            {
+                case "GameObject": return typeof(GameObject);
+                case "AnimationClip": return typeof(AnimationClip);
+                case "AudioClip": return typeof(AudioClip);
+                case "Texture2D": return typeof(Texture2D);
+                case "Texture": return typeof(Texture2D);
+                case "Sprite": return typeof(Sprite);
+                case "Material": return typeof(Material);
+                case "TextAsset": return typeof(TextAsset);
+                case "RuntimeAnimatorController": return typeof(RuntimeAnimatorController);
+                default: return null;
+            }
+        }
+
+        // Made on first load and kept, so each load gives the same object.
+        Object AssetOf(Entry e)
+        {
+            if (e.asset != null)
+                return e.asset;
+            Type type = TypeOf(e);
+            if (type == null)
+                return null;
+            if (type == typeof(GameObject))
+                e.asset = AssetPlaceholders.Template(e.name, e.components);
+            else if (type == typeof(TextAsset))
+                e.asset = new TextAsset(e.text ?? "") { name = e.name };
+            else if (type == typeof(AudioClip))
+                e.asset = AudioClip.Create(e.name, Math.Max(1, (int)(e.length * 44100)), 1, 44100, false);
+            else
+                e.asset = AssetPlaceholders.Create(type, e.name, true);
+            if (e.asset is AnimationClip clip)
+                clip.SetLength(e.length);
+            return e.asset;
+        }
+
+        static bool NameMatches(Entry e, string name)
+        {
+            if (name == null)
+                return false;
+            if (string.Equals(e.name, name, StringComparison.OrdinalIgnoreCase))
+                return true;
+            string last = name.Replace('\\', '/');
+            int slash = last.LastIndexOf('/');
+            if (slash >= 0)
+                last = last.Substring(slash + 1);
+            int dot = last.LastIndexOf('.');
+            if (dot > 0)
+                last = last.Substring(0, dot);
+            return string.Equals(e.name, last, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public bool Contains(string name)
+        {
+            foreach (Entry e in entries)
+            {
+                if (NameMatches(e, name))
+                    return true;
+            }
+            return false;
+        }
+
+        public string[] GetAllAssetNames()
+        {
+            var names = new string[entries.Count];
+            for (int i = 0; i < entries.Count; i++)
+                names[i] = entries[i].name.ToLowerInvariant();
+            return names;
+        }
+
+        public string[] GetAllScenePaths()
+        {
+            return new string[0];
+        }
+
+        public Object LoadAsset(string name)
+        {
+            return LoadAsset(name, typeof(Object));
+        }
+
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            return (T)LoadAsset(name, typeof(T));
+        }
+
+        public Object LoadAsset(string name, Type type)
+        {
+            if (name == null)
+                throw new NullReferenceException("The input asset name cannot be null.");
+            if (name.Length == 0)
+                throw new ArgumentException("The input asset name cannot be empty.");
+            foreach (Entry e in entries)
+            {
+                if (!NameMatches(e, name))
+                    continue;
+                Object asset = AssetOf(e);
+                if (asset != null && type.IsInstanceOfType(asset))
+                    return asset;
+            }
+            return null;
+        }
+
+        public AssetBundleRequest LoadAssetAsync(string name)
+        {
+            return new AssetBundleRequest(new[] { LoadAsset(name) });
+        }
+
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
+        {
+            return new AssetBundleRequest(new Object[] { LoadAsset<T>(name) });
+        }
+
+        public AssetBundleRequest LoadAssetAsync(string name, Type type)
+        {
+            return new AssetBundleRequest(new[] { LoadAsset(name, type) });
+        }
+
+        public Object[] LoadAllAssets()
+        {
+            return LoadAllAssets(typeof(Object));
+        }
+
+        public T[] LoadAllAssets<T>() where T : Object
+        {
+            var list = new List<T>();
+            foreach (Entry e in entries)
+            {
+                if (AssetOf(e) is T t)
+                    list.Add(t);
+            }
+            return list.ToArray();
+        }
+
+        public Object[] LoadAllAssets(Type type)
+        {
+            var list = new List<Object>();
+            foreach (Entry e in entries)
+            {
+                Object asset = AssetOf(e);
+                if (asset != null && type.IsInstanceOfType(asset))
+                    list.Add(asset);
+            }
+            return list.ToArray();
+        }
+
+        public AssetBundleRequest LoadAllAssetsAsync()
+        {
+            return new AssetBundleRequest(LoadAllAssets());
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects)
+            {
+                foreach (Entry e in entries)
+                {
+                    if (e.asset != null)
+                        DestroyImmediate(e.asset);
+                    e.asset = null;
+                }
+            }
+            loadedBundles.Remove(this);
+        }
+
+        public static void UnloadAllAssetBundles(bool unloadAllObjects)
+        {
+            foreach (AssetBundle bundle in loadedBundles.ToArray())
+                bundle.Unload(unloadAllObjects);
+        }
+
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
+        {
+            return loadedBundles.ToArray();
+        }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        readonly Object[] assets;
+
+        internal AssetBundleRequest(Object[] assets)
+        {
+            this.assets = assets;
+            SetDone();
+        }
+
+        public Object asset
+        {
+            get { return assets.Length > 0 ? assets[0] : null; }
+        }
+
+        public Object[] allAssets
+        {
+            get { return assets; }
+        }
+    }
+
+    // Bundles are not cached by this stand-in: the cache is always ready and empty.
+    public static class Caching
+    {
+        public static bool ready
+        {
+            get { return true; }
+        }
+
+        public static bool compressionEnabled { get; set; } = true;
+
+        public static bool ClearCache()
+        {
+            return true;
+        }
+
+        public static bool ClearCache(int expiration)
+        {
+            return true;
+        }
+    }
+}

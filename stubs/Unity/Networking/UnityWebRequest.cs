@@ -1,0 +1,540 @@
+// Stand-in for the Unity engine: UnityWebRequest and its upload/download handlers.
+// Real HTTP through one shared HttpClient. The reply is taken over on the main thread, when the player loop
+// or the game looks at isDone, as Unity does. Network error on a failed connection or a timeout; HTTP error
+// when the status is 400 or more (the body is kept then too). timeout is in seconds (real time), 0 means none.
+// The Content-Type set with SetRequestHeader wins over the upload handler's contentType.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest : IDisposable
+    {
+        public enum Result
+        {
+            InProgress,
+            Success,
+            ConnectionError,
+            ProtocolError,
+            DataProcessingError
+        }
+
+        public const string kHttpVerbGET = "GET";
+        public const string kHttpVerbHEAD = "HEAD";
+        public const string kHttpVerbPOST = "POST";
+        public const string kHttpVerbPUT = "PUT";
+        public const string kHttpVerbCREATE = "CREATE";
+        public const string kHttpVerbDELETE = "DELETE";
+
+        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false })
+        {
+            Timeout = Timeout.InfiniteTimeSpan
+        };
+
+        readonly List<KeyValuePair<string, string>> requestHeaders = new List<KeyValuePair<string, string>>();
+        Dictionary<string, string> responseHeaders;
+        Task<Reply> task;
+        CancellationTokenSource cancel;
+        UnityWebRequestAsyncOperation operation;
+        bool sent;
+        bool done;
+        bool aborted;
+
+        public UnityWebRequest() : this((string)null, kHttpVerbGET)
+        {
+        }
+
+        public UnityWebRequest(string url) : this(url, kHttpVerbGET)
+        {
+        }
+
+        public UnityWebRequest(Uri uri) : this(uri?.AbsoluteUri, kHttpVerbGET)
+        {
+        }
+
+        public UnityWebRequest(string url, string method)
+        {
+            this.url = url;
+            this.method = method;
+            disposeDownloadHandlerOnDispose = true;
+            disposeUploadHandlerOnDispose = true;
+        }
+
+        public UnityWebRequest(Uri uri, string method) : this(uri?.AbsoluteUri, method)
+        {
+        }
+
+        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
+        {
+            this.downloadHandler = downloadHandler;
+            this.uploadHandler = uploadHandler;
+        }
+
+        public UnityWebRequest(Uri uri, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(uri?.AbsoluteUri, method, downloadHandler, uploadHandler)
+        {
+        }
+
+        public string url { get; set; }
+
+        public Uri uri
+        {
+            get { return new Uri(url); }
+            set { url = value.AbsoluteUri; }
+        }
+
+        public string method { get; set; }
+
+        public UploadHandler uploadHandler { get; set; }
+
+        public DownloadHandler downloadHandler { get; set; }
+
+        public bool disposeDownloadHandlerOnDispose { get; set; }
+
+        public bool disposeUploadHandlerOnDispose { get; set; }
+
+        public int timeout { get; set; }
+
+        public bool chunkedTransfer { get; set; }
+
+        public bool useHttpContinue { get; set; }
+
+        public int redirectLimit { get; set; } = 32;
+
+        public long responseCode { get; private set; }
+
+        public string error { get; private set; }
+
+        public Result result { get; private set; }
+
+        public bool isDone
+        {
+            get
+            {
+                TakeReply();
+                return done;
+            }
+        }
+
+        public bool isNetworkError
+        {
+            get { return result == Result.ConnectionError || result == Result.DataProcessingError; }
+        }
+
+        public bool isHttpError
+        {
+            get { return result == Result.ProtocolError; }
+        }
+
+        public bool isModifiable
+        {
+            get { return !sent; }
+        }
+
+        public float downloadProgress
+        {
+            get { return isDone ? 1f : (sent ? 0.5f : -1f); }
+        }
+
+        public float uploadProgress
+        {
+            get { return isDone || sent ? 1f : -1f; }
+        }
+
+        public ulong downloadedBytes
+        {
+            get { return downloadHandler?.data == null ? 0UL : (ulong)downloadHandler.data.Length; }
+        }
+
+        public ulong uploadedBytes
+        {
+            get { return sent && uploadHandler?.data != null ? (ulong)uploadHandler.data.Length : 0UL; }
+        }
+
+        public void SetRequestHeader(string name, string value)
+        {
+            if (sent)
+                throw new InvalidOperationException("UnityWebRequest has already been sent and its request headers cannot be altered");
+            for (int i = 0; i < requestHeaders.Count; i++)
+            {
+                if (string.Equals(requestHeaders[i].Key, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    requestHeaders[i] = new KeyValuePair<string, string>(name, value);
+                    return;
+                }
+            }
+            requestHeaders.Add(new KeyValuePair<string, string>(name, value));
+        }
+
+        public string GetRequestHeader(string name)
+        {
+            foreach (var header in requestHeaders)
+            {
+                if (string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase))
+                    return header.Value;
+            }
+            return null;
+        }
+
+        public string GetResponseHeader(string name)
+        {
+            if (responseHeaders == null)
+                return null;
+            foreach (var header in responseHeaders)
+            {
+                if (string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase))
+                    return header.Value;
+            }
+            return null;
+        }
+
+        public Dictionary<string, string> GetResponseHeaders()
+        {
+            return responseHeaders == null ? null : new Dictionary<string, string>(responseHeaders);
+        }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            if (sent)
+                throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin request");
+            sent = true;
+            operation = new UnityWebRequestAsyncOperation(this);
+            result = Result.InProgress;
+
+            HttpRequestMessage message;
+            try
+            {
+                message = BuildMessage();
+            }
+            catch (Exception e)
+            {
+                Finish(Result.ConnectionError, e is UriFormatException || e is InvalidOperationException ? "Malformed URL" : e.Message);
+                return operation;
+            }
+            cancel = new CancellationTokenSource();
+            if (timeout > 0)
+                cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
+            task = Exchange(message, cancel.Token);
+            return operation;
+        }
+
+        [Obsolete("Use SendWebRequest")]
+        public UnityWebRequestAsyncOperation Send()
+        {
+            return SendWebRequest();
+        }
+
+        public void Abort()
+        {
+            if (!sent || done)
+                return;
+            aborted = true;
+            cancel?.Cancel();
+            Finish(Result.ConnectionError, "Request aborted");
+        }
+
+        public void Dispose()
+        {
+            if (sent && !done)
+                Abort();
+            if (disposeDownloadHandlerOnDispose)
+                downloadHandler?.Dispose();
+            if (disposeUploadHandlerOnDispose)
+                uploadHandler?.Dispose();
+        }
+
+        HttpRequestMessage BuildMessage()
+        {
+            var message = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), new Uri(url));
+            byte[] body = uploadHandler?.data;
+            if (body != null)
+            {
+                message.Content = new ByteArrayContent(body);
+                message.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType ?? "application/octet-stream");
+            }
+            foreach (var header in requestHeaders)
+            {
+                if (string.Equals(header.Key, "Content-Type", StringComparison.OrdinalIgnoreCase))
+                {
+                    // The header set on the request wins over the upload handler's content type.
+                    if (message.Content != null)
+                    {
+                        message.Content.Headers.Remove("Content-Type");
+                        message.Content.Headers.TryAddWithoutValidation("Content-Type", header.Value);
+                    }
+                    continue;
+                }
+                if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value) && message.Content != null)
+                    message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+            return message;
+        }
+
+        sealed class Reply
+        {
+            public int status;
+            public Dictionary<string, string> headers;
+            public byte[] body;
+            public Result result;
+            public string error;
+        }
+
+        static async Task<Reply> Exchange(HttpRequestMessage message, CancellationToken token)
+        {
+            var reply = new Reply();
+            try
+            {
+                using (message)
+                using (HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseContentRead, token).ConfigureAwait(false))
+                {
+                    reply.status = (int)response.StatusCode;
+                    reply.headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    foreach (var h in response.Headers)
+                        reply.headers[h.Key] = string.Join(", ", h.Value);
+                    foreach (var h in response.Content.Headers)
+                        reply.headers[h.Key] = string.Join(", ", h.Value);
+                    reply.body = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
+                    if (reply.status >= 400)
+                    {
+                        reply.result = Result.ProtocolError;
+                        reply.error = "HTTP/1.1 " + reply.status + " " + response.ReasonPhrase;
+                    }
+                    else
+                    {
+                        reply.result = Result.Success;
+                    }
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                reply.result = Result.ConnectionError;
+                reply.error = "Request timeout";
+            }
+            catch (HttpRequestException e)
+            {
+                reply.result = Result.ConnectionError;
+                reply.error = ConnectionMessage(e);
+            }
+            catch (Exception e)
+            {
+                reply.result = Result.ConnectionError;
+                reply.error = e.Message;
+            }
+            return reply;
+        }
+
+        static string ConnectionMessage(HttpRequestException e)
+        {
+            if (e.InnerException is SocketException se)
+            {
+                if (se.SocketErrorCode == SocketError.HostNotFound || se.SocketErrorCode == SocketError.TryAgain || se.SocketErrorCode == SocketError.NoData)
+                    return "Cannot resolve destination host";
+                return "Cannot connect to destination host";
+            }
+            if (e.HttpRequestError == HttpRequestError.NameResolutionError)
+                return "Cannot resolve destination host";
+            if (e.HttpRequestError == HttpRequestError.ConnectionError)
+                return "Cannot connect to destination host";
+            if (e.HttpRequestError == HttpRequestError.SecureConnectionError)
+                return "Unable to complete SSL connection";
+            return "Unknown Error";
+        }
+
+        // Moves a finished reply into the request, on the main thread.
+        internal void TakeReply()
+        {
+            if (done || task == null || !task.IsCompleted)
+                return;
+            Reply reply = task.Result;
+            if (aborted)
+                return;
+            if (reply.headers != null)
+            {
+                responseCode = reply.status;
+                responseHeaders = reply.headers;
+            }
+            if (reply.body != null && downloadHandler != null)
+                downloadHandler.ReceiveData(reply.body, reply.result == Result.Success);
+            Result outcome = reply.result;
+            string message = reply.error;
+            if (outcome == Result.Success && downloadHandler != null && downloadHandler.failedMessage != null)
+            {
+                outcome = Result.DataProcessingError;
+                message = downloadHandler.failedMessage;
+            }
+            Finish(outcome, message);
+        }
+
+        void Finish(Result outcome, string message)
+        {
+            if (done)
+                return;
+            done = true;
+            result = outcome;
+            error = message;
+            cancel?.Dispose();
+            cancel = null;
+            operation?.Complete();
+        }
+
+        // --- factories ---
+
+        public static UnityWebRequest Get(string uri)
+        {
+            return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
+        }
+
+        public static UnityWebRequest Get(Uri uri)
+        {
+            return Get(uri.AbsoluteUri);
+        }
+
+        public static UnityWebRequest Delete(string uri)
+        {
+            return new UnityWebRequest(uri, kHttpVerbDELETE);
+        }
+
+        public static UnityWebRequest Head(string uri)
+        {
+            return new UnityWebRequest(uri, kHttpVerbHEAD);
+        }
+
+        public static UnityWebRequest Put(string uri, byte[] bodyData)
+        {
+            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
+        }
+
+        public static UnityWebRequest Put(string uri, string bodyData)
+        {
+            return Put(uri, Encoding.UTF8.GetBytes(bodyData ?? ""));
+        }
+
+        // The string is url-escaped and sent as a form.
+        public static UnityWebRequest Post(string uri, string postData)
+        {
+            byte[] data = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(EscapeURL(postData));
+            var upload = new UploadHandlerRaw(data) { contentType = "application/x-www-form-urlencoded" };
+            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
+        }
+
+        public static UnityWebRequest Post(string uri, string postData, string contentType)
+        {
+            byte[] data = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(postData);
+            var upload = new UploadHandlerRaw(data) { contentType = contentType };
+            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
+        }
+
+        public static UnityWebRequest Post(string uri, WWWForm formData)
+        {
+            byte[] data = formData?.data;
+            var upload = new UploadHandlerRaw(data) { contentType = "application/x-www-form-urlencoded" };
+            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
+        }
+
+        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
+        {
+            var form = new WWWForm();
+            foreach (var field in formFields)
+                form.AddField(field.Key, field.Value);
+            return Post(uri, form);
+        }
+
+        public static string EscapeURL(string s)
+        {
+            return s == null ? null : WebUtility.UrlEncode(s);
+        }
+
+        public static string EscapeURL(string s, Encoding e)
+        {
+            return EscapeURL(s);
+        }
+
+        public static string UnEscapeURL(string s)
+        {
+            return s == null ? null : WebUtility.UrlDecode(s);
+        }
+
+        public static string UnEscapeURL(string s, Encoding e)
+        {
+            return UnEscapeURL(s);
+        }
+    }
+
+    // Yielded by a coroutine until the request's reply has arrived.
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; }
+
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
+        {
+            webRequest = request;
+        }
+
+        public override bool isDone
+        {
+            get
+            {
+                webRequest.TakeReply();
+                return base.isDone;
+            }
+        }
+
+        public override float progress
+        {
+            get { return webRequest.downloadProgress; }
+        }
+
+        internal void Complete()
+        {
+            SetDone();
+        }
+    }
+
+    public static class UnityWebRequestTexture
+    {
+        public static UnityWebRequest GetTexture(string uri)
+        {
+            return GetTexture(uri, false);
+        }
+
+        public static UnityWebRequest GetTexture(string uri, bool nonReadable)
+        {
+            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
+        }
+
+        public static UnityWebRequest GetTexture(Uri uri)
+        {
+            return GetTexture(uri.AbsoluteUri, false);
+        }
+    }
+
+    public static class UnityWebRequestAssetBundle
+    {
+        // The version and crc of Unity's bundle cache are not checked: the bundle is always downloaded.
+        public static UnityWebRequest GetAssetBundle(string uri)
+        {
+            return GetAssetBundle(uri, 0U, 0U);
+        }
+
+        public static UnityWebRequest GetAssetBundle(string uri, uint crc)
+        {
+            return GetAssetBundle(uri, 0U, crc);
+        }
+
+        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc)
+        {
+            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, crc), null);
+        }
+
+        public static UnityWebRequest GetAssetBundle(Uri uri, uint version, uint crc)
+        {
+            return GetAssetBundle(uri.AbsoluteUri, version, crc);
+        }
+    }
+}

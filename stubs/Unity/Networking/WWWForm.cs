@@ -1,0 +1,58 @@
+// Stand-in for the Unity engine: WWWForm, a form whose data is the url-encoded body of a POST.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class WWWForm
+    {
+        readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+        public WWWForm()
+        {
+        }
+
+        public void AddField(string fieldName, string value)
+        {
+            fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
+        }
+
+        public void AddField(string fieldName, string value, Encoding e)
+        {
+            AddField(fieldName, value);
+        }
+
+        public void AddField(string fieldName, int i)
+        {
+            AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        public Dictionary<string, string> headers
+        {
+            get
+            {
+                var h = new Dictionary<string, string>();
+                h["Content-Type"] = "application/x-www-form-urlencoded";
+                return h;
+            }
+        }
+
+        public byte[] data
+        {
+            get
+            {
+                var sb = new StringBuilder();
+                foreach (var pair in fields)
+                {
+                    if (sb.Length > 0)
+                        sb.Append('&');
+                    sb.Append(Networking.UnityWebRequest.EscapeURL(pair.Key));
+                    sb.Append('=');
+                    sb.Append(Networking.UnityWebRequest.EscapeURL(pair.Value));
+                }
+                return Encoding.UTF8.GetBytes(sb.ToString());
+            }
+        }
+    }
+}
