@@ -1,7 +1,14 @@
-// The start: builds the game's scenes on the engine stand-in and runs the player loop.
+// The start: builds the game's scenes on the engine stand-in and runs the player loop on standard input.
+// SOROBAN_SERVER is the server stand-in's base URL (default http://127.0.0.1:5080/).
+using System;
+using UnityEngine;
+
 public static class Program
 {
-    public static void Main(string[] args)
-    {
-    }
+	public static void Main(string[] args)
+	{
+		Scenes.Register();
+		Scenes.Boot(Environment.GetEnvironmentVariable("SOROBAN_SERVER") ?? "http://127.0.0.1:5080/");
+		Engine.Run(Console.In);
+	}
 }

@@ -197,6 +197,7 @@ public class AbacusController : MonoBehaviour
 			{
 				yield return move.Current;
 			}
+			Debug.Log("Abacus: " + currentNumber);
 		}
 		moveCrt = null;
 		stepsProcessingEnd?.Invoke();

@@ -50,12 +50,16 @@ public class HomeworkController : Singleton<HomeworkController>
 	}
 
 	/// <summary>
-	/// Brief (task) of the auto-homework map played next: brief_index of the first set that has not
-	/// passed its last brief (max).
+	/// Brief (task) of the auto-homework map played now: the one whose min..max range holds the
+	/// seconds of the homework time used so far (game_duration less the timer); none once it is up.
 	/// </summary>
 	private AutoHomeworkMapItem CurrentBrief
 	{
-		get { return autoMap?.map?.FirstOrDefault(item => item.brief_index <= item.max); }
+		get
+		{
+			float used = autoMap.game_duration - Singleton<Session>.I.AutoHWTimer;
+			return autoMap.map?.FirstOrDefault(item => used >= item.min && used < item.max);
+		}
 	}
 
 	private void OnEnable()
@@ -72,7 +76,7 @@ public class HomeworkController : Singleton<HomeworkController>
 
 	/// <summary>
 	/// init: loads and previews the homework. Without it, auto homework goes straight on with the
-	/// next brief (after one was played); the other kinds load again.
+	/// brief its timer has reached (after one was played); the other kinds load again.
 	/// </summary>
 	public void Init(bool init)
 	{
@@ -99,7 +103,6 @@ public class HomeworkController : Singleton<HomeworkController>
 				}
 				else
 				{
-					CurrentBrief.brief_index++;
 					RequestAutoBrief(true);
 				}
 				break;

@@ -52,12 +52,12 @@ public class SeqGenerator
         {
             sb.AppendLine($"{GameTypeToString(h.GameType)} {h.Name}; Разрядность:{h.Capacity}; Действий: {h.Actions}; Количество: {h.Count}");
             int count = 0;
+            var results = new System.Collections.Generic.List<string>();
             // Requests repeat until Count distinct sequences have been collected. The loop has no
             // other stop, so a theme with too few distinct sequences never finishes.
             while (count < h.Count)
             {
                 bool wait = true;
-                var results = new System.Collections.Generic.List<string>();
                 // Clears the wait flag and records the sequence only if it has not appeared
                 // before. Duplicates are dropped and do not count.
                 Action<SequenceResponse> batim = response =>

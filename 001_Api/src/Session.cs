@@ -528,6 +528,7 @@ public class Session : Singleton<Session>
 			    notification = profile.notification,
 			    hw_type = profile.hw_type,
 			    balance = profile.balance,
+			    franch_email = profile.franch_email,
             };
 	    }
 
@@ -878,6 +879,22 @@ public class Session : Singleton<Session>
 	
 	public void RequestSorobanSequenceInternal(int[] themeIds, int length, Capacity capacity, string optypeStr, string opnumStr, bool random, Action<SequenceResponse> callback)
 	{
+		IsBusyPlaying = true;
+		currentCallback = callback;
+
+		// The library sets the length by the level; a base number needs two digits without rounding.
+		bool rounding = string.Equals(optypeStr, "rounding", StringComparison.OrdinalIgnoreCase);
+		int baseNumber = string.Equals(opnumStr, "hundred", StringComparison.OrdinalIgnoreCase) ? 100 : string.Equals(opnumStr, "fifty", StringComparison.OrdinalIgnoreCase) ? 50 : 0;
+		var dedManager = new Soroban.Statistics.DedManager(new Soroban.Statistics.PupilStatistics());
+		dedManager.ActiveExerciseFeatures = new Soroban.Statistics.ExerciseFeatures(Soroban.Statistics.GameType.Ded, (int)capacity)
+		{
+			Rounding = rounding,
+			Symmetry = string.Equals(optypeStr, "symmetry", StringComparison.OrdinalIgnoreCase),
+			BaseNumber = capacity == Capacity.Two && !rounding ? baseNumber : 0
+		};
+		dedManager.OpenTopic(Api.Types.AccessStatus.TopicIdToNew(themeIds.Max()), 1);
+		dedManager.CreateNewExercise(DateTime.UtcNow);
+		GCallback(dedManager.Steps.ToArray());
 	}
 
 	public void RequestMultiplicationSequence(int[] factors, int digits, Action<SequenceMultiplyResponse> callback)

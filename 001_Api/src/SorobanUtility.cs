@@ -340,7 +340,7 @@ public static class SorobanUtility
     }
 
     UIThemeBtn[] themeBtns;
-    if (gameType == GameType.Plus)
+    if (gameType == GameType.PlusMinus)
     {
       themeBtns = Singleton<UIThemesManager>.I.themePlusAndMinusPanel.GetComponentsInChildren<UIThemeBtn>(true);
     }

@@ -17,9 +17,14 @@ public class UISchoolPanel : Singleton<UISchoolPanel>
 
 	private TMP_InputField activeInput;
 
+	/// <summary>
+	/// Opens the room's board to every digit, and to * from the multiplication topics on, with
+	/// numbers as long as the abacus allows.
+	/// </summary>
 	public void Init()
 	{
 		feedbackButton.SetActive(true);
+		FindObjectOfType<SchoolBoard>()?.SetAllowedNumbers(SchoolBoard.availableNumbers, Singleton<Session>.I.MaxCapacity);
 		GoGeneric();
 	}
 

@@ -10,7 +10,7 @@ using UnityEngine;
 /// only when the result save and the animations of the answer have all reported back. In auto
 /// homework a first wrong answer may be tried again (the another-try panel).
 /// </summary>
-public class UISorobanMultiplyPanel : Replay, IReusable, ICallback, ISubmitAcceptor
+public class UISorobanMultiplyPanel : Replay, IReusable, ICallback, ISubmitAcceptor, IGameStarter
 {
 	private const string BLINK_METHOD = nameof(BlinkRepeat);
 	private const float BLINK_INTERVAL = 0.5f;

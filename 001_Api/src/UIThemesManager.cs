@@ -250,7 +250,7 @@ public class UIThemesManager : Singleton<UIThemesManager> {
             // stay selected.
             if (gameSettings.ThemeIds.Contains(levelId) && gameSettings.ThemeIds.Count > 2) {
                 gameSettings.ThemeIds.Remove(levelId);
-            } else {
+            } else if (!gameSettings.ThemeIds.Contains(levelId)) {
                 gameSettings.ThemeIds.Add(levelId);
             }
             SetGuessNumberThemesButtons(gameSettings.ThemeIds.ToArray());

@@ -28,7 +28,7 @@ namespace Saves
             try
             {
                 string oldPath = Path.Combine(Application.persistentDataPath, oldName + format);
-                if (!string.IsNullOrEmpty(oldPath) && File.Exists(oldPath))
+                if (!string.IsNullOrEmpty(oldPath) && oldPath != _path && File.Exists(oldPath))
                 {
                     jsonData = File.ReadAllText(oldPath);
                     if (_isEncrypt)

@@ -23,6 +23,7 @@ namespace Api.Types
         public int notification;
 
         public float balance;
+        public string franch_email = string.Empty;
         
         public bool disabled;
 
@@ -42,6 +43,7 @@ namespace Api.Types
             status = user.status;
             hw_type = user.hw_type;
             notification = user.notification;
+            franch_email = user.franch_email;
         }
     }
 }

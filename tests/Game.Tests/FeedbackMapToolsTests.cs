@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using SmtpStandIn;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.GameHarness;
+
+namespace Game.Tests
+{
+    // Feedback e-mail (issue 20: J19); map mini-game, developer tools, links and store (issue 23: J18, J24, J25).
+    public class FeedbackMapToolsTests
+    {
+        private static UIPrimeController Prime => Singleton<UIPrimeController>.I;
+        private static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
+        private static int Count(string path) { lock (Requests) return Requests.Count(r => r.Contains(" /" + path + " ")); }
+
+        // Boots and enters as a guest, or signs in and picks the row; ends on the game type panel.
+        private static void Enter(string login = null, string password = null, string row = "UserToggle(Clone)")
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+            Exec("click GreetingsButton");
+            if (login == null)
+                Exec("click GuestButton");
+            else
+            {
+                Exec("click UserButton");
+                Exec("type LoginInput " + login);
+                Exec("type PasswordInput " + password);
+                Exec("click AuthorizationEnterButton");
+                Assert.True(Run(() => Shown("UserToggle(Clone)")));
+                Exec("click \"" + row + "\"");
+            }
+            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+        }
+
+        // Opens the feedback panel as the game panels' feedback buttons do, fills it and sends; returns the result shown.
+        private static string SendFeedback(string email, string message)
+        {
+            Exec("call UI FeedbackToggle true");
+            Exec("type EmailInput " + email);
+            Exec("type MessageInput \"" + message + "\"");
+            Exec("click SendButton");
+            Assert.True(Run(() => Text("UI/FeedbackPanel/FeedbackResult") != ""));
+            return Text("UI/FeedbackPanel/FeedbackResult");
+        }
+
+        private static ReceivedMail Received(SmtpStandInServer smtp, int count)
+        {
+            Assert.True(Run(() => smtp.Received.Count >= count));
+            return smtp.Received.ElementAt(count - 1);
+        }
+
+        [Fact]
+        public void J19_Feedback_SignedInToSchoolGuestToDefault_ErrorShownWhenSmtpDown()
+        {
+            string cert = Path.Combine(Path.GetTempPath(), "soroban-smtp-" + Guid.NewGuid().ToString("N") + ".pem");
+            SmtpStandInServer smtp = SmtpStandInServer.Start(0, cert);
+            bool stopped = false;
+            Environment.SetEnvironmentVariable("SOROBAN_SMTP", "127.0.0.1:" + smtp.Port);
+            Environment.SetEnvironmentVariable("SOROBAN_SMTP_CERT", cert);
+            try
+            {
+                Enter("anna", "anna123"); // old API; the school's address comes with the account
+                Assert.Equal("Thank you, the message was sent.", SendFeedback("anna@home.example", "Question from Anna"));
+                ReceivedMail mail = Received(smtp, 1);
+                Assert.Contains("Anna Kovalenko", mail.From);
+                Assert.Contains("<anna@home.example>", mail.From);
+                Assert.Equal("franchise.kyiv@school.example", mail.To);
+                Assert.Equal("Soroban: Anna Kovalenko", mail.Subject.Trim());
+                Assert.Contains("Question from Anna", mail.Body);
+
+                Enter();
+                Assert.Equal("Thank you, the message was sent.", SendFeedback("pupil@home.example", "Hello school"));
+                mail = Received(smtp, 2);
+                Assert.Equal("\"Play as a guest\" <pupil@home.example>", mail.From);
+                Assert.Equal("feedback@school.example", mail.To);
+                Assert.Equal("Soroban: Play as a guest", mail.Subject);
+
+                smtp.Dispose();
+                stopped = true;
+                string result = SendFeedback("pupil@home.example", "Hello again");
+                Assert.StartsWith("The message was not sent.\nSystem.Net.Mail.SmtpException", result);
+                Assert.Equal("Hello again", Prime.feedbackPanel.GetComponentsInChildren<TMP_InputField>()[1].text);
+            }
+            finally
+            {
+                if (!stopped)
+                    smtp.Dispose();
+                Environment.SetEnvironmentVariable("SOROBAN_SMTP", null);
+                Environment.SetEnvironmentVariable("SOROBAN_SMTP_CERT", null);
+            }
+        }
+
+        [Fact]
+        public void J18_MapItem_StartsAGameOfItsMarker_FinishingReturnsToMap()
+        {
+            Enter();
+            Exec("click MapButton");
+            Assert.True(Run(() => Shown("MapItem1") && Shown("UI/MapPanel")));
+
+            Assert.Contains("touched MapItem1", Exec("click MapItem1"));
+            UINumpadInput pad = Prime.numpadPanel;
+            Assert.True(Run(() => Shown("SceneLoader") && pad.gameObject.activeInHierarchy && pad.IsInteractable));
+            bool multiply = Shown("UI/SorobanMultiplyPanel");
+            Assert.True(multiply || Shown("UI/SorobanGamePanel"));
+            Transform[] markers = GameObject.Find("GameTypeIndicator").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
+            Assert.Single(markers);
+            Assert.Equal(multiply, markers[0].name == "MarkerMultiply");
+
+            FieldInfo task = typeof(UISorobanMultiplyPanel).GetField("currentResponse", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int round = 0; round < 10 && !Shown("MapItem1"); round++)
+            {
+                Assert.True(Run(() => pad.gameObject.activeInHierarchy && pad.IsInteractable || Shown("MapItem1")));
+                if (Shown("MapItem1"))
+                    break;
+                var t = (SequenceMultiplyResponse)task.GetValue(Prime.sorobanMultiplyPanel);
+                int answer = multiply ? t.abacus * t.factor : Prime.sorobanGamePanel.GetSeq().Sum();
+                foreach (char c in answer.ToString())
+                    Exec("click Num" + c);
+                Exec("click NumSubmit");
+            }
+            Assert.True(Run(() => Shown("MapItem1") && Shown("UI/MapPanel") && !Shown("SceneLoader")));
+        }
+
+        [Fact]
+        public void J24_SampleFileHoldsDistinctSequences_StressLoopRunsARound()
+        {
+            Enter("maria@school.example", "maria123", "UserToggle(Clone)#1"); // new API: the loop reloads the token
+
+            // The file is written to the working folder, named with the short date (dd.MM.yyyy for the tool's users).
+            string folder = Path.Combine(DataPath, "samples");
+            Directory.CreateDirectory(folder);
+            string cwd = Environment.CurrentDirectory;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                Environment.CurrentDirectory = folder;
+                CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+                new SeqGenerator().Start();
+                Assert.True(Run(() => Directory.GetFiles(folder).Length > 0, 120));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+                CultureInfo.CurrentCulture = culture;
+            }
+            var sections = new List<(int count, List<string> sequences)>();
+            foreach (string line in File.ReadAllLines(Directory.GetFiles(folder).Single()))
+            {
+                if (line.StartsWith("\t"))
+                    sections.Last().sequences.Add(line);
+                else if (line.Contains("Количество: "))
+                    sections.Add((int.Parse(line.Substring(line.IndexOf("Количество: ") + 12)), new List<string>()));
+            }
+            Assert.Equal(21, sections.Count);
+            foreach (var section in sections)
+            {
+                Assert.Equal(section.count, section.sequences.Count);
+                Assert.Equal(section.count, section.sequences.Distinct().Count());
+            }
+
+            lock (Requests)
+                Requests.Clear();
+            typeof(Utils.TestHelper).GetMethod("RunTestTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            // A round: sequence, log upload, result, token reload, last topic; then the next round's sequence.
+            Assert.True(Run(() => Count("api/getFlashSeq") >= 2, 30));
+            foreach (string path in new[] { "panel/error/save", "panel/homework/commit-seq", "panel/auth/resume", "panel/students/last-topic" })
+                Assert.True(Asked(path), path);
+        }
+
+        [Fact]
+        public void J25_SocialSignInRefused_LinkInText_StoreAndSiteLinks_PrintUrls()
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+            Exec("click GreetingsButton");
+            Exec("click FBButton");
+            Assert.Equal("Social sign-in is not available", Text("UI/PopupController/PopupDefault/PopupMessage"));
+            Assert.True(Shown("UI/UserTypePanel") && !Shown("UI/GameTypePanel"));
+
+            Exec("click UserButton");
+            Exec("type LoginInput maria@school.example");
+            Exec("type PasswordInput maria123");
+            Exec("click AuthorizationEnterButton");
+            Assert.True(Run(() => Shown("UserToggle(Clone)")));
+            Exec("click \"UserToggle(Clone)#1\"");
+            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+            Assert.Contains("OpenURL: https://site-ua.example/", Exec("click SiteButton"));
+
+            // The store link: the update path opens it on phones; elsewhere it is the site.
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                GameHelper.OpenMarket();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal("OpenURL: https://site-ua.example/", output.ToString().Trim());
+
+            Exec("click StandardGamesButton");
+            Exec("click PlusMinus");
+            Exec("click ARButton");
+            Assert.True(Run(() => Shown("ARCanvas/ARCameraButton")));
+            Exec("click ARCameraButton");
+            Assert.Contains("OpenURL: market://details?id=com.Soroban.WorldsOfSoroban", Exec("click WarningText"));
+        }
+    }
+}

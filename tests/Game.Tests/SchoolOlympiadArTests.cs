@@ -1,0 +1,288 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.GameHarness;
+
+namespace Game.Tests
+{
+    /// <summary>J15 free practice on the school board, J16 olympiad, J17 AR card puzzle, run through the start.</summary>
+    public class SchoolOlympiadArTests
+    {
+        static void Wait(Func<bool> until, float seconds = 20f) => Assert.True(Run(until, seconds));
+
+        /// <summary>Signs in from the greeting screen and picks the profile row (#n when the account has several).</summary>
+        static void SignIn(string login, string password, string row = "\"UserToggle(Clone)#1\"")
+        {
+            Boot();
+            Wait(() => Shown("GreetingsButton"));
+            Exec("click GreetingsButton");
+            Exec("click UserButton");
+            Exec("type LoginInput " + login);
+            Exec("type PasswordInput " + password);
+            Exec("click AuthorizationEnterButton");
+            Wait(() => Shown(row));
+            Exec("click " + row);
+            Wait(() => Shown("StandardGamesButton") && Session.I.MaxTopicId != 2);
+        }
+
+        static string PopupText => ((UIWarning)Singleton<PopupController>.I.warningPanels[0]).message.text;
+
+        // ---------------------------------------------------------------- J15 school board
+
+        static SchoolBoard OpenBoard(string login = "maria@school.example", string password = "maria123", string row = "\"UserToggle(Clone)#1\"")
+        {
+            SignIn(login, password, row);
+            Exec("click SchoolSign");
+            Wait(() => Shown("SchoolBoardStartText"));
+            Exec("click SchoolBoard");
+            Wait(() => Shown("SchoolSubmitButton"));
+            return UnityEngine.Object.FindObjectOfType<SchoolBoard>();
+        }
+
+        static AbacusController RoomAbacus => GameObject.Find("RoomAbacus").GetComponent<AbacusController>();
+
+        static void Submit(string field, string text)
+        {
+            Exec("type " + field + " " + text);
+            Exec("click SchoolSubmitButton");
+        }
+
+        [Fact]
+        public void J15_PupilWritesAnExample_AbacusWorksItOut_AnswerChecked()
+        {
+            var board = OpenBoard();
+            Submit("ExampleField", "31+12");
+            Wait(() => Shown("EqualSign") && board.resultField.interactable);
+            Assert.Equal(43, RoomAbacus.currentNumber);
+
+            Submit("ResultField", "44");
+            Assert.Equal(board.incorrectColor, board.resultField.textComponent.color);
+            // A wrong answer replays the example and opens the answer field again.
+            Wait(() => board.resultField.text == "" && board.resultField.interactable);
+            Assert.Equal(43, RoomAbacus.currentNumber);
+
+            Submit("ResultField", "43");
+            Assert.Equal(board.correctColor, board.resultField.textComponent.color);
+            Wait(() => Shown("SchoolBoardStartText"));
+        }
+
+        [Fact]
+        public void Board_ExampleBeyondThePupilsTopic_IsRefusedWithPopup()
+        {
+            var board = OpenBoard();
+            // Maria's topic is B2: 4+1 needs B1.
+            Submit("ExampleField", "4+1");
+            Wait(() => PopupText == Session.GetLanguageString("wrong_school_example"));
+            Assert.Equal("", board.exampleField.text);
+            Assert.True(board.exampleField.interactable);
+            Assert.False(Shown("EqualSign"));
+            Assert.Equal(0, RoomAbacus.currentNumber);
+        }
+
+        [Fact]
+        public void Board_TypingSkipsSignsThePupilHasNotReached()
+        {
+            var board = OpenBoard();
+            Exec("type ExampleField 3*1");
+            Assert.Equal("31", board.exampleField.text);
+            Wait(() => PopupText == Session.GetLanguageString("wrong_school_example"));
+        }
+
+        [Fact]
+        public void Board_MultiplicationByAnAllowedMultiplier_IsPlayed_OthersRefused()
+        {
+            var board = OpenBoard("teacher@school.example", "teacher123", "\"UserToggle(Clone)\"");
+            Submit("ExampleField", "4*13");
+            Wait(() => PopupText == Session.GetLanguageString("wrong_school_example") && board.exampleField.interactable);
+            Submit("ExampleField", "4*12");
+            Wait(() => Shown("EqualSign") && board.resultField.interactable);
+            Assert.Equal(48, RoomAbacus.currentNumber);
+        }
+
+        [Fact]
+        public void Board_EmptyAnswer_AsksForOne()
+        {
+            var board = OpenBoard();
+            Submit("ExampleField", "3+1");
+            Wait(() => Shown("EqualSign") && board.resultField.interactable);
+            Exec("click SchoolSubmitButton");
+            Wait(() => PopupText == Session.GetLanguageString("empty_school_answer"));
+            Assert.True(board.resultField.interactable);
+            Assert.True(Shown("SchoolSubmitButton"));
+        }
+
+        // ---------------------------------------------------------------- J16 olympiad
+
+        static UIOlympicInput Pad => Singleton<UIPrimeController>.I.olympicInputPanel;
+
+        [Fact]
+        public void J16_PupilPlaysTheOlympiad_ResultsReachServerAndLocalLadder()
+        {
+            SignIn("maria@school.example", "maria123");
+            // Maria led level 1 yesterday.
+            Wait(() => PopupText.StartsWith(Session.GetLanguageString("olympic_champion_notification").Split('{')[0]));
+            Exec("click StandardGamesButton");
+            Exec("click Olympiad");
+            Wait(() => Shown("StartButton"));
+            Exec("click StartButton");
+
+            var manager = UnityEngine.Object.FindObjectOfType<OlympicManager>();
+            var sequence = typeof(OlympicManager).GetField("sequence", BindingFlags.Instance | BindingFlags.NonPublic);
+            int right = 0;
+            for (int task = 0; task < 10; task++)
+            {
+                Wait(() => Shown("OlympicInputPanel") && Pad.MyObject != null && Pad.IsInteractable, 30);
+                string answer = ((int[])sequence.GetValue(manager)).Sum().ToString();
+                var labels = Pad.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
+                Assert.Single(labels, answer);
+                int button = task % 2 == 0 ? labels.IndexOf(answer) : labels.FindIndex(l => l != answer);
+                right += task % 2 == 0 ? 1 : 0;
+                Exec("click Answer" + (button + 1));
+                Wait(() => !Pad.IsInteractable);
+            }
+
+            var ladder = Singleton<UIPrimeController>.I.olympicLadder;
+            Wait(() => ladder.GetComponentsInChildren<UILadderItem>().Length == 4, 30);
+            var rows = ladder.GetComponentsInChildren<UILadderItem>().Select(r => r.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToArray()).ToList();
+            Assert.Equal(new[] { "", "Maria Petrova", "19" }, rows[0].Take(3));
+            Assert.Equal(new[] { "Taras Bondar", "Lena Moroz", "Maria Petrova" }, rows.Skip(1).Select(r => r[1]));
+            Assert.Equal(right.ToString(), rows[3][2]);
+            Assert.Contains(Singleton<DBManager>.I.GetOlympicLadder(1), r => (string)r[0] == "Maria Petrova" && Convert.ToInt32(r[1]) == right);
+        }
+
+        [Fact]
+        public void OlympicPad_RightAnswerLandsOnEveryButton_TheLastOneToo()
+        {
+            Boot();
+            Wait(() => Singleton<UIPrimeController>.I != null);
+            Pad.gameObject.SetActive(true);
+            Engine.Step();
+            var seen = new bool[6];
+            for (int i = 0; i < 300; i++)
+            {
+                Pad.SetCorrectAnswer(357);
+                var labels = Pad.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
+                Assert.Equal(6, labels.Distinct().Count());
+                seen[labels.IndexOf("357")] = true;
+            }
+            Assert.All(seen, Assert.True);
+        }
+
+        [Fact]
+        public void OldApi_LadderComesFromGetOlympiadInfo()
+        {
+            SignIn("anna", "anna123", "\"UserToggle(Clone)\"");
+            OlympicStatisticsRequest stat = null;
+            Session.I.RequestOlympicStat(s => stat = s, 2);
+            Wait(() => stat != null);
+            Assert.True(Asked("api/getOlympiadInfo"));
+            Assert.Equal("Danylo Kravets", stat.leader_last_day.user.name);
+            Assert.Equal(new[] { "Iryna Hnatiuk" }, stat.students.Select(s => s.user.name));
+        }
+
+        // ---------------------------------------------------------------- J17 AR card puzzle
+
+        static Jigsaw OpenAr()
+        {
+            SignIn("anna", "anna123", "\"UserToggle(Clone)\"");
+            Exec("call Session LoadAR");
+            Wait(() => Jigsaw.Instance != null && Jigsaw.Instance.transform.childCount == 6);
+            return Jigsaw.Instance;
+        }
+
+        static string PathOf(Transform t)
+        {
+            if (t.parent == null)
+                return t.name;
+            var same = Enumerable.Range(0, t.parent.childCount).Select(t.parent.GetChild).Where(c => c.name == t.name).ToList();
+            return PathOf(t.parent) + "/" + (same.Count > 1 ? t.name + "#" + (same.IndexOf(t) + 1) : t.name);
+        }
+
+        /// <summary>Picks the piece up, with table puts the pointer on the puzzle table, and drops it.</summary>
+        static void Move(Piece piece, bool table = false)
+        {
+            var controller = piece.pieceObj.GetComponent<JPieceController>();
+            Exec("click " + PathOf(piece.pieceObj.transform));
+            Wait(() => controller.drag);
+            if (table)
+            {
+                Exec("click PuzzleTable");
+                Wait(() => piece.pieceObj.transform.position.x == 0 && piece.pieceObj.transform.position.z == 0);
+            }
+            Exec("click " + PathOf(piece.pieceObj.transform));
+            Wait(() => !controller.drag);
+        }
+
+        /// <summary>Right answers reported to the server open pieces of the current card; the puzzle then asks again.</summary>
+        static void EarnPieces(Jigsaw jigsaw, int count)
+        {
+            using (var http = new HttpClient())
+                for (int i = 0; i < count; i++)
+                    http.PostAsync(Server.Url + "api/writeStat", new FormUrlEncodedContent(new Dictionary<string, string> { ["token"] = Session.I.Token, ["result"] = "1" }))
+                        .Result.EnsureSuccessStatusCode();
+            var old = jigsaw.Pieces;
+            Exec("call PuzzleManager UpdatePuzzle");
+            Wait(() => jigsaw.Pieces != old);
+            Run(() => false, 0.2f);
+        }
+
+        [Fact]
+        public void J17_PupilOpensThePuzzle_PiecesShownAsOpened_FittingPiecesSnap()
+        {
+            var jigsaw = OpenAr();
+            var pieces = jigsaw.Pieces;
+            // Card c1: pieces 0, 1 and 3 open.
+            Assert.Equal(new[] { true, true, false, true, false, false }, Enumerable.Range(0, 6).Select(i => jigsaw.transform.GetChild(i).gameObject.activeSelf));
+            Assert.Same(pieces[1, 0].pieceObj, jigsaw.transform.GetChild(3).gameObject);
+
+            Move(pieces[0, 0]);
+            Assert.Same(pieces[0, 1], pieces[0, 0].rightConnect);
+            Assert.Same(pieces[1, 0], pieces[0, 0].bottomConnect);
+            Assert.Equal(pieces[1, 0].pieceObj.transform.position.z + 9.9f, pieces[0, 0].pieceObj.transform.position.z, 3);
+        }
+
+        [Fact]
+        public void CardChange_RemovesThePiecesOfTheOldCard()
+        {
+            var jigsaw = OpenAr();
+            var oldPieces = Enumerable.Range(0, 6).Select(i => jigsaw.transform.GetChild(i).gameObject).ToList();
+            EarnPieces(jigsaw, 1);
+            Assert.All(oldPieces, p => Assert.True(p == null));
+            Assert.Equal(6, jigsaw.transform.childCount);
+            // The third piece of c1 is open now, on the new pieces.
+            Assert.Same(jigsaw.Pieces[0, 2].pieceObj, jigsaw.transform.GetChild(2).gameObject);
+            Assert.Equal(new[] { true, true, true, true, false, false }, Enumerable.Range(0, 6).Select(i => jigsaw.transform.GetChild(i).gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void AssembledCard_IsReportedSolved()
+        {
+            var jigsaw = OpenAr();
+            EarnPieces(jigsaw, 3);
+            var pieces = jigsaw.Pieces;
+            Assert.All(pieces.Cast<Piece>(), p => Assert.True(p.pieceObj.activeInHierarchy));
+            Move(pieces[0, 1], table: true);
+            Assert.Same(pieces[1, 1], pieces[0, 1].bottomConnect);
+            Assert.DoesNotContain("Jigsaw solved!", Exec("show"));
+            Move(pieces[0, 0]);
+            Move(pieces[0, 2]);
+            Run(() => false, 0.1f);
+            Assert.Contains("GUI button \"Jigsaw solved!\"", Exec("show"));
+        }
+
+        [Fact]
+        public void PupilWithoutCards_GetsArUnavailablePopup()
+        {
+            SignIn("bogdan", "bogdan123", "\"UserToggle(Clone)\"");
+            Wait(() => !Session.I.IsARAvailable);
+            Exec("call Session LoadAR");
+            Wait(() => PopupText == Session.GetLanguageString("ar_unavailable"));
+            Run(() => false, 1f);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<PuzzleManager>());
+        }
+    }
+}

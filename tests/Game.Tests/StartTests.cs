@@ -1,0 +1,90 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.GameHarness;
+
+namespace Game.Tests
+{
+    // The start (issue 7): jobs J1, J2, J6, J7 run through the start's scene builders.
+    public class StartTests
+    {
+        private static void Greeting()
+        {
+            Boot(keepData: true);
+            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+        }
+
+        [Fact]
+        public void J1_GreetingThenUserType_TextsFromLanguageFile_BundlesFromServer()
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel") && Singleton<Session>.I.bundlesLoaded));
+            Assert.Contains("GreetingsText: Text \"Welcome to Soroban!\"", Exec("show"));
+            Assert.True(Asked("unity/getDedAsset") && Asked("unity/getStaticAsset") && Asked("bundles/ded") && Asked("bundles/static"));
+            Assert.Contains("Ded", Singleton<Session>.I.AssetLoader.Bundles.Keys);
+
+            Exec("click GreetingsButton");
+            string screen = Exec("show");
+            Assert.False(Shown("UI/GreetingsPanel"));
+            Assert.Contains("UI/UserTypePanel/GuestButton/GuestButtonText: Text \"Play as a guest\"", screen);
+        }
+
+        [Fact]
+        public void J2_Guest_GameSelectionWithAvailability_ProfileName()
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel") && Singleton<Session>.I.bundlesLoaded));
+            Exec("click GreetingsButton");
+            Exec("click GuestButton");
+            Assert.True(Run(() => Shown("GameSelection") && Shown("UI/GameTypePanel")));
+
+            string screen = Exec("show");
+            foreach (string game in new[] { "PlusMinus", "Plus", "Minus", "GuessNumber", "Multiply" })
+                Assert.False(Shown("GameSelection/" + game + "/Locked"), game);
+            Assert.True(Shown("GameSelection/Olympiad/Locked"));
+            Assert.Contains("UI/ProfilePanel/UserName: Text \"Play as a guest\"", screen);
+            Assert.Contains("DedSoroban", screen);
+        }
+
+        [Fact]
+        public void J6_ChangeLanguage_KeptAfterRestart()
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+            Exec("call UI ChangeLanguage " + (int)SystemLanguage.Russian);
+            Assert.Contains("GreetingsText: Text \"Добро пожаловать в Соробан!\"", Exec("show"));
+
+            Greeting();
+            Assert.Equal(SystemLanguage.Russian, Session.Language);
+            Exec("click GreetingsButton");
+            Assert.Contains("GuestButtonText: Text \"Играть как гость\"", Exec("show"));
+        }
+
+        [Fact]
+        public void J7_Settings_StoredEncrypted_ReadBackAfterRestart()
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+            Exec("call Session SetHintShow false");
+            Exec("call Session SetFPS 60");
+            Exec("call Session SetVSync false");
+            Exec("click SettingsButton");
+            Exec("click AnimationToggle");
+            Assert.False(Session.ShowAnimation);
+            string prefs = File.ReadAllText(Path.Combine(DataPath, "PlayerPrefs.json"));
+            foreach (string key in new[] { "showHints", "FramesPerSecond", "VSync", "showAnimation" })
+                Assert.DoesNotContain(key, prefs);
+
+            Application.targetFrameRate = 30;
+            QualitySettings.vSyncCount = 1;
+            Greeting();
+            Assert.False(SecurePlayerPrefs.GetBool("showHints", true));
+            Assert.False(Session.ShowHints);
+            Assert.Equal(60, Application.targetFrameRate);
+            Assert.Equal(0, QualitySettings.vSyncCount);
+            Assert.False(Session.ShowAnimation);
+            Exec("click SettingsButton");
+            Assert.Contains("HintsToggle: Toggle off", Exec("show"));
+        }
+    }
+}
