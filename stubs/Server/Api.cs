@@ -164,21 +164,30 @@ namespace SorobanServer
 
         int TopicIndex(string code) => data["topics"].Cast<JProperty>().Select(t => t.Name).ToList().IndexOf(code);
 
-        /// <summary>Terms whose running sum (from start) stays within 0..10^digits-1. Each term is made rod by rod
-        /// from the moves ("digit+k", "digit-k") of the topics up to topicIndex; when none fits, any term in range
-        /// does. sign: +1 only adding, -1 only subtracting after the first (largest) term, 0 both; one-way terms
-        /// leave room for the terms still to come. The sequence ends early when no term keeps the sum in range.</summary>
+        /// <summary>Terms of the width whose running sum (from start) stays within 0..10^digits-1. Each term is made rod
+        /// by rod from the moves ("digit+k", "digit-k") of the topics up to topicIndex; when none fits, any term in range
+        /// does. sign: +1 only adding, -1 only subtracting after a large first term, 0 both; the sum of one-way (flash)
+        /// terms may outgrow the width, and they leave room for the terms still to come. The sequence ends early when
+        /// no term keeps the sum in range.</summary>
         List<int> MakeSequence(int topicIndex, int digits, int count, int sign, int start)
         {
             var moves = new HashSet<string>(Topics().Take(topicIndex + 1).SelectMany(t => t));
             int max = (int)Math.Pow(10, digits) - 1, sum = start;
+            int top = sign == 0 ? max : max * count; // a flash sum may outgrow the width, its terms may not
             var terms = new List<int>();
             for (int i = 0; i < Math.Min(count, 500); i++)
             {
                 bool first = i == 0 && sum == 0;
+                if (first && sign < 0 && count > 1)
+                {
+                    // Minus starts with a number large enough for the subtractions to come.
+                    sum = random.Next((count - 1) * max / 2 + 1, (count - 1) * max + 1);
+                    terms.Add(sum);
+                    continue;
+                }
                 int s = first ? 1 : sign != 0 ? sign : random.Next(2) == 0 ? 1 : -1;
-                int limit = sign == 0 || first ? max : Math.Max(1, (s > 0 ? max - sum : sum) / (count - i));
-                int? term = Term(sum, digits, s, max, moves, limit, first && sign < 0) ?? (sign == 0 ? Term(sum, digits, -s, max, moves, limit, false) : null);
+                int limit = sign == 0 || first ? max : Math.Min(max, Math.Max(1, (s > 0 ? top - sum : sum) / (count - i)));
+                int? term = Term(sum, digits, s, top, moves, limit) ?? (sign == 0 ? Term(sum, digits, -s, top, moves, limit) : null);
                 if (term == null)
                     break;
                 terms.Add(term.Value);
@@ -187,7 +196,7 @@ namespace SorobanServer
             return terms;
         }
 
-        int? Term(int sum, int digits, int sign, int max, HashSet<string> moves, int limit, bool largest)
+        int? Term(int sum, int digits, int sign, int max, HashSet<string> moves, int limit)
         {
             char op = sign > 0 ? '+' : '-';
             for (int attempt = 0; attempt < 50; attempt++)
@@ -197,8 +206,8 @@ namespace SorobanServer
                 {
                     int d = sum / power % 10;
                     int[] ks = Enumerable.Range(1, 9).Where(k => moves.Contains($"{d}{op}{k}")).ToArray();
-                    if (ks.Length > 0 && (largest || random.Next(3) > 0))
-                        term += (largest ? ks.Max() : ks[random.Next(ks.Length)]) * power;
+                    if (ks.Length > 0 && random.Next(3) > 0)
+                        term += ks[random.Next(ks.Length)] * power;
                 }
                 if (term != 0 && term <= limit && sum + sign * term >= 0 && sum + sign * term <= max)
                     return sign * term;

@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
 using SmtpStandIn;
 using TMPro;
 using UnityEngine;
@@ -50,10 +54,47 @@ namespace Game.Tests
             return Text("UI/FeedbackPanel/FeedbackResult");
         }
 
+        // The game's answer field takes an answer from the number pad.
+        private static bool AnswerAsked(string panel)
+        {
+            GameObject input = GameObject.Find("UI/" + panel + "/AnswerInput");
+            return input != null && input.GetComponent<TMP_InputField>().interactable && Shown("UI/NumpadPanel/NumSubmit");
+        }
+
         private static ReceivedMail Received(SmtpStandInServer smtp, int count)
         {
             Assert.True(Run(() => smtp.Received.Count >= count));
             return smtp.Received.ElementAt(count - 1);
+        }
+
+        // An old-API sequence source that serves every sequence twice in a row (request n gets "n/2"): the server
+        // stand-in's one-digit flash sequences are too few for the tool's 15 distinct ones per topic.
+        private static HttpListener Repeater()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+            int n = 0;
+            Task.Run(() =>
+            {
+                while (http.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext c = http.GetContext();
+                        c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"sequence\":[\"" + n++ / 2 + "\"],\"start_time\":\"0\"}"));
+                        c.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            });
+            return http;
         }
 
         [Fact]
@@ -105,10 +146,8 @@ namespace Game.Tests
             Assert.True(Run(() => Shown("MapItem1") && Shown("UI/MapPanel")));
 
             Assert.Contains("touched MapItem1", Exec("click MapItem1"));
-            UINumpadInput pad = Prime.numpadPanel;
-            Assert.True(Run(() => Shown("SceneLoader") && pad.gameObject.activeInHierarchy && pad.IsInteractable));
+            Assert.True(Run(() => Shown("SceneLoader") && (AnswerAsked("SorobanMultiplyPanel") || AnswerAsked("SorobanGamePanel"))));
             bool multiply = Shown("UI/SorobanMultiplyPanel");
-            Assert.True(multiply || Shown("UI/SorobanGamePanel"));
             Transform[] markers = GameObject.Find("GameTypeIndicator").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
             Assert.Single(markers);
             Assert.Equal(multiply, markers[0].name == "MarkerMultiply");
@@ -116,7 +155,7 @@ namespace Game.Tests
             FieldInfo task = typeof(UISorobanMultiplyPanel).GetField("currentResponse", BindingFlags.NonPublic | BindingFlags.Instance);
             for (int round = 0; round < 10 && !Shown("MapItem1"); round++)
             {
-                Assert.True(Run(() => pad.gameObject.activeInHierarchy && pad.IsInteractable || Shown("MapItem1")));
+                Assert.True(Run(() => AnswerAsked(multiply ? "SorobanMultiplyPanel" : "SorobanGamePanel") || Shown("MapItem1")));
                 if (Shown("MapItem1"))
                     break;
                 var t = (SequenceMultiplyResponse)task.GetValue(Prime.sorobanMultiplyPanel);
@@ -138,8 +177,10 @@ namespace Game.Tests
             Directory.CreateDirectory(folder);
             string cwd = Environment.CurrentDirectory;
             CultureInfo culture = CultureInfo.CurrentCulture;
+            HttpListener repeater = Repeater();
             try
             {
+                Api.ApiHelper.OldServerUrl = repeater.Prefixes.Single();
                 Environment.CurrentDirectory = folder;
                 CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
                 new SeqGenerator().Start();
@@ -147,6 +188,8 @@ namespace Game.Tests
             }
             finally
             {
+                repeater.Stop();
+                Api.ApiHelper.OldServerUrl = Server.Url;
                 Environment.CurrentDirectory = cwd;
                 CultureInfo.CurrentCulture = culture;
             }
@@ -209,6 +252,7 @@ namespace Game.Tests
 
             Exec("click StandardGamesButton");
             Exec("click PlusMinus");
+            Assert.True(Run(() => Shown("UI/ARCallPanel/ARButton")));
             Exec("click ARButton");
             Assert.True(Run(() => Shown("ARCanvas/ARCameraButton")));
             Exec("click ARCameraButton");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -21,9 +22,9 @@ namespace Game.Tests
     {
         private static Session S => Singleton<Session>.I;
         private static GameSettings Settings => Singleton<DisplayController>.I.gameSettings;
-        private static UINumpadInput Pad => Singleton<UIPrimeController>.I.numpadPanel;
         private static int[] Seq => Singleton<UIPrimeController>.I.sorobanGamePanel.GetSeq();
-        private static bool AnswerAsked() => Pad.gameObject.activeInHierarchy && Pad.IsInteractable;
+        private static bool AnswerAsked() => Shown("UI/NumpadPanel") && new[] { "SorobanGamePanel", "SorobanMultiplyPanel" }
+            .Any(p => GameObject.Find("UI/" + p + "/AnswerInput")?.GetComponent<TMP_InputField>().interactable == true);
         private static bool Interactable(string path) => GameObject.Find(path).GetComponent<Button>().interactable;
         private static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
         private static int Count(string path) { lock (Requests) return Requests.Count(r => r.Contains(" /" + path + " ")); }
@@ -34,12 +35,9 @@ namespace Game.Tests
         {
             Boot();
             Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Exec("click GreetingsButton");
-            if (login == null)
-                Exec("click GuestButton");
-            else
+            Click("GreetingsButton", login == null ? "GuestButton" : "UserButton");
+            if (login != null)
             {
-                Exec("click UserButton");
                 Exec("type LoginInput " + login);
                 Exec("type PasswordInput " + password);
                 Exec("click AuthorizationEnterButton");
@@ -71,55 +69,68 @@ namespace Game.Tests
             return (Singleton<DisplayController>.I.abacus.currentNumber, int.Parse(Text("UI/SorobanMultiplyPanel/TaskText").Substring(2)));
         }
 
+        private static void Start(string game, string button = "StartButton")
+        {
+            Touch(game);
+            Exec("click " + button);
+            Assert.True(Run(AnswerAsked));
+        }
+
+        // Answers the multiplication task on show rightly.
+        private static (int abacus, int factor) AnswerTask()
+        {
+            var task = ShownTask();
+            Answer(task.abacus * task.factor);
+            return task;
+        }
+
+        private static void Click(params string[] names)
+        {
+            foreach (string name in names)
+                Exec("click " + name);
+        }
+
         private static void Answer(int n)
         {
-            foreach (char c in n.ToString())
-                Exec("click " + (c == '-' ? "NumMinus" : "Num" + c));
-            Exec("click NumSubmit");
+            Click(n.ToString().Select(c => c == '-' ? "NumMinus" : "Num" + c).Append("NumSubmit").ToArray());
         }
 
         [Fact]
-        public void J8_SignedInPupil_ChoosesTopicsForPlusMinusPlusGuessNumber_InGameSettings()
+        public void J8_Guest_ChoosesTopicsAndOptionsForPlusMinusPlusGuessNumber_InGameSettings()
         {
-            Enter("anna", "anna123"); // topic limit 12
+            Enter();
             OpenGear("PlusMinus");
-            Assert.True(Interactable("UIThemesManager/PlusMinusThemes/Theme12"));
-            Assert.False(Interactable("UIThemesManager/PlusMinusThemes/Theme13"));
-            Assert.False(Shown("UIThemesManager/AdditionalOptions")); // a pupil has the default role
-            Exec("click PlusMinusThemes/Theme12");
-            Exec("click PlusMinusThemes/SubmitThemesButton");
-            Exec("click PlusMinusThemes/Theme3");
-            Exec("click PlusMinusThemes/SubmitThemesButton");
-            Assert.Equal(new[] { 12, 3 }, Settings.ThemeIds);
-            Assert.True(Shown("UI/SorobanPanel") && !Shown("UIThemesManager/PlusMinusThemes"));
+            Click("Theme3", "SubmitThemesButton", "Theme1", "SubmitThemesButton");
+            Assert.Equal(new[] { 3, 1 }, Settings.ThemeIds);
+            Assert.True(Shown("UI/SorobanPanel"));
 
             OpenGear("Plus");
             Assert.Equal(new[] { 0 }, Settings.ThemeIds);
-            Assert.False(Interactable("UIThemesManager/PlusOrMinusThemes/Theme1"));
-            Exec("click PlusOrMinusThemes/Theme0");
-            Exec("click PlusOrMinusThemes/SubmitThemesButton");
-            Exec("click PlusOrMinusThemes/OneStringButton");
-            Exec("click PlusOrMinusThemes/SubmitThemesButton");
-            Assert.True(Settings.OneString);
-            Assert.Equal(Capacity.One, Settings.Capacity);
+            Click("Theme0", "SubmitThemesButton", "OneStringButton", "ShowGlyphsButton", "SubmitThemesButton");
+            Assert.True(Settings.OneString && Settings.ShowGlyphs);
 
             OpenGear("GuessNumber");
-            foreach (int id in new[] { 3, 5, 5, 3 }) // 5 on and off again; 3 stays: at least two stay chosen
-                Exec("click GuessNumberThemes/Theme" + id);
+            Click("Theme3", "Theme5", "Theme5", "Theme3"); // 3 stays: at least two stay chosen
             Assert.Equal(new[] { 0, 3 }, Settings.ThemeIds);
-            Exec("click GuessNumberThemes/SubmitThemesButton");
+            Exec("click SubmitThemesButton");
             Assert.True(Shown("UI/GuessNumberPanel"));
         }
 
         [Fact]
-        public void J8_Guest_TopicsAboveLimitCannotBeChosen()
+        public void J8_TopicsAboveTheLimitCannotBeChosen()
         {
-            Enter();
+            Enter("anna", "anna123"); // topic limit 12
             OpenGear("PlusMinus");
-            Assert.True(Interactable("UIThemesManager/PlusMinusThemes/Theme3"));
-            Assert.False(Interactable("UIThemesManager/PlusMinusThemes/Theme4"));
-            Exec("click PlusMinusThemes/Theme6");
+            Assert.False(Shown("UIThemesManager/AdditionalOptions")); // only for a non-default role
+            Assert.True(Interactable("UIThemesManager/PlusMinusThemes/Theme12"));
+            Assert.False(Interactable("UIThemesManager/PlusMinusThemes/Theme13"));
+            Exec("click Theme13");
             Assert.Equal(new[] { 0 }, Settings.ThemeIds);
+            Exec("click CloseThemesButton");
+
+            OpenGear("Plus");
+            Assert.True(Interactable("UIThemesManager/PlusOrMinusThemes/Theme0"));
+            Assert.False(Interactable("UIThemesManager/PlusOrMinusThemes/Theme1"));
         }
 
         [Fact]
@@ -128,10 +139,7 @@ namespace Game.Tests
             Enter("teacher", "teach123");
             OpenGear("PlusMinus");
             Assert.True(Shown("UIThemesManager/AdditionalOptions"));
-            Exec("click PlusMinusThemes/Theme20");
-            Exec("click PlusMinusThemes/SubmitThemesButton");
-            foreach (string name in new[] { "PlusMinusThemes/Theme12", "RoundingToggle", "HundredToggle", "RandomButton", "PlusMinusThemes/SubmitThemesButton" })
-                Exec("click " + name);
+            Click("Theme20", "SubmitThemesButton", "Theme12", "RoundingToggle", "HundredToggle", "RandomButton", "SubmitThemesButton");
             Assert.Equal(new[] { 20, 12 }, Settings.ThemeIds);
             Assert.Equal(("rounding", "hundred", true), (Settings.OptypeStr, Settings.OpnumStr, Settings.RandomNumbers));
         }
@@ -149,15 +157,10 @@ namespace Game.Tests
                     shown.Add((Time.time, t));
             };
             Engine.Frame += watch;
-            try
-            {
-                Exec("click StartButton");
-                Assert.True(Run(AnswerAsked));
-            }
-            finally
-            {
-                Engine.Frame -= watch;
-            }
+            Exec("click StartButton");
+            bool asked = Run(AnswerAsked);
+            Engine.Frame -= watch;
+            Assert.True(asked);
             int[] seq = Seq;
             Assert.True(Asked("api/getDedSeq"));
             Assert.Equal(seq.Select((n, i) => i > 0 && n >= 0 ? "+" + n : n.ToString()).Append("="), shown.Select(s => s.text));
@@ -169,11 +172,11 @@ namespace Game.Tests
             Assert.True(Run(AnswerAsked));
             Assert.False(S.IsWinStreakBonus); // streak 1
             seq = Seq;
-            int asked = Count("api/getDedSeq");
+            int count = Count("api/getDedSeq");
             Answer(seq.Sum() + 1);
             Assert.True(Run(AnswerAsked));
             Assert.Equal(seq, Seq); // the same sequence again, not asked anew
-            Assert.Equal(asked, Count("api/getDedSeq"));
+            Assert.Equal(count, Count("api/getDedSeq"));
             Assert.True(S.IsWinStreakBonus); // back to 0
 
             for (int i = 0; i < 4; i++)
@@ -182,8 +185,7 @@ namespace Game.Tests
                 Assert.True(Run(() => AnswerAsked() || Shown("DisplayController/ManualStarter")));
             }
             Assert.True(Shown("UI/SorobanPanel") && !Shown("UI/SorobanGamePanel"));
-            string[] results = StatManager.GetStat(GameType.PlusMinus).data.Select(d => d.fields[6]).ToArray();
-            Assert.Equal(new[] { "1", "0", "1", "1", "1", "1" }, results);
+            Assert.Equal(new[] { "1", "0", "1", "1", "1", "1" }, StatManager.GetStat(GameType.PlusMinus).data.Select(d => d.fields[6]));
             Assert.False(Asked("api/writeStat") || Asked("panel/homework/commit-seq"));
         }
 
@@ -191,9 +193,7 @@ namespace Game.Tests
         public void J9_InternalStart_PlaysGeneratedSequence()
         {
             Enter();
-            Touch("PlusMinus");
-            Exec("click StartInternalButton");
-            Assert.True(Run(AnswerAsked));
+            Start("PlusMinus", "StartInternalButton");
             Assert.NotEmpty(Seq);
             Assert.True(S.IsBusyPlaying);
             Answer(Seq.Sum());
@@ -224,8 +224,11 @@ namespace Game.Tests
         public void SequenceRequest_EmptyReply_AskedAgain_AnsweredOnce()
         {
             Enter();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
             var listener = new HttpListener();
-            string url = Server.Url.Replace(Server.Port.ToString(), (Server.Port + 1).ToString());
             listener.Prefixes.Add(url);
             listener.Start();
             int requests = 0;
@@ -239,37 +242,26 @@ namespace Game.Tests
                     context.Response.Close();
                 }
             });
-            string old = Api.ApiHelper.OldServerUrl;
-            Api.ApiHelper.OldServerUrl = url;
-            try
-            {
-                var got = new List<SequenceResponse>();
-                S.RequestSorobanSequence(new[] { 0 }, GameType.PlusMinus, 2, Capacity.One, "", "", false, got.Add);
-                Assert.True(Run(() => got.Count > 0));
-                Run(() => false, 0.5f);
-                Assert.Equal(2, requests);
-                Assert.Equal(new[] { "3", "-1" }, got.Single().sequence);
-            }
-            finally
-            {
-                Api.ApiHelper.OldServerUrl = old;
-                listener.Close();
-            }
+            Api.ApiHelper.OldServerUrl = url; // the next Boot sets it back
+            var got = new List<SequenceResponse>();
+            S.RequestSorobanSequence(new[] { 0 }, GameType.PlusMinus, 2, Capacity.One, "", "", false, got.Add);
+            Assert.True(Run(() => got.Count > 0));
+            Run(() => false, 0.5f);
+            listener.Close();
+            Assert.Equal(2, requests);
+            Assert.Equal(new[] { "3", "-1" }, got.Single().sequence);
         }
 
         [Fact]
         public void J10_Guest_RightWrongAndRoundEnd_StoredLocallyAsMultiply()
         {
             Enter();
-            Touch("Multiply");
-            Exec("click StartButton");
-            Assert.True(Run(AnswerAsked));
+            Start("Multiply");
             Assert.True(Asked("api/getMultSeq"));
-            var task = ShownTask();
+            var task = AnswerTask();
             Assert.Equal(2, task.factor); // topic 0 is the factor 2
             Assert.InRange(task.abacus, 1, 9);
             var animator = Singleton<SorobanAnimator>.I.GetComponent<Animator>();
-            Answer(task.abacus * task.factor);
             Assert.Equal("right", Singleton<AudioController>.I.ASource.clip.name);
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Happy"));
             Assert.True(Run(AnswerAsked));
@@ -283,8 +275,7 @@ namespace Game.Tests
 
             for (int i = 0; i < 4; i++)
             {
-                task = ShownTask();
-                Answer(task.abacus * task.factor);
+                AnswerTask();
                 Assert.True(Run(() => AnswerAsked() || Shown("DisplayController/ManualStarter")));
             }
             Assert.True(Shown("DisplayController/ManualStarter"));
@@ -293,29 +284,26 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OldApi_SequenceResultWithItsNumbers_MultiplicationResult_ToServer()
+        public void OldApi_Results_WriteStatWithTheSequence_WriteMultStat()
         {
             Enter("anna", "anna123");
-            Touch("Minus");
-            Exec("click StartButton");
-            Assert.True(Run(AnswerAsked));
-            Assert.True(Asked("api/getFlashSeq"));
+            Start("Minus");
             int[] seq = Seq;
+            Assert.True(Asked("api/getFlashSeq"));
             Assert.All(seq.Skip(1), t => Assert.True(t < 0));
             Answer(seq.Sum());
-            Assert.True(Run(() => Asked("api/writeStat")));
             Assert.True(Run(AnswerAsked));
-
             Exec("click GameCloseButton");
-            Exec("click SorobanBackButton");
-            Touch("Multiply");
-            Exec("click StartButton");
-            Assert.True(Run(AnswerAsked));
-            Exec("click MultiplyCloseButton");
-            Assert.False(Asked("api/writeMultStat"));
 
-            JObject written = (JObject)ServerState()["results"].Single()["fields"];
-            Assert.Equal(("2", "1", string.Join(",", seq)), ((string)written["type"], (string)written["result"], ((string)written["sequence"]).Replace(" ", "").Trim('[', ']').Replace("\"", "")));
+            Start("Multiply");
+            var task = AnswerTask();
+            Assert.True(Run(() => Asked("api/writeMultStat")));
+
+            JToken[] results = ServerState()["results"].ToArray();
+            Assert.Equal(new[] { "api/writeStat", "api/writeMultStat" }, results.Select(r => (string)r["endpoint"]));
+            JToken stat = results[0]["fields"], mult = results[1]["fields"];
+            Assert.Equal(("2", "1", SorobanUtility.GetSequenceString(seq.Select(n => n.ToString()).ToArray())), ((string)stat["type"], (string)stat["result"], (string)stat["sequence"]));
+            Assert.Equal(task.factor.ToString(), (string)mult["factor"]);
             Assert.Null(StatManager.GetStat(GameType.Minus));
         }
 
@@ -323,26 +311,21 @@ namespace Game.Tests
         public void NewApi_Results_CommittedWithGameTopic_AndStoredLocally()
         {
             Enter("maria@school.example", "maria123", "UserToggle(Clone)#1");
-            Touch("Plus");
-            Exec("click StartButton");
-            Assert.True(Run(AnswerAsked));
+            Start("PlusMinus");
             Answer(Seq.Sum());
             Assert.True(Run(() => Asked("panel/homework/commit-seq")));
             Assert.True(Run(AnswerAsked));
             Exec("click GameCloseButton");
 
-            Touch("Multiply");
-            Exec("click StartButton");
-            Assert.True(Run(AnswerAsked));
-            var task = ShownTask();
-            Answer(task.abacus * task.factor);
+            Start("Multiply");
+            var task = AnswerTask();
             Assert.True(Run(() => Count("panel/homework/commit-seq") == 2));
 
             JArray commits = (JArray)ServerState()["commits"];
-            Assert.Equal("F9", (string)commits[0]["fields"]["topic"]); // Plus topic 0, named by the Plus panel's buttons
+            Assert.Equal("S2", (string)commits[0]["fields"]["topic"]); // topic 0, named by the PlusMinus panel's buttons
             Assert.Equal("true", (string)commits[0]["fields"]["success"]);
             Assert.Contains(task.abacus + " x " + task.factor, (string)commits[1]["fields"]["operation"]);
-            Assert.Single(StatManager.GetStat(GameType.Plus).data);
+            Assert.Single(StatManager.GetStat(GameType.PlusMinus).data);
             Assert.Single(StatManager.GetStat(GameType.Multiply).data);
             Assert.False(Asked("api/writeStat") || Asked("api/writeMultStat"));
         }

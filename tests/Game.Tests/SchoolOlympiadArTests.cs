@@ -14,8 +14,8 @@ namespace Game.Tests
     {
         static void Wait(Func<bool> until, float seconds = 20f) => Assert.True(Run(until, seconds));
 
-        /// <summary>Signs in from the greeting screen and picks the profile row (#n when the account has several).</summary>
-        static void SignIn(string login, string password, string row = "\"UserToggle(Clone)#1\"")
+        /// <summary>Signs in from the greeting screen with the account's first profile (or the row named).</summary>
+        static void SignIn(string login, string password, string row = "UserToggle(Clone)")
         {
             Boot();
             Wait(() => Shown("GreetingsButton"));
@@ -24,7 +24,7 @@ namespace Game.Tests
             Exec("type LoginInput " + login);
             Exec("type PasswordInput " + password);
             Exec("click AuthorizationEnterButton");
-            Wait(() => Shown(row));
+            Wait(() => Shown("UserToggle(Clone)"));
             Exec("click " + row);
             Wait(() => Shown("StandardGamesButton") && Session.I.MaxTopicId != 2);
         }
@@ -33,9 +33,9 @@ namespace Game.Tests
 
         // ---------------------------------------------------------------- J15 school board
 
-        static SchoolBoard OpenBoard(string login = "maria@school.example", string password = "maria123", string row = "\"UserToggle(Clone)#1\"")
+        static SchoolBoard OpenBoard(string login = "maria@school.example", string password = "maria123")
         {
-            SignIn(login, password, row);
+            SignIn(login, password);
             Exec("click SchoolSign");
             Wait(() => Shown("SchoolBoardStartText"));
             Exec("click SchoolBoard");
@@ -95,7 +95,7 @@ namespace Game.Tests
         [Fact]
         public void Board_MultiplicationByAnAllowedMultiplier_IsPlayed_OthersRefused()
         {
-            var board = OpenBoard("teacher@school.example", "teacher123", "\"UserToggle(Clone)\"");
+            var board = OpenBoard("teacher@school.example", "teacher123");
             Submit("ExampleField", "4*13");
             Wait(() => PopupText == Session.GetLanguageString("wrong_school_example") && board.exampleField.interactable);
             Submit("ExampleField", "4*12");
@@ -127,7 +127,7 @@ namespace Game.Tests
             Wait(() => PopupText.StartsWith(Session.GetLanguageString("olympic_champion_notification").Split('{')[0]));
             Exec("click StandardGamesButton");
             Exec("click Olympiad");
-            Wait(() => Shown("StartButton"));
+            Wait(() => Shown("SorobanPanel"));
             Exec("click StartButton");
 
             var manager = UnityEngine.Object.FindObjectOfType<OlympicManager>();
@@ -135,9 +135,12 @@ namespace Game.Tests
             int right = 0;
             for (int task = 0; task < 10; task++)
             {
-                Wait(() => Shown("OlympicInputPanel") && Pad.MyObject != null && Pad.IsInteractable, 30);
-                string answer = ((int[])sequence.GetValue(manager)).Sum().ToString();
-                var labels = Pad.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
+                string answer = null;
+                List<string> labels = null;
+                // The task's numbers have been shown and the pad offers the answers.
+                Wait(() => Shown("OlympicInputPanel") && Pad.MyObject != null && Pad.IsInteractable
+                    && (labels = Pad.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList())
+                        .Contains(answer = ((int[])sequence.GetValue(manager)).Sum().ToString()), 30);
                 Assert.Single(labels, answer);
                 int button = task % 2 == 0 ? labels.IndexOf(answer) : labels.FindIndex(l => l != answer);
                 right += task % 2 == 0 ? 1 : 0;
@@ -158,9 +161,9 @@ namespace Game.Tests
         public void OlympicPad_RightAnswerLandsOnEveryButton_TheLastOneToo()
         {
             Boot();
-            Wait(() => Singleton<UIPrimeController>.I != null);
+            Wait(() => Shown("GreetingsButton"));
             Pad.gameObject.SetActive(true);
-            Engine.Step();
+            Wait(() => Pad.MyObject != null);
             var seen = new bool[6];
             for (int i = 0; i < 300; i++)
             {
@@ -175,7 +178,7 @@ namespace Game.Tests
         [Fact]
         public void OldApi_LadderComesFromGetOlympiadInfo()
         {
-            SignIn("anna", "anna123", "\"UserToggle(Clone)\"");
+            SignIn("anna", "anna123");
             OlympicStatisticsRequest stat = null;
             Session.I.RequestOlympicStat(s => stat = s, 2);
             Wait(() => stat != null);
@@ -188,7 +191,7 @@ namespace Game.Tests
 
         static Jigsaw OpenAr()
         {
-            SignIn("anna", "anna123", "\"UserToggle(Clone)\"");
+            SignIn("anna", "anna123");
             Exec("call Session LoadAR");
             Wait(() => Jigsaw.Instance != null && Jigsaw.Instance.transform.childCount == 6);
             return Jigsaw.Instance;
@@ -277,7 +280,8 @@ namespace Game.Tests
         [Fact]
         public void PupilWithoutCards_GetsArUnavailablePopup()
         {
-            SignIn("bogdan", "bogdan123", "\"UserToggle(Clone)\"");
+            // Ivan, Maria's fourth profile, has no cards.
+            SignIn("maria@school.example", "maria123", "\"UserToggle(Clone)#4\"");
             Wait(() => !Session.I.IsARAvailable);
             Exec("call Session LoadAR");
             Wait(() => PopupText == Session.GetLanguageString("ar_unavailable"));

@@ -49,6 +49,9 @@ namespace Game.Tests
             Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
         }
 
+        // The new API's requests of a sign-in have been answered.
+        private static bool Loaded() => new[] { "panel/ar/access", "panel/user/arcard", "panel/homework/student", "panel/olympiad/stat" }.All(Asked);
+
         private static string OpenMessage()
         {
             Exec("click MessageButton");
@@ -86,7 +89,7 @@ namespace Game.Tests
             Assert.False(Session.IsNewApi);
             Assert.True(Asked("api/profile-select") && Asked("api/getTopicDigits"));
             Assert.True(Shown("UI/HomeworkPanel")); // a pupil (role "student") starts on the homework
-            Assert.Equal(12, Singleton<Session>.I.MaxTopicId);
+            Assert.True(Run(() => Singleton<Session>.I.MaxTopicId == 12));
             Exec("click StandardGamesButton");
             Assert.False(Shown("GameSelection/Plus/Locked")); // topic 12 opens the flash games
             Assert.True(Shown("GameSelection/GuessNumber/Locked"));
@@ -119,7 +122,7 @@ namespace Game.Tests
             Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
             Assert.True(Session.IsNewApi);
             Assert.True(Asked("panel/students/last-topic"));
-            Assert.Equal(10, Singleton<Session>.I.MaxTopicId); // game_topic B2
+            Assert.True(Run(() => Singleton<Session>.I.MaxTopicId == 10 && Loaded())); // game_topic B2
             Assert.Equal("Maria Petrova", Text("UI/ProfilePanel/UserName"));
 
             Engine.RunFor(2f);
@@ -239,6 +242,8 @@ namespace Game.Tests
             Boot();
             ToAuthorization();
             SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1");
+            Assert.True(Run(Loaded));
+            Engine.RunFor(1f);
             // The same profile signs in on another device.
             string key = (string)Post("panel/auth/login", new Dictionary<string, string> { ["email"] = "maria@school.example", ["passwordHash"] = "bWFyaWExMjM=" })["payload"]["transactionKey"];
             Post("panel/auth/profile-selection", new Dictionary<string, string> { ["id"] = "101", ["transactionKey"] = key });
@@ -257,7 +262,9 @@ namespace Game.Tests
             Boot();
             ToAuthorization();
             SignIn("probe@school.example", "probe123");
+            Assert.True(Run(() => Shown("HomeworkItem(Clone)")));
             Exec("click HomeworkItem(Clone)");
+            Assert.True(Run(() => GameObject.Find("UI/HomeworkPanel/HomeworkSubmitButton").GetComponent<UnityEngine.UI.Button>().interactable));
             Exec("click HomeworkSubmitButton");
             Assert.True(Run(() => Asked("panel/error/save")));
 

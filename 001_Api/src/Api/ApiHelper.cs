@@ -213,7 +213,6 @@ namespace Api
                 {
                     checkAuthorization = true;
                     callback?.Invoke(null);
-                    error = false;
                 }
 
                 payload = null;
