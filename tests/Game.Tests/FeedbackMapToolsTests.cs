@@ -67,8 +67,8 @@ namespace Game.Tests
             return smtp.Received.ElementAt(count - 1);
         }
 
-        // An old-API sequence source that serves every sequence twice in a row (request n gets "n/2"): the server
-        // stand-in's one-digit flash sequences are too few for the tool's 15 distinct ones per topic.
+        // An old-API sequence source that serves every sequence twice in a row (request n gets "n/2"), so that the
+        // tool meets duplicates for certain and must drop them.
         private static HttpListener Repeater()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);

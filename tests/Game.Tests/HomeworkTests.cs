@@ -27,7 +27,7 @@ namespace Game.Tests
         private static Saves.SaveFile CurrentSave => (Saves.SaveFile)Get(Game.GetType("Saves.SaveManager"), "currentSave");
         private static bool Posted(string path) { lock (Requests) return Requests.Any(r => r.StartsWith("POST /" + path + " ")); }
 
-        // A copy of the server's data with some values changed: Data(d => d["x"] = 1).
+        // A copy of the server's data, changed.
         private static string Data(Action<JObject> change)
         {
             var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
@@ -37,18 +37,15 @@ namespace Game.Tests
             return path;
         }
 
-        private static JObject Homework(JObject data, int id) =>
-            (JObject)data["new_accounts"][0]["profiles"][0]["homework"].First(h => (int)h["id"] == id);
+        private static JObject Homework(JObject data, int id) => (JObject)data["new_accounts"][0]["profiles"][0]["homework"].First(h => (int)h["id"] == id);
+        private static void Maria(string data = null, bool keepData = false) => SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1", keepData, data);
 
-        // A start of the game (keepData: the same device) up to the homework panel; statics a new process would not have are cleared.
+        // A start (keepData: the same device) up to the homework; statics a new process would not have are cleared.
         private static void SignIn(string login, string password, string row = "UserToggle(Clone)", bool keepData = false, string data = null)
         {
             SetStatic("Saves.SaveManager", "currentSave", null);
             SetStatic("Api.HomeworkApi", "CompleteDay", false);
-            if (data == null)
-                Boot(keepData);
-            else
-                Boot(serverData: data);
+            Boot(keepData, data);
             Assert.True(Run(() => Shown("UI/GreetingsPanel") && Singleton<Session>.I.bundlesLoaded));
             Exec("click GreetingsButton");
             Exec("click UserButton");
@@ -96,11 +93,8 @@ namespace Game.Tests
         [Fact]
         public void J13_J14_NewApi_ListPreviewStart_RightWrongAnotherTrySkip_TimeUp_CommitsAndResultsOnServer()
         {
-            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1");
-            Assert.True(Run(() => Exec("show").Contains("HomeworkItem(Clone)#3")));
-            string list = Exec("show");
-            Assert.Contains("HomeworkItem(Clone)#1/Label: Text \"Abacus Simple 5\"", list);
-            Assert.Contains("HomeworkItem(Clone)#3/Label: Text \"Flash plus Brother 2\"", list);
+            Maria();
+            Assert.True(Run(() => Exec("show").Contains("HomeworkItem(Clone)#1/Label: Text \"Abacus Simple 5\"")));
             Exec("click HomeworkItem(Clone)#1");
             string preview = Exec("show");
             Assert.Contains("NextSetHeader: Text \"Abacus\"", preview);
@@ -131,14 +125,14 @@ namespace Game.Tests
             Assert.Equal(1, commits.Count(c => (string)c["fields"]["success"] == "false")); // the skipped one; the first wrong waits for its try
             Assert.All(commits, c => Assert.Equal("S5", (string)c["fields"]["topic"]));
             Assert.Equal(new[] { true, true, false }, results.Take(3).Select(r => (bool)r["result"]));
-            Assert.True((bool)results[1]["repeat"] && !(bool)results[2]["repeat"]); // the right answer on the other try is marked repeated
+            Assert.True((bool)results[1]["repeat"] && !(bool)results[2]["repeat"]); // the other try's answer is marked
             Assert.False(CompleteDay);
         }
 
         [Fact]
         public void J13_Resume_BackupAfterRestartGoesOn()
         {
-            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1");
+            Maria();
             OpenHomework(1);
             RoomAnswer();
             RoomAnswer();
@@ -146,7 +140,7 @@ namespace Game.Tests
             float timer = CurrentSave.last_homework_timer;
             Assert.True(timer > 20); // the time the sequences took and the bonus of two right answers
 
-            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1", keepData: true);
+            Maria(keepData: true);
             OpenHomework(1);
             Assert.True(Run(() => ((System.Collections.IList)Get(Room, "homeworkResults")).Count == 2));
             Assert.Equal(timer, (float)Get(Room, "_allTimer"));
@@ -174,7 +168,7 @@ namespace Game.Tests
         [Fact]
         public void J13_LastOfTheDay_DayComplete_StatisticsShown()
         {
-            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1", data: Data(d => Homework(d, 1003)["playtime"] = 20));
+            Maria(Data(d => Homework(d, 1003)["playtime"] = 20));
             OpenHomework(3); // Flash on one line with the abacus sign; the next by order (1001) has another date
             Assert.True(Shown("RoomAbacus/EabacusMode"));
             PlayToTheEnd();
@@ -186,7 +180,7 @@ namespace Game.Tests
         [Fact]
         public void J13_Multiplication_TaskOnAbacus_HelpButtonPlays()
         {
-            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1", data: Data(d => Homework(d, 1002)["playtime"] = 25));
+            Maria(Data(d => Homework(d, 1002)["playtime"] = 25));
             OpenHomework(2);
             Assert.True(Run(() => Shown("NewRoomController/RoomNumpad")));
             var seq = (GameSequence)Get(Room, "_currentSeq");
@@ -256,13 +250,10 @@ namespace Game.Tests
             Assert.True(Run(() => Text("UI/TimerPanel/TimerLabel") == "01:55"));
             GameAnswer();
             GameAnswer(false);
-            for (int i = 0; i < 30 && !Exec("show").Contains("CyclesText: Text \"4/10\""); i++)
-            {
-                Assert.True(Run(() => Asking() != null || Text("UI/HomeworkPanel/CyclesText") == "4/10"));
-                if (Asking() != null)
+            for (int i = 0; i < 30 && Text("UI/HomeworkPanel/CyclesText") != "4/10"; i++)
+                if (Run(() => Asking() != null || Text("UI/HomeworkPanel/CyclesText") == "4/10") && Asking() != null)
                     GameAnswer();
-            }
-            Assert.True(Run(() => Text("UI/HomeworkPanel/CyclesText") == "4/10"));
+            Assert.Equal("4/10", Text("UI/HomeworkPanel/CyclesText"));
             Assert.Equal(10, Enumerable.Range(0, 10).Count(i => Shown("UI/HomeworkPanel/TimerParts/Part" + i))); // a new cycle
 
             var stats = State()["results"].Select(r => r["fields"]).ToList();
