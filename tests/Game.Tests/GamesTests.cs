@@ -150,11 +150,13 @@ namespace Game.Tests
             Enter();
             Touch("PlusMinus");
             var shown = new List<(float time, string text)>();
+            string last = null;
             Action<float> watch = dt =>
             {
                 string t = Text("DisplayController/Board/NumberText");
-                if (!string.IsNullOrEmpty(t) && (shown.Count == 0 || shown[shown.Count - 1].text != t))
+                if (!string.IsNullOrEmpty(t) && t != last)
                     shown.Add((Time.time, t));
+                last = t;
             };
             Engine.Frame += watch;
             Exec("click StartButton");
