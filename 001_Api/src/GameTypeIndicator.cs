@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Sign in the scene that shows which game is being played: one marker per game type (PlusMinus,
-/// Plus, Minus, GuessNumber, Multiply), the homework kinds showing the marker of their game.
+/// Plus, Minus, GuessNumber, Multiply); callers pass these game types.
 /// </summary>
 public class GameTypeIndicator : Singleton<GameTypeIndicator>
 {
@@ -16,7 +16,7 @@ public class GameTypeIndicator : Singleton<GameTypeIndicator>
 		{
 			indicators[i].SetActive(false);
 		}
-		current = indicators[(int)ToGameOfMarker(gameType)];
+		current = indicators[(int)gameType];
 		current.SetActive(true);
 	}
 
@@ -28,23 +28,6 @@ public class GameTypeIndicator : Singleton<GameTypeIndicator>
 		if (current != null)
 		{
 			current.SetActive(isVisible);
-		}
-	}
-
-	private static GameType ToGameOfMarker(GameType gameType)
-	{
-		switch (gameType)
-		{
-			case GameType.Ded:
-				return GameType.PlusMinus;
-			case GameType.Flash:
-				return GameType.Plus;
-			case GameType.FlashMinus:
-				return GameType.Minus;
-			case GameType.Mult:
-				return GameType.Multiply;
-			default:
-				return gameType;
 		}
 	}
 }

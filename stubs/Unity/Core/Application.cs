@@ -2,7 +2,6 @@
 // QualitySettings and their enums.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
@@ -304,28 +303,6 @@ namespace UnityEngine
             s.strings.Remove(key);
         }
 
-        public static void SetInt(string key, int value)
-        {
-            lock (sync)
-            {
-                Store s = Data;
-                Remove(s, key);
-                s.ints[key] = value;
-                Save();
-            }
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            lock (sync)
-            {
-                Store s = Data;
-                Remove(s, key);
-                s.floats[key] = value;
-                Save();
-            }
-        }
-
         public static void SetString(string key, string value)
         {
             lock (sync)
@@ -337,11 +314,6 @@ namespace UnityEngine
             }
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue)
         {
             lock (sync)
@@ -349,11 +321,6 @@ namespace UnityEngine
                 int v;
                 return Data.ints.TryGetValue(key, out v) ? v : defaultValue;
             }
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
         }
 
         public static float GetFloat(string key, float defaultValue)

@@ -311,24 +311,6 @@ namespace UnityEngine
                 StopOne(routine);
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in running.ToArray())
-            {
-                if (ReferenceEquals(c.owner, owner) && ReferenceEquals(c.routine, routine))
-                    StopOne(c);
-            }
-        }
-
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in running.ToArray())
-            {
-                if (ReferenceEquals(c.owner, owner) && c.methodName == methodName)
-                    StopOne(c);
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine c in running.ToArray())

@@ -218,19 +218,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; (object)t != null; t = t.parent)
-            {
-                if (!t.gameObject.activeInHierarchy)
-                    continue;
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null)
-                    return found;
-            }
-            return default(T);
-        }
-
         // --- static lookups ---
 
         public static GameObject Find(string name)

@@ -83,19 +83,9 @@ namespace UnityEngine
             return (T)ObjectCloner.Clone(original, parent, false, null, null);
         }
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, parent, worldPositionStays, null, null);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)ObjectCloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, parent, true, position, rotation);
         }
 
         // --- Destroy ---
@@ -147,22 +137,6 @@ namespace UnityEngine
             foreach (Object o in PlayerLoop.FindObjects(typeof(T), false))
                 return (T)o;
             return null;
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            List<T> list = new List<T>();
-            foreach (Object o in PlayerLoop.FindObjects(typeof(T), false))
-                list.Add((T)o);
-            return list.ToArray();
-        }
-
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
-        {
-            List<T> list = new List<T>();
-            foreach (Object o in PlayerLoop.FindObjects(typeof(T), includeInactive))
-                list.Add((T)o);
-            return list.ToArray();
         }
 
         public static Object[] FindObjectsOfType(Type type)

@@ -27,11 +27,6 @@ namespace UnityEngine
             objects.Remove(go);
         }
 
-        internal static List<GameObject> AllGameObjects()
-        {
-            return new List<GameObject>(objects);
-        }
-
         internal static List<GameObject> Roots()
         {
             List<GameObject> roots = new List<GameObject>();

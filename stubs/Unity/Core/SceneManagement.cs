@@ -20,11 +20,6 @@ namespace UnityEngine.SceneManagement
             this.handle = handle;
         }
 
-        public string name
-        {
-            get { return SceneManager.NameOf(handle); }
-        }
-
         public bool isLoaded
         {
             get { return SceneManager.IsLoaded(handle); }
@@ -40,9 +35,6 @@ namespace UnityEngine.SceneManagement
             }
             return roots.ToArray();
         }
-
-        public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
         public bool Equals(Scene other) { return handle == other.handle; }
         public override bool Equals(object other) { return other is Scene s && Equals(s); }
         public override int GetHashCode() { return handle; }
@@ -121,21 +113,10 @@ namespace UnityEngine.SceneManagement
             get { return buildingHandle != 0; }
         }
 
-        internal static string NameOf(int handle)
-        {
-            SceneData d;
-            return scenes.TryGetValue(handle, out d) ? d.name : null;
-        }
-
         internal static bool IsLoaded(int handle)
         {
             SceneData d;
             return scenes.TryGetValue(handle, out d) && d.loaded;
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene(activeHandle);
         }
 
         public static Scene GetSceneByName(string name)

@@ -232,12 +232,6 @@ namespace UnityEngine
             set { localRot = (object)parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         internal Vector3 LossyScale
         {
             get { return (object)parentTransform == null ? localScl : Vector3.Scale(parentTransform.LossyScale, localScl); }
@@ -278,12 +272,6 @@ namespace UnityEngine
         private Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 pivot = new Vector2(0.5f, 0.5f);
         private Vector2 sizeDeltaValue = new Vector2(100f, 100f);
-
-        public Vector2 anchoredPosition
-        {
-            get { return new Vector2(localPosition.x, localPosition.y); }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
 
         public Vector2 sizeDelta
         {

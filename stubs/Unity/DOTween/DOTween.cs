@@ -11,8 +11,6 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public delegate void TweenCallback<in T>(T value);
-
     public delegate float EaseFunction(float time, float duration, float overshootOrAmplitude, float period);
 
     public enum Ease
@@ -64,49 +62,11 @@ namespace DG.Tweening
         Incremental
     }
 
-    public enum UpdateType
-    {
-        Normal,
-        Late,
-        Fixed,
-        Manual
-    }
-
-    public enum RotateMode
-    {
-        Fast,
-        FastBeyond360,
-        WorldAxisAdd,
-        LocalAxisAdd
-    }
-
-    public enum ScrambleMode
-    {
-        None,
-        All,
-        Uppercase,
-        Lowercase,
-        Numerals,
-        Custom
-    }
-
-    public enum LogBehaviour
-    {
-        Default,
-        Verbose,
-        ErrorsOnly
-    }
-
     public enum TweenType
     {
         Tweener,
         Sequence,
         Callback
-    }
-
-    public interface IDOTweenInit
-    {
-        IDOTweenInit SetCapacity(int tweenersCapacity, int sequencesCapacity);
     }
 
     public static class DOTween
@@ -116,32 +76,12 @@ namespace DG.Tweening
         public static float defaultEasePeriod = 0f;
         public static bool defaultAutoKill = true;
         public static LoopType defaultLoopType = LoopType.Restart;
-        public static bool defaultRecyclable;
         public static bool useSafeMode = true;
         public static float timeScale = 1f;
-        public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
 
         static readonly List<Tween> active = new List<Tween>();
         static bool hooked;
         static int lastFrame;
-
-        sealed class Initializer : IDOTweenInit
-        {
-            public IDOTweenInit SetCapacity(int tweenersCapacity, int sequencesCapacity)
-            {
-                return this;
-            }
-        }
-
-        public static IDOTweenInit Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null)
-        {
-            Hook();
-            return new Initializer();
-        }
-
-        public static void SetTweensCapacity(int tweenersCapacity, int sequencesCapacity)
-        {
-        }
 
         static void Hook()
         {
@@ -211,74 +151,9 @@ namespace DG.Tweening
             return s;
         }
 
-        public static Sequence Sequence(object target)
-        {
-            Sequence s = Sequence();
-            s.target = target;
-            return s;
-        }
-
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-        {
-            return Tweener.Make(getter, setter, endValue, duration, Mathf.LerpUnclamped, (a, b) => a + b, (a, b) => a - b, null);
-        }
-
-        public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
-        {
-            return Tweener.Make(getter, setter, endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * t), (a, b) => a + b, (a, b) => a - b, null);
-        }
-
-        public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
-        {
-            return Tweener.Make(getter, setter, endValue, duration, Vector2.LerpUnclamped, (a, b) => a + b, (a, b) => a - b, null);
-        }
-
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
         {
             return Tweener.Make(getter, setter, endValue, duration, Vector3.LerpUnclamped, (a, b) => a + b, (a, b) => a - b, null);
-        }
-
-        public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
-        {
-            return Tweener.Make(getter, setter, endValue, duration, Color.LerpUnclamped, (a, b) => a + b, (a, b) => a - b, null);
-        }
-
-        public static Tweener ToAlpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration)
-        {
-            return Tweener.Make(() => getter().a, a =>
-            {
-                Color c = getter();
-                c.a = a;
-                setter(c);
-            }, endValue, duration, Mathf.LerpUnclamped, (a, b) => a + b, (a, b) => a - b, null);
-        }
-
-        public static int Kill(object targetOrId, bool complete = false)
-        {
-            if (targetOrId == null)
-                return 0;
-            List<Tween> list = Matching(targetOrId);
-            foreach (Tween t in list)
-                t.DoKill(complete);
-            return list.Count;
-        }
-
-        public static int KillAll(bool complete = false)
-        {
-            List<Tween> list = Matching(null);
-            foreach (Tween t in list)
-                t.DoKill(complete);
-            return list.Count;
-        }
-
-        public static int Complete(object targetOrId, bool withCallbacks = false)
-        {
-            if (targetOrId == null)
-                return 0;
-            List<Tween> list = Matching(targetOrId);
-            foreach (Tween t in list)
-                t.DoComplete(withCallbacks);
-            return list.Count;
         }
 
         public static int CompleteAll(bool withCallbacks = false)
@@ -290,72 +165,6 @@ namespace DG.Tweening
                     n++;
             }
             return n;
-        }
-
-        public static int Pause(object targetOrId)
-        {
-            List<Tween> list = Matching(targetOrId);
-            foreach (Tween t in list)
-                t.DoPause();
-            return list.Count;
-        }
-
-        public static int PauseAll()
-        {
-            return Pause(null);
-        }
-
-        public static int Play(object targetOrId)
-        {
-            List<Tween> list = Matching(targetOrId);
-            foreach (Tween t in list)
-                t.DoPlay();
-            return list.Count;
-        }
-
-        public static int PlayAll()
-        {
-            return Play(null);
-        }
-
-        public static int Restart(object targetOrId)
-        {
-            List<Tween> list = Matching(targetOrId);
-            foreach (Tween t in list)
-                t.DoRestart(true);
-            return list.Count;
-        }
-
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            foreach (Tween t in Matching(targetOrId))
-            {
-                if (!t.completed && (!alsoCheckIfIsPlaying || t.isPlaying))
-                    return true;
-            }
-            return false;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            int n = 0;
-            foreach (Tween t in Matching(null))
-            {
-                if (t.isPlaying)
-                    n++;
-            }
-            return n;
-        }
-
-        public static List<Tween> TweensByTarget(object target, bool playingOnly = false)
-        {
-            var list = new List<Tween>();
-            foreach (Tween t in Matching(target))
-            {
-                if (!playingOnly || t.isPlaying)
-                    list.Add(t);
-            }
-            return list.Count > 0 ? list : null;
         }
 
         public static void Clear(bool destroy = false)
@@ -374,14 +183,10 @@ namespace DG.Tweening
     {
         public object id;
         public string stringId;
-        public int intId = -999;
         public object target;
         public float timeScale = 1f;
-        public bool isBackwards;
 
         public TweenCallback onPlay;
-        public TweenCallback onPause;
-        public TweenCallback onRewind;
         public TweenCallback onUpdate;
         public TweenCallback onStepComplete;
         public TweenCallback onComplete;
@@ -570,39 +375,6 @@ namespace DG.Tweening
                 return;
             isPlaying = !completed;
         }
-
-        internal void DoPause()
-        {
-            if (!active || !isPlaying)
-                return;
-            isPlaying = false;
-            Fire(onPause);
-        }
-
-        internal void DoRestart(bool includeDelay)
-        {
-            if (!active)
-                return;
-            completed = false;
-            completedLoops = 0;
-            ResetForLoop();
-            GotoTime(includeDelay ? 0f : delay);
-            isPlaying = true;
-        }
-
-        internal void DoRewind()
-        {
-            if (!active)
-                return;
-            completed = false;
-            completedLoops = 0;
-            ResetForLoop();
-            if (started)
-                ApplyLoopTime(0f, 0, true);
-            position = 0f;
-            isPlaying = false;
-            Fire(onRewind);
-        }
     }
 
     public class Tweener : Tween
@@ -678,14 +450,6 @@ namespace DG.Tweening
             float eased = EasedFraction(forward ? t : duration - t);
             apply(eased, loopIndex);
         }
-
-        internal void From(bool relative)
-        {
-            if (makeFrom == null || started)
-                return;
-            isRelative = relative;
-            makeFrom();
-        }
     }
 
     public sealed class Sequence : Tween
@@ -721,53 +485,10 @@ namespace DG.Tweening
             duration = Math.Max(duration, at + t.FullDuration);
         }
 
-        internal void AddCallback(float at, TweenCallback callback)
-        {
-            if (started)
-                return;
-            items.Add(new Item { start = at, callback = callback });
-            duration = Math.Max(duration, at);
-        }
-
         internal void DoAppend(Tween t)
         {
             lastAppendStart = duration;
             AddTween(duration, t);
-        }
-
-        internal void DoJoin(Tween t)
-        {
-            AddTween(lastAppendStart, t);
-        }
-
-        internal void DoPrepend(Tween t)
-        {
-            if (t == null || started)
-                return;
-            Shift(t.FullDuration);
-            AddTween(0f, t);
-            lastAppendStart = 0f;
-        }
-
-        internal void Shift(float by)
-        {
-            if (started)
-                return;
-            foreach (Item item in items)
-                item.start += by;
-            duration += by;
-            lastAppendStart += by;
-        }
-
-        internal void DoAppendInterval(float interval)
-        {
-            if (!started)
-                duration += Math.Max(0f, interval);
-        }
-
-        internal float Length
-        {
-            get { return duration; }
         }
 
         internal override void Startup()
@@ -819,94 +540,11 @@ namespace DG.Tweening
             }
             lastTime = local;
         }
-
-        internal void KillChildren()
-        {
-            foreach (Item item in items)
-            {
-                if (item.tween != null && item.tween.active)
-                {
-                    item.tween.active = false;
-                    item.tween.Fire(item.tween.onKill);
-                }
-            }
-        }
     }
 
     // The fluent settings, as DOTween's extension methods.
     public static class TweenSettingsExtensions
     {
-        public static T SetAutoKill<T>(this T t) where T : Tween
-        {
-            return SetAutoKill(t, true);
-        }
-
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween
-        {
-            if (t != null && t.active)
-                t.autoKill = autoKillOnCompletion;
-            return t;
-        }
-
-        public static T SetId<T>(this T t, object objectId) where T : Tween
-        {
-            if (t != null && t.active)
-                t.id = objectId;
-            return t;
-        }
-
-        public static T SetId<T>(this T t, string stringId) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.id = stringId;
-                t.stringId = stringId;
-            }
-            return t;
-        }
-
-        public static T SetId<T>(this T t, int intId) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.id = intId;
-                t.intId = intId;
-            }
-            return t;
-        }
-
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            if (t != null && t.active)
-                t.target = target;
-            return t;
-        }
-
-        public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween
-        {
-            if (t != null && t.active && t.target == null)
-                t.target = gameObject;
-            return t;
-        }
-
-        public static T SetLoops<T>(this T t, int loops) where T : Tween
-        {
-            return SetLoops(t, loops, t != null ? t.loopType : LoopType.Restart);
-        }
-
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
-        {
-            if (t == null || !t.active || t.started)
-                return t;
-            if (loops < -1)
-                loops = -1;
-            else if (loops == 0)
-                loops = 1;
-            t.loops = t.isSequenced && loops < 0 ? 1 : loops;
-            t.loopType = loopType;
-            return t;
-        }
-
         public static T SetEase<T>(this T t, Ease ease) where T : Tween
         {
             if (t != null && t.active)
@@ -917,157 +555,10 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
-        {
-            SetEase(t, ease);
-            if (t != null && t.active)
-                t.easeOvershootOrAmplitude = overshoot;
-            return t;
-        }
-
-        public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween
-        {
-            SetEase(t, ease);
-            if (t != null && t.active)
-            {
-                t.easeOvershootOrAmplitude = amplitude;
-                t.easePeriod = period;
-            }
-            return t;
-        }
-
-        public static T SetEase<T>(this T t, EaseFunction customEase) where T : Tween
-        {
-            if (t != null && t.active)
-            {
-                t.easeType = Ease.INTERNAL_Custom;
-                t.customEase = customEase;
-            }
-            return t;
-        }
-
-        public static T SetRecyclable<T>(this T t) where T : Tween
-        {
-            return t;
-        }
-
-        public static T SetRecyclable<T>(this T t, bool recyclable) where T : Tween
-        {
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            if (t != null && t.active)
-                t.isIndependentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType) where T : Tween
-        {
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate) where T : Tween
-        {
-            return SetUpdate(t, isIndependentUpdate);
-        }
-
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            if (t == null || !t.active || t.started)
-                return t;
-            t.delay = Math.Max(0f, delay);
-            return t;
-        }
-
-        public static T SetRelative<T>(this T t) where T : Tween
-        {
-            return SetRelative(t, true);
-        }
-
-        public static T SetRelative<T>(this T t, bool isRelative) where T : Tween
-        {
-            if (t != null && t.active && !t.started && !(t is Sequence))
-                t.isRelative = isRelative;
-            return t;
-        }
-
-        public static T SetSpeedBased<T>(this T t) where T : Tween
-        {
-            return t;
-        }
-
-        public static T SetSpeedBased<T>(this T t, bool isSpeedBased) where T : Tween
-        {
-            return t;
-        }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-                t.onStart = action;
-            return t;
-        }
-
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-                t.onPlay = action;
-            return t;
-        }
-
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-                t.onPause = action;
-            return t;
-        }
-
-        public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-                t.onRewind = action;
-            return t;
-        }
-
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-                t.onUpdate = action;
-            return t;
-        }
-
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-                t.onStepComplete = action;
-            return t;
-        }
-
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active)
                 t.onComplete = action;
-            return t;
-        }
-
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active)
-                t.onKill = action;
-            return t;
-        }
-
-        public static Tweener From(this Tweener t)
-        {
-            return From(t, false);
-        }
-
-        public static Tweener From(this Tweener t, bool isRelative)
-        {
-            if (t != null && t.active)
-                t.From(isRelative);
             return t;
         }
 
@@ -1078,59 +569,10 @@ namespace DG.Tweening
             return s;
         }
 
-        public static Sequence Prepend(this Sequence s, Tween t)
-        {
-            if (s != null && s.active)
-                s.DoPrepend(t);
-            return s;
-        }
-
-        public static Sequence Join(this Sequence s, Tween t)
-        {
-            if (s != null && s.active)
-                s.DoJoin(t);
-            return s;
-        }
-
         public static Sequence Insert(this Sequence s, float atPosition, Tween t)
         {
             if (s != null && s.active)
                 s.AddTween(Math.Max(0f, atPosition), t);
-            return s;
-        }
-
-        public static Sequence AppendInterval(this Sequence s, float interval)
-        {
-            if (s != null && s.active)
-                s.DoAppendInterval(interval);
-            return s;
-        }
-
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            if (s != null && s.active)
-                s.Shift(Math.Max(0f, interval));
-            return s;
-        }
-
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            if (s != null && s.active)
-                s.AddCallback(s.Length, callback);
-            return s;
-        }
-
-        public static Sequence PrependCallback(this Sequence s, TweenCallback callback)
-        {
-            if (s != null && s.active)
-                s.AddCallback(0f, callback);
-            return s;
-        }
-
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback)
-        {
-            if (s != null && s.active)
-                s.AddCallback(Math.Max(0f, atPosition), callback);
             return s;
         }
     }
@@ -1138,170 +580,10 @@ namespace DG.Tweening
     // Control and queries, as DOTween's extension methods.
     public static class TweenExtensions
     {
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (t == null)
-                return;
-            if (t is Sequence s && t.active)
-            {
-                if (complete)
-                    t.DoComplete(true);
-                s.KillChildren();
-            }
-            t.DoKill(complete);
-        }
-
-        public static void Complete(this Tween t)
-        {
-            Complete(t, false);
-        }
-
-        public static void Complete(this Tween t, bool withCallbacks)
-        {
-            t?.DoComplete(withCallbacks);
-        }
-
         public static T Play<T>(this T t) where T : Tween
         {
             t?.DoPlay();
             return t;
-        }
-
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            t?.DoPause();
-            return t;
-        }
-
-        public static void TogglePause(this Tween t)
-        {
-            if (t == null)
-                return;
-            if (t.isPlaying)
-                t.DoPause();
-            else
-                t.DoPlay();
-        }
-
-        public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
-        {
-            if (t == null)
-                return;
-            if (changeDelayTo >= 0f && !(t is Sequence))
-                t.delay = changeDelayTo;
-            t.DoRestart(includeDelay);
-        }
-
-        public static void Rewind(this Tween t, bool includeDelay = true)
-        {
-            t?.DoRewind();
-        }
-
-        public static void Goto(this Tween t, float to, bool andPlay = false)
-        {
-            if (t == null || !t.active)
-                return;
-            t.completed = false;
-            t.GotoTime(to);
-            t.isPlaying = andPlay && !t.completed;
-        }
-
-        public static void PlayForward(this Tween t)
-        {
-            t?.DoPlay();
-        }
-
-        public static bool IsActive(this Tween t)
-        {
-            return t != null && t.active;
-        }
-
-        public static bool IsPlaying(this Tween t)
-        {
-            return t != null && t.active && t.isPlaying;
-        }
-
-        public static bool IsComplete(this Tween t)
-        {
-            return t != null && t.completed;
-        }
-
-        public static bool IsInitialized(this Tween t)
-        {
-            return t != null && t.started;
-        }
-
-        public static float Duration(this Tween t, bool includeLoops = true)
-        {
-            if (t == null)
-                return 0f;
-            if (!includeLoops)
-                return t.duration;
-            return t.loops < 0 ? float.PositiveInfinity : t.duration * t.loops;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null)
-                return 0f;
-            float inner = Math.Max(0f, t.position - t.delay);
-            if (includeLoops || t.duration <= 0f)
-                return inner;
-            return inner - t.completedLoops * t.duration;
-        }
-
-        public static float ElapsedPercentage(this Tween t, bool includeLoops = true)
-        {
-            float d = Duration(t, includeLoops);
-            return d <= 0f || float.IsInfinity(d) ? 0f : Math.Min(1f, Elapsed(t, includeLoops) / d);
-        }
-
-        public static int CompletedLoops(this Tween t)
-        {
-            return t == null ? 0 : t.completedLoops;
-        }
-
-        public static int Loops(this Tween t)
-        {
-            return t == null ? 0 : t.loops;
-        }
-
-        public static float Delay(this Tween t)
-        {
-            return t == null ? 0f : t.delay;
-        }
-
-        public static CustomYieldInstruction WaitForCompletion(this Tween t)
-        {
-            return new WaitUntil(() => t == null || !t.active || t.completed);
-        }
-
-        public static CustomYieldInstruction WaitForKill(this Tween t)
-        {
-            return new WaitUntil(() => t == null || !t.active);
-        }
-    }
-
-    public static class DOVirtual
-    {
-        public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
-        {
-            return DOTween.Sequence().AppendInterval(delay).AppendCallback(callback).SetUpdate(ignoreTimeScale);
-        }
-
-        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-        {
-            float value = from;
-            return DOTween.To(() => value, v =>
-            {
-                value = v;
-                onVirtualUpdate?.Invoke(v);
-            }, to, duration);
-        }
-
-        public static float EasedValue(float from, float to, float lifetimePercentage, Ease easeType)
-        {
-            return from + (to - from) * Easing.Evaluate(easeType, null, lifetimePercentage, 1f, DOTween.defaultEaseOvershootOrAmplitude, DOTween.defaultEasePeriod);
         }
     }
 

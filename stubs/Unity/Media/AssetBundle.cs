@@ -21,7 +21,6 @@
 // gives null; a bundle download then ends with a data processing error).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
 
@@ -46,11 +45,6 @@ namespace UnityEngine
         {
         }
 
-        public bool isStreamedSceneAssetBundle
-        {
-            get { return false; }
-        }
-
         public static AssetBundle LoadFromMemory(byte[] binary)
         {
             return LoadFromMemory(binary, 0u);
@@ -61,26 +55,6 @@ namespace UnityEngine
             AssetBundle bundle = Parse(binary);
             if (bundle == null)
                 Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'.");
-            return bundle;
-        }
-
-        public static AssetBundle LoadFromFile(string path)
-        {
-            return LoadFromFile(path, 0u);
-        }
-
-        public static AssetBundle LoadFromFile(string path, uint crc)
-        {
-            if (!File.Exists(path))
-            {
-                Debug.LogError("Unable to open archive file: " + path);
-                return null;
-            }
-            AssetBundle bundle = Parse(File.ReadAllBytes(path));
-            if (bundle == null)
-                Debug.LogError("Failed to read data for the AssetBundle '" + Path.GetFileName(path) + "'.");
-            else
-                bundle.name = Path.GetFileName(path);
             return bundle;
         }
 
@@ -173,34 +147,6 @@ namespace UnityEngine
             return string.Equals(e.name, last, StringComparison.OrdinalIgnoreCase);
         }
 
-        public bool Contains(string name)
-        {
-            foreach (Entry e in entries)
-            {
-                if (NameMatches(e, name))
-                    return true;
-            }
-            return false;
-        }
-
-        public string[] GetAllAssetNames()
-        {
-            var names = new string[entries.Count];
-            for (int i = 0; i < entries.Count; i++)
-                names[i] = entries[i].name.ToLowerInvariant();
-            return names;
-        }
-
-        public string[] GetAllScenePaths()
-        {
-            return new string[0];
-        }
-
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
-        }
-
         public T LoadAsset<T>(string name) where T : Object
         {
             return (T)LoadAsset(name, typeof(T));
@@ -223,26 +169,6 @@ namespace UnityEngine
             return null;
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name)
-        {
-            return new AssetBundleRequest(new[] { LoadAsset(name) });
-        }
-
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
-        {
-            return new AssetBundleRequest(new Object[] { LoadAsset<T>(name) });
-        }
-
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            return new AssetBundleRequest(new[] { LoadAsset(name, type) });
-        }
-
-        public Object[] LoadAllAssets()
-        {
-            return LoadAllAssets(typeof(Object));
-        }
-
         public T[] LoadAllAssets<T>() where T : Object
         {
             var list = new List<T>();
@@ -252,23 +178,6 @@ namespace UnityEngine
                     list.Add(t);
             }
             return list.ToArray();
-        }
-
-        public Object[] LoadAllAssets(Type type)
-        {
-            var list = new List<Object>();
-            foreach (Entry e in entries)
-            {
-                Object asset = AssetOf(e);
-                if (asset != null && type.IsInstanceOfType(asset))
-                    list.Add(asset);
-            }
-            return list.ToArray();
-        }
-
-        public AssetBundleRequest LoadAllAssetsAsync()
-        {
-            return new AssetBundleRequest(LoadAllAssets());
         }
 
         public void Unload(bool unloadAllLoadedObjects)
@@ -290,32 +199,6 @@ namespace UnityEngine
             foreach (AssetBundle bundle in loadedBundles.ToArray())
                 bundle.Unload(unloadAllObjects);
         }
-
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
-        {
-            return loadedBundles.ToArray();
-        }
-    }
-
-    public class AssetBundleRequest : AsyncOperation
-    {
-        readonly Object[] assets;
-
-        internal AssetBundleRequest(Object[] assets)
-        {
-            this.assets = assets;
-            SetDone();
-        }
-
-        public Object asset
-        {
-            get { return assets.Length > 0 ? assets[0] : null; }
-        }
-
-        public Object[] allAssets
-        {
-            get { return assets; }
-        }
     }
 
     // Bundles are not cached by this stand-in: the cache is always ready and empty.
@@ -326,14 +209,7 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static bool compressionEnabled { get; set; } = true;
-
         public static bool ClearCache()
-        {
-            return true;
-        }
-
-        public static bool ClearCache(int expiration)
         {
             return true;
         }

@@ -4,13 +4,11 @@ using System;
 
 namespace UnityEngine
 {
-    // Game time of the media stand-ins, advanced by each engine frame: Now is not slowed by Time.timeScale
-    // (audio), Scaled is (animation).
+    // Game time of the media stand-ins, advanced by each engine frame: Now is not slowed by Time.timeScale.
     internal static class MediaClock
     {
         static bool hooked;
         static double now;
-        static double scaled;
 
         public static double Now
         {
@@ -18,15 +16,6 @@ namespace UnityEngine
             {
                 Hook();
                 return now;
-            }
-        }
-
-        public static double Scaled
-        {
-            get
-            {
-                Hook();
-                return scaled;
             }
         }
 
@@ -38,26 +27,13 @@ namespace UnityEngine
             Engine.Frame += dt =>
             {
                 now += Time.unscaledDeltaTime;
-                scaled += Time.deltaTime;
             };
         }
-    }
-
-    public enum AudioDataLoadState
-    {
-        Unloaded = 0,
-        Loading = 1,
-        Loaded = 2,
-        Failed = 3
     }
 
     public sealed class AudioClip : Object
     {
         float[] data;
-
-        public delegate void PCMReaderCallback(float[] data);
-
-        public delegate void PCMSetPositionCallback(int position);
 
         public int samples { get; private set; }
 
@@ -68,26 +44,6 @@ namespace UnityEngine
         public float length
         {
             get { return frequency > 0 ? (float)samples / frequency : 0f; }
-        }
-
-        public AudioDataLoadState loadState
-        {
-            get { return AudioDataLoadState.Loaded; }
-        }
-
-        public bool preloadAudioData
-        {
-            get { return true; }
-        }
-
-        public bool LoadAudioData()
-        {
-            return true;
-        }
-
-        public bool UnloadAudioData()
-        {
-            return true;
         }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -106,18 +62,6 @@ namespace UnityEngine
                 frequency = frequency,
                 data = new float[lengthSamples * channels]
             };
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
-        {
-            AudioClip clip = Create(name, lengthSamples, channels, frequency, stream);
-            pcmreadercallback?.Invoke(clip.data);
-            return clip;
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback);
         }
 
         // Copies samples from offsetSamples (a sample frame index) on, wrapping round at the end as Unity does.
@@ -141,13 +85,6 @@ namespace UnityEngine
                 this.data[(start + i) % this.data.Length] = data[i];
             return true;
         }
-    }
-
-    public enum AudioRolloffMode
-    {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2
     }
 
     public class AudioSource : Behaviour
@@ -176,26 +113,6 @@ namespace UnityEngine
 
         public bool loop { get; set; }
 
-        public bool mute { get; set; }
-
-        public bool playOnAwake { get; set; } = true;
-
-        public float spatialBlend { get; set; }
-
-        public int priority { get; set; } = 128;
-
-        public float panStereo { get; set; }
-
-        public float minDistance { get; set; } = 1f;
-
-        public float maxDistance { get; set; } = 500f;
-
-        public AudioRolloffMode rolloffMode { get; set; }
-
-        public bool ignoreListenerPause { get; set; }
-
-        public bool ignoreListenerVolume { get; set; }
-
         float ClipSeconds
         {
             get { return clip == null ? 0f : clip.length / Math.Max(Math.Abs(pitch), 0.0001f); }
@@ -221,38 +138,9 @@ namespace UnityEngine
             }
         }
 
-        public float time
-        {
-            get
-            {
-                if (!playing || clip == null || clip.length <= 0f)
-                    return 0f;
-                double t = Elapsed * pitch;
-                if (loop)
-                    t %= clip.length;
-                return (float)Math.Min(t, clip.length);
-            }
-            set
-            {
-                double now = paused ? pausedAt : MediaClock.Now;
-                startedAt = now - value / Math.Max(Math.Abs(pitch), 0.0001f);
-            }
-        }
-
-        public int timeSamples
-        {
-            get { return clip == null ? 0 : (int)(time * clip.frequency); }
-            set { time = clip == null ? 0f : (float)value / clip.frequency; }
-        }
-
         public void Play()
         {
             PlayDelayed(0f);
-        }
-
-        public void Play(ulong delay)
-        {
-            PlayDelayed(delay / 44100f);
         }
 
         public void PlayDelayed(float delay)
@@ -262,11 +150,6 @@ namespace UnityEngine
             playing = true;
             paused = false;
             startedAt = MediaClock.Now + delay;
-        }
-
-        public void PlayScheduled(double time)
-        {
-            PlayDelayed((float)Math.Max(0.0, time - AudioSettings.dspTime));
         }
 
         public void PlayOneShot(AudioClip clip)
@@ -287,49 +170,9 @@ namespace UnityEngine
             paused = false;
             oneShotEnd = 0;
         }
-
-        public void Pause()
-        {
-            if (!playing || paused)
-                return;
-            paused = true;
-            pausedAt = MediaClock.Now;
-        }
-
-        public void UnPause()
-        {
-            if (!paused)
-                return;
-            startedAt += MediaClock.Now - pausedAt;
-            paused = false;
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-        }
     }
 
     public class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-
-        public static bool pause { get; set; }
-    }
-
-    public static class AudioSettings
-    {
-        public static double dspTime
-        {
-            get { return MediaClock.Now; }
-        }
-
-        public static int outputSampleRate
-        {
-            get { return 48000; }
-        }
     }
 }

@@ -64,17 +64,6 @@ namespace UnityEngine
             return root.ToObject(type, serializer);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json))
-                return;
-            if (objectToOverwrite == null)
-                throw new ArgumentNullException(nameof(objectToOverwrite));
-            JObject root = ParseObject(json);
-            using (var reader = root.CreateReader())
-                serializer.Populate(reader, objectToOverwrite);
-        }
-
         static JObject ParseObject(string json)
         {
             JToken token;

@@ -10,11 +10,6 @@ namespace UnityEngine
         {
             return new Shader { name = name };
         }
-
-        public static int PropertyToID(string name)
-        {
-            return name.GetHashCode();
-        }
     }
 
     public class Material : Object
@@ -45,28 +40,10 @@ namespace UnityEngine
 
         public int renderQueue { get; set; } = 2000;
 
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
-        }
-
         public Texture mainTexture
         {
             get { return GetTexture("_MainTex"); }
             set { SetTexture("_MainTex", value); }
-        }
-
-        public Vector2 mainTextureOffset
-        {
-            get { return Get("_MainTex_ST_Offset", Vector2.zero); }
-            set { Set("_MainTex_ST_Offset", value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return Get("_MainTex_ST_Scale", Vector2.one); }
-            set { Set("_MainTex_ST_Scale", value); }
         }
 
         int IndexOf(string key)
@@ -94,21 +71,6 @@ namespace UnityEngine
                 properties.Add(new KeyValuePair<string, object>(key, value));
         }
 
-        public bool HasProperty(string name)
-        {
-            return IndexOf(name) >= 0;
-        }
-
-        public void SetColor(string name, Color value)
-        {
-            Set(name, value);
-        }
-
-        public Color GetColor(string name)
-        {
-            return Get(name, Color.white);
-        }
-
         public void SetFloat(string name, float value)
         {
             Set(name, value);
@@ -119,26 +81,6 @@ namespace UnityEngine
             return Get(name, 0f);
         }
 
-        public void SetInt(string name, int value)
-        {
-            Set(name, (float)value);
-        }
-
-        public int GetInt(string name)
-        {
-            return (int)Get(name, 0f);
-        }
-
-        public void SetVector(string name, Vector4 value)
-        {
-            Set(name, value);
-        }
-
-        public Vector4 GetVector(string name)
-        {
-            return Get(name, Vector4.zero);
-        }
-
         public void SetTexture(string name, Texture value)
         {
             Set(name, value);
@@ -147,23 +89,6 @@ namespace UnityEngine
         public Texture GetTexture(string name)
         {
             return Get<Texture>(name, null);
-        }
-
-        public void EnableKeyword(string keyword)
-        {
-            Set("keyword:" + keyword, true);
-        }
-
-        public void DisableKeyword(string keyword)
-        {
-            int i = IndexOf("keyword:" + keyword);
-            if (i >= 0)
-                properties.RemoveAt(i);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return IndexOf("keyword:" + keyword) >= 0;
         }
     }
 
@@ -181,10 +106,6 @@ namespace UnityEngine
             }
             set { skyboxMaterial = value; }
         }
-
-        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-
-        public static bool fog { get; set; }
     }
 
     // A renderer starts with one material of its own, as one built in the editor does.
@@ -192,19 +113,6 @@ namespace UnityEngine
     {
         Material[] shared = { new Material() };
         bool instanced;
-
-        public bool enabled { get; set; } = true;
-
-        public bool isVisible
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
-        }
-
-        public int sortingOrder { get; set; }
-
-        public string sortingLayerName { get; set; } = "Default";
-
-        public bool receiveShadows { get; set; } = true;
 
         public Material sharedMaterial
         {
@@ -221,21 +129,6 @@ namespace UnityEngine
         {
             get { return (Material[])shared.Clone(); }
             set { shared = value == null ? new Material[0] : (Material[])value.Clone(); }
-        }
-
-        // The first use makes copies that belong to this renderer, as Unity does.
-        public Material material
-        {
-            get
-            {
-                Instance();
-                return shared.Length > 0 ? shared[0] : null;
-            }
-            set
-            {
-                sharedMaterial = value;
-                instanced = true;
-            }
         }
 
         public Material[] materials
@@ -269,54 +162,5 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-    }
-
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
-
-    public class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-
-        public Color color { get; set; } = Color.white;
-
-        public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
-    }
-
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-
-        public int[] triangles { get; set; } = new int[0];
-
-        public Vector2[] uv { get; set; } = new Vector2[0];
-
-        public int vertexCount
-        {
-            get { return vertices.Length; }
-        }
-
-        public void RecalculateNormals()
-        {
-        }
-
-        public void RecalculateBounds()
-        {
-        }
-    }
-
-    public class MeshFilter : Component
-    {
-        public Mesh mesh { get; set; } = new Mesh();
-
-        public Mesh sharedMesh
-        {
-            get { return mesh; }
-            set { mesh = value; }
-        }
     }
 }

@@ -37,16 +37,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] bytes
-        {
-            get { return (byte[])content.Clone(); }
-        }
-
-        public long dataSize
-        {
-            get { return content.Length; }
-        }
-
         public override string ToString()
         {
             return text;
@@ -62,11 +52,6 @@ namespace UnityEngine
         static string Root
         {
             get { return Path.Combine(AppContext.BaseDirectory, "Resources"); }
-        }
-
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
         }
 
         public static T Load<T>(string path) where T : Object
@@ -88,36 +73,6 @@ namespace UnityEngine
             if (asset != null)
                 loaded[key] = asset;
             return asset;
-        }
-
-        public static ResourceRequest LoadAsync(string path)
-        {
-            return LoadAsync(path, typeof(Object));
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return LoadAsync(path, typeof(T));
-        }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest(Load(path, type));
-            return request;
-        }
-
-        public static Object[] LoadAll(string path)
-        {
-            return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            Object[] all = LoadAll(path, typeof(T));
-            var result = new T[all.Length];
-            for (int i = 0; i < all.Length; i++)
-                result[i] = (T)all[i];
-            return result;
         }
 
         // Only what is on disk: every file of the folder (and its subfolders), or the one asset at path.
@@ -146,28 +101,6 @@ namespace UnityEngine
                     result.Add(asset);
             }
             return result.ToArray();
-        }
-
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object
-        {
-            return Object.FindObjectsOfType<T>(true);
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            return new ResourceRequest(null);
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            var keys = new List<string>();
-            foreach (var pair in loaded)
-            {
-                if (ReferenceEquals(pair.Value, assetToUnload))
-                    keys.Add(pair.Key);
-            }
-            foreach (string key in keys)
-                loaded.Remove(key);
         }
 
         static string LastPart(string path)
@@ -212,22 +145,6 @@ namespace UnityEngine
             if (asset != null)
                 loaded[key] = asset;
             return asset;
-        }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        readonly Object loadedAsset;
-
-        internal ResourceRequest(Object asset)
-        {
-            loadedAsset = asset;
-            SetDone();
-        }
-
-        public Object asset
-        {
-            get { return loadedAsset; }
         }
     }
 

@@ -2,8 +2,6 @@
 // Pixels are kept in memory. LoadImage reads only the size of a PNG (IHDR) or JPEG (SOF) and leaves the
 // pixels blank; EncodeToPNG writes a real PNG of the pixels.
 using System;
-using System.IO;
-using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -31,13 +29,6 @@ namespace UnityEngine
         ASTC_4x4 = 48
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
     public enum TextureWrapMode
     {
         Repeat = 0,
@@ -63,13 +54,7 @@ namespace UnityEngine
             set { texHeight = value; }
         }
 
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
         public TextureWrapMode wrapMode { get; set; }
-
-        public int anisoLevel { get; set; } = 1;
-
-        public float mipMapBias { get; set; }
     }
 
     public class Texture2D : Texture
@@ -83,12 +68,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             Init(width, height);
-            format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
-        }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain)
-        {
         }
 
         void Init(int w, int h)
@@ -110,63 +89,10 @@ namespace UnityEngine
             set { throw new Exception("not implemented"); }
         }
 
-        public TextureFormat format { get; private set; }
-
-        public int mipmapCount { get; private set; }
-
-        public bool isReadable
-        {
-            get { return true; }
-        }
-
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                var t = new Texture2D(4, 4);
-                t.SetPixels(Fill(16, Color.white));
-                return t;
-            }
-        }
-
-        public static Texture2D blackTexture
-        {
-            get
-            {
-                var t = new Texture2D(4, 4);
-                t.SetPixels(Fill(16, new Color(0f, 0f, 0f, 0f)));
-                return t;
-            }
-        }
-
-        static Color[] Fill(int n, Color c)
-        {
-            var a = new Color[n];
-            for (int i = 0; i < n; i++)
-                a[i] = c;
-            return a;
-        }
-
         public bool Reinitialize(int width, int height)
         {
             Init(width, height);
             return true;
-        }
-
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            return Reinitialize(width, height);
-        }
-
-        public bool Resize(int width, int height)
-        {
-            return Reinitialize(width, height);
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            return Reinitialize(width, height, format, hasMipMap);
         }
 
         public Color GetPixel(int x, int y)
@@ -183,31 +109,6 @@ namespace UnityEngine
             if (wrapMode == TextureWrapMode.Repeat)
                 return ((v % size) + size) % size;
             return Math.Min(Math.Max(v, 0), size - 1);
-        }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            if (texWidth == 0 || texHeight == 0)
-                return new Color(0f, 0f, 0f, 0f);
-            float x = u * texWidth - 0.5f;
-            float y = v * texHeight - 0.5f;
-            int x0 = (int)Math.Floor(x);
-            int y0 = (int)Math.Floor(y);
-            float fx = x - x0;
-            float fy = y - y0;
-            Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
-            Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
-            return Color.Lerp(a, b, fy);
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])pixels.Clone();
-        }
-
-        public Color[] GetPixels(int miplevel)
-        {
-            return GetPixels();
         }
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -231,11 +132,6 @@ namespace UnityEngine
             SetPixels(0, 0, texWidth, texHeight, colors);
         }
 
-        public void SetPixels(Color[] colors, int miplevel)
-        {
-            SetPixels(colors);
-        }
-
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             CheckBlock(x, y, blockWidth, blockHeight);
@@ -245,22 +141,6 @@ namespace UnityEngine
                 Array.Copy(colors, row * blockWidth, pixels, (y + row) * texWidth + x, blockWidth);
         }
 
-        public Color32[] GetPixels32()
-        {
-            var result = new Color32[pixels.Length];
-            for (int i = 0; i < pixels.Length; i++)
-                result[i] = pixels[i];
-            return result;
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length < pixels.Length)
-                throw new ArgumentException("Array size must be at least width*height");
-            for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = colors[i];
-        }
-
         void CheckBlock(int x, int y, int w, int h)
         {
             if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > texWidth || y + h > texHeight)
@@ -268,18 +148,6 @@ namespace UnityEngine
         }
 
         public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
-
-        public void Compress(bool highQuality)
         {
         }
 
@@ -327,82 +195,6 @@ namespace UnityEngine
         {
             return (d[i] << 24) | (d[i + 1] << 16) | (d[i + 2] << 8) | d[i + 3];
         }
-
-        internal byte[] WritePng()
-        {
-            var raw = new MemoryStream();
-            for (int y = texHeight - 1; y >= 0; y--)
-            {
-                raw.WriteByte(0);
-                for (int x = 0; x < texWidth; x++)
-                {
-                    Color32 c = pixels[y * texWidth + x];
-                    raw.WriteByte(c.r);
-                    raw.WriteByte(c.g);
-                    raw.WriteByte(c.b);
-                    raw.WriteByte(c.a);
-                }
-            }
-            var packed = new MemoryStream();
-            using (var z = new ZLibStream(packed, CompressionLevel.Optimal, true))
-                raw.WriteTo(z);
-
-            var png = new MemoryStream();
-            png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
-            var ihdr = new byte[13];
-            PutBigEndian(ihdr, 0, texWidth);
-            PutBigEndian(ihdr, 4, texHeight);
-            ihdr[8] = 8;
-            ihdr[9] = 6;
-            WriteChunk(png, "IHDR", ihdr);
-            WriteChunk(png, "IDAT", packed.ToArray());
-            WriteChunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-
-        static void PutBigEndian(byte[] d, int i, int v)
-        {
-            d[i] = (byte)(v >> 24);
-            d[i + 1] = (byte)(v >> 16);
-            d[i + 2] = (byte)(v >> 8);
-            d[i + 3] = (byte)v;
-        }
-
-        static void WriteChunk(Stream s, string type, byte[] body)
-        {
-            var head = new byte[8];
-            PutBigEndian(head, 0, body.Length);
-            for (int i = 0; i < 4; i++)
-                head[4 + i] = (byte)type[i];
-            s.Write(head, 0, 8);
-            s.Write(body, 0, body.Length);
-            uint crc = Crc(head, 4, 4, 0xFFFFFFFFu);
-            crc = Crc(body, 0, body.Length, crc) ^ 0xFFFFFFFFu;
-            var tail = new byte[4];
-            PutBigEndian(tail, 0, (int)crc);
-            s.Write(tail, 0, 4);
-        }
-
-        static uint[] crcTable;
-
-        static uint Crc(byte[] d, int start, int count, uint crc)
-        {
-            if (crcTable == null)
-            {
-                var table = new uint[256];
-                for (uint n = 0; n < 256; n++)
-                {
-                    uint c = n;
-                    for (int k = 0; k < 8; k++)
-                        c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-                    table[n] = c;
-                }
-                crcTable = table;
-            }
-            for (int i = start; i < start + count; i++)
-                crc = crcTable[(crc ^ d[i]) & 0xFF] ^ (crc >> 8);
-            return crc;
-        }
     }
 
     public static class ImageConversion
@@ -429,30 +221,10 @@ namespace UnityEngine
             tex.SetPixels(white);
             return true;
         }
-
-        public static byte[] EncodeToPNG(this Texture2D tex)
-        {
-            return tex.WritePng();
-        }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
-        public Rect rect { get; private set; }
-
-        public Rect textureRect
-        {
-            get { return rect; }
-        }
-
-        public Vector2 pivot { get; private set; }
-
-        public float pixelsPerUnit { get; private set; }
-
-        public Vector4 border { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             return Create(texture, rect, pivot, 100f);
@@ -463,16 +235,6 @@ namespace UnityEngine
             return Create(texture, rect, pivot, pixelsPerUnit, 0u, SpriteMeshType.Tight, Vector4.zero);
         }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-        }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
             if (texture == null)
@@ -481,11 +243,6 @@ namespace UnityEngine
                 throw new ArgumentException("Could not create sprite (" + rect.x + ", " + rect.y + ", " + rect.width + ", " + rect.height + ") from a " + texture.width + "x" + texture.height + " texture.");
             return new Sprite
             {
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
-                border = border,
                 name = texture.name
             };
         }

@@ -7,9 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -27,11 +25,7 @@ namespace UnityEngine.Networking
         }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false })
         {
@@ -51,14 +45,6 @@ namespace UnityEngine.Networking
         {
         }
 
-        public UnityWebRequest(string url) : this(url, kHttpVerbGET)
-        {
-        }
-
-        public UnityWebRequest(Uri uri) : this(uri?.AbsoluteUri, kHttpVerbGET)
-        {
-        }
-
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
@@ -67,27 +53,13 @@ namespace UnityEngine.Networking
             disposeUploadHandlerOnDispose = true;
         }
 
-        public UnityWebRequest(Uri uri, string method) : this(uri?.AbsoluteUri, method)
-        {
-        }
-
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
         {
             this.downloadHandler = downloadHandler;
             this.uploadHandler = uploadHandler;
         }
 
-        public UnityWebRequest(Uri uri, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(uri?.AbsoluteUri, method, downloadHandler, uploadHandler)
-        {
-        }
-
         public string url { get; set; }
-
-        public Uri uri
-        {
-            get { return new Uri(url); }
-            set { url = value.AbsoluteUri; }
-        }
 
         public string method { get; set; }
 
@@ -100,12 +72,6 @@ namespace UnityEngine.Networking
         public bool disposeUploadHandlerOnDispose { get; set; }
 
         public int timeout { get; set; }
-
-        public bool chunkedTransfer { get; set; }
-
-        public bool useHttpContinue { get; set; }
-
-        public int redirectLimit { get; set; } = 32;
 
         public long responseCode { get; private set; }
 
@@ -132,29 +98,9 @@ namespace UnityEngine.Networking
             get { return result == Result.ProtocolError; }
         }
 
-        public bool isModifiable
-        {
-            get { return !sent; }
-        }
-
         public float downloadProgress
         {
             get { return isDone ? 1f : (sent ? 0.5f : -1f); }
-        }
-
-        public float uploadProgress
-        {
-            get { return isDone || sent ? 1f : -1f; }
-        }
-
-        public ulong downloadedBytes
-        {
-            get { return downloadHandler?.data == null ? 0UL : (ulong)downloadHandler.data.Length; }
-        }
-
-        public ulong uploadedBytes
-        {
-            get { return sent && uploadHandler?.data != null ? (ulong)uploadHandler.data.Length : 0UL; }
         }
 
         public void SetRequestHeader(string name, string value)
@@ -182,23 +128,6 @@ namespace UnityEngine.Networking
             return null;
         }
 
-        public string GetResponseHeader(string name)
-        {
-            if (responseHeaders == null)
-                return null;
-            foreach (var header in responseHeaders)
-            {
-                if (string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase))
-                    return header.Value;
-            }
-            return null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return responseHeaders == null ? null : new Dictionary<string, string>(responseHeaders);
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (sent)
@@ -222,12 +151,6 @@ namespace UnityEngine.Networking
                 cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             task = Exchange(message, cancel.Token);
             return operation;
-        }
-
-        [Obsolete("Use SendWebRequest")]
-        public UnityWebRequestAsyncOperation Send()
-        {
-            return SendWebRequest();
         }
 
         public void Abort()
@@ -390,46 +313,6 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         }
 
-        public static UnityWebRequest Get(Uri uri)
-        {
-            return Get(uri.AbsoluteUri);
-        }
-
-        public static UnityWebRequest Delete(string uri)
-        {
-            return new UnityWebRequest(uri, kHttpVerbDELETE);
-        }
-
-        public static UnityWebRequest Head(string uri)
-        {
-            return new UnityWebRequest(uri, kHttpVerbHEAD);
-        }
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        }
-
-        public static UnityWebRequest Put(string uri, string bodyData)
-        {
-            return Put(uri, Encoding.UTF8.GetBytes(bodyData ?? ""));
-        }
-
-        // The string is url-escaped and sent as a form.
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            byte[] data = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(EscapeURL(postData));
-            var upload = new UploadHandlerRaw(data) { contentType = "application/x-www-form-urlencoded" };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
-        }
-
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            byte[] data = string.IsNullOrEmpty(postData) ? null : Encoding.UTF8.GetBytes(postData);
-            var upload = new UploadHandlerRaw(data) { contentType = contentType };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
-        }
-
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             byte[] data = formData?.data;
@@ -437,32 +320,14 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
         }
 
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            var form = new WWWForm();
-            foreach (var field in formFields)
-                form.AddField(field.Key, field.Value);
-            return Post(uri, form);
-        }
-
         public static string EscapeURL(string s)
         {
             return s == null ? null : WebUtility.UrlEncode(s);
         }
 
-        public static string EscapeURL(string s, Encoding e)
-        {
-            return EscapeURL(s);
-        }
-
         public static string UnEscapeURL(string s)
         {
             return s == null ? null : WebUtility.UrlDecode(s);
-        }
-
-        public static string UnEscapeURL(string s, Encoding e)
-        {
-            return UnEscapeURL(s);
         }
     }
 
@@ -507,26 +372,10 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
         }
-
-        public static UnityWebRequest GetTexture(Uri uri)
-        {
-            return GetTexture(uri.AbsoluteUri, false);
-        }
     }
 
     public static class UnityWebRequestAssetBundle
     {
-        // The version and crc of Unity's bundle cache are not checked: the bundle is always downloaded.
-        public static UnityWebRequest GetAssetBundle(string uri)
-        {
-            return GetAssetBundle(uri, 0U, 0U);
-        }
-
-        public static UnityWebRequest GetAssetBundle(string uri, uint crc)
-        {
-            return GetAssetBundle(uri, 0U, crc);
-        }
-
         public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc)
         {
             return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, crc), null);

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: WWWForm, a form whose data is the url-encoded body of a POST.
-using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -18,24 +17,9 @@ namespace UnityEngine
             fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
         }
 
-        public void AddField(string fieldName, string value, Encoding e)
-        {
-            AddField(fieldName, value);
-        }
-
         public void AddField(string fieldName, int i)
         {
             AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
-        public Dictionary<string, string> headers
-        {
-            get
-            {
-                var h = new Dictionary<string, string>();
-                h["Content-Type"] = "application/x-www-form-urlencoded";
-                return h;
-            }
         }
 
         public byte[] data

@@ -26,13 +26,6 @@ namespace TMPro
             Custom
         }
 
-        public enum InputType
-        {
-            Standard,
-            AutoCorrect,
-            Password
-        }
-
         public enum CharacterValidation
         {
             None,
@@ -68,21 +61,12 @@ namespace TMPro
         {
         }
 
-        [Serializable]
-        public class TextSelectionEvent : UnityEvent<string, int, int>
-        {
-        }
-
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
         string m_Text = "";
         bool focused;
 
         public TMP_Text textComponent;
-
-        public Graphic placeholder;
-
-        public RectTransform textViewport;
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
 
@@ -94,17 +78,11 @@ namespace TMPro
 
         public SelectionEvent onDeselect = new SelectionEvent();
 
-        public TextSelectionEvent onTextSelection = new TextSelectionEvent();
-
-        public TextSelectionEvent onEndTextSelection = new TextSelectionEvent();
-
         public OnValidateInput onValidateInput;
 
         public int characterLimit { get; set; }
 
         public ContentType contentType { get; set; }
-
-        public InputType inputType { get; set; }
 
         public LineType lineType { get; set; }
 
@@ -112,65 +90,14 @@ namespace TMPro
 
         public bool readOnly { get; set; }
 
-        public bool richText { get; set; } = true;
-
-        public bool isRichTextEditingAllowed { get; set; }
-
-        public bool shouldHideMobileInput { get; set; }
-
-        public bool shouldHideSoftKeyboard { get; set; }
-
-        public bool onFocusSelectAll { get; set; } = true;
-
-        public bool resetOnDeActivation { get; set; } = true;
-
-        public bool restoreOriginalTextOnEscape { get; set; } = true;
-
         public Color caretColor { get; set; } = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
 
-        public bool customCaretColor { get; set; }
-
-        public Color selectionColor { get; set; } = new Color(168f / 255f, 206f / 255f, 1f, 192f / 255f);
-
-        public int caretWidth { get; set; } = 1;
-
-        public float caretBlinkRate { get; set; } = 0.85f;
-
-        public float pointSize { get; set; } = 36f;
-
-        public TMP_FontAsset fontAsset { get; set; }
-
         public int caretPosition { get; set; }
-
-        public int stringPosition
-        {
-            get { return caretPosition; }
-            set { caretPosition = value; }
-        }
-
-        public int selectionAnchorPosition { get; set; }
-
-        public int selectionFocusPosition { get; set; }
-
-        public bool multiLine
-        {
-            get { return lineType != LineType.SingleLine; }
-        }
-
-        public bool isFocused
-        {
-            get { return focused; }
-        }
 
         public string text
         {
             get { return m_Text; }
             set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         void SetText(string value, bool sendCallback)
@@ -203,32 +130,6 @@ namespace TMPro
                 return;
             focused = false;
             onEndEdit.Invoke(m_Text);
-        }
-
-        public void MoveTextEnd(bool shift)
-        {
-            caretPosition = m_Text.Length;
-        }
-
-        public void MoveTextStart(bool shift)
-        {
-            caretPosition = 0;
-        }
-
-        public void MoveToEndOfLine(bool shift, bool ctrl)
-        {
-            caretPosition = m_Text.Length;
-        }
-
-        public void MoveToStartOfLine(bool shift, bool ctrl)
-        {
-            caretPosition = 0;
-        }
-
-        public void ForceLabelUpdate()
-        {
-            if (textComponent != null)
-                textComponent.text = m_Text;
         }
 
         public override void OnSelect(BaseEventData eventData)

@@ -27,58 +27,6 @@ namespace TMPro
         Highlight = 512
     }
 
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257,
-        Top = 258,
-        TopRight = 260,
-        TopJustified = 264,
-        TopFlush = 272,
-        TopGeoAligned = 288,
-        Left = 513,
-        Center = 514,
-        Right = 516,
-        Justified = 520,
-        Flush = 528,
-        CenterGeoAligned = 544,
-        BottomLeft = 1025,
-        Bottom = 1026,
-        BottomRight = 1028,
-        BottomJustified = 1032,
-        BottomFlush = 1040,
-        BottomGeoAligned = 1056,
-        BaselineLeft = 2049,
-        Baseline = 2050,
-        BaselineRight = 2052,
-        BaselineJustified = 2056,
-        BaselineFlush = 2064,
-        BaselineGeoAligned = 2080,
-        MidlineLeft = 4097,
-        Midline = 4098,
-        MidlineRight = 4100,
-        MidlineJustified = 4104,
-        MidlineFlush = 4112,
-        MidlineGeoAligned = 4128,
-        CaplineLeft = 8193,
-        Capline = 8194,
-        CaplineRight = 8196,
-        CaplineJustified = 8200,
-        CaplineFlush = 8208,
-        CaplineGeoAligned = 8224,
-        Converted = 65535
-    }
-
-    public enum TextOverflowModes
-    {
-        Overflow = 0,
-        Ellipsis = 1,
-        Masking = 2,
-        Truncate = 3,
-        ScrollRect = 4,
-        Page = 5,
-        Linked = 6
-    }
-
     [Flags]
     public enum TMP_VertexDataUpdateFlags
     {
@@ -91,15 +39,6 @@ namespace TMPro
         All = 255
     }
 
-    public class TMP_Asset : ScriptableObject
-    {
-    }
-
-    public class TMP_FontAsset : TMP_Asset
-    {
-        public Material material;
-    }
-
     public struct TMP_CharacterInfo
     {
         public char character;
@@ -107,7 +46,6 @@ namespace TMPro
         public int stringLength;
         public bool isVisible;
         public int lineNumber;
-        public int pageNumber;
         public int materialReferenceIndex;
         public int vertexIndex;
         public Color32 color;
@@ -129,16 +67,10 @@ namespace TMPro
         {
             return linkId ?? "";
         }
-
-        public string GetLinkText()
-        {
-            return linkText ?? "";
-        }
     }
 
     public struct TMP_MeshInfo
     {
-        public Mesh mesh;
         public int vertexCount;
         public Vector3[] vertices;
         public Color32[] colors32;
@@ -148,7 +80,6 @@ namespace TMPro
     {
         public TMP_Text textComponent;
         public int characterCount;
-        public int spriteCount;
         public int spaceCount;
         public int wordCount;
         public int linkCount;
@@ -166,17 +97,6 @@ namespace TMPro
         public TMP_TextInfo(TMP_Text textComponent)
         {
             this.textComponent = textComponent;
-        }
-
-        public void Clear()
-        {
-            characterCount = 0;
-            spaceCount = 0;
-            wordCount = 0;
-            linkCount = 0;
-            lineCount = 0;
-            pageCount = 0;
-            spriteCount = 0;
         }
     }
 
@@ -201,140 +121,11 @@ namespace TMPro
             }
         }
 
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
-
-        public void SetText(string sourceText, bool syncTextInputBox)
-        {
-            text = sourceText;
-        }
-
-        public void SetText(string sourceText, float arg0)
-        {
-            text = Format(sourceText, arg0);
-        }
-
-        public void SetText(string sourceText, float arg0, float arg1)
-        {
-            text = Format(sourceText, arg0, arg1);
-        }
-
-        public void SetText(string sourceText, float arg0, float arg1, float arg2)
-        {
-            text = Format(sourceText, arg0, arg1, arg2);
-        }
-
-        // TMP's {0}, {0:2} (decimals) placeholders.
-        static string Format(string source, params float[] args)
-        {
-            return Regex.Replace(source ?? "", @"\{(\d)(?::(\d))?\}", m =>
-            {
-                int i = m.Groups[1].Value[0] - '0';
-                if (i >= args.Length)
-                    return m.Value;
-                string digits = m.Groups[2].Success ? m.Groups[2].Value : "0";
-                return args[i].ToString("F" + digits, System.Globalization.CultureInfo.InvariantCulture);
-            });
-        }
-
-        public string GetParsedText()
-        {
-            if (!richText)
-                return m_text;
-            return tagPattern.Replace(m_text.Replace("<br>", "\n"), "");
-        }
-
         public bool havePropertiesChanged { get; set; }
-
-        public TMP_FontAsset font { get; set; }
-
-        public Material fontSharedMaterial { get; set; }
-
-        public Material fontMaterial
-        {
-            get { return fontSharedMaterial; }
-            set { fontSharedMaterial = value; }
-        }
-
-        public float alpha
-        {
-            get { return color.a; }
-            set
-            {
-                Color c = color;
-                c.a = value;
-                color = c;
-            }
-        }
-
-        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
-
-        public Color outlineColor { get; set; } = Color.black;
-
-        public float outlineWidth { get; set; }
-
-        public float fontSize { get; set; } = 36f;
-
-        public float fontSizeMin { get; set; } = 18f;
-
-        public float fontSizeMax { get; set; } = 72f;
-
-        public bool enableAutoSizing { get; set; }
 
         public FontStyles fontStyle { get; set; }
 
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-
         public bool richText { get; set; } = true;
-
-        public bool enableWordWrapping { get; set; } = true;
-
-        public TextOverflowModes overflowMode { get; set; }
-
-        public bool isTextOverflowing
-        {
-            get { return false; }
-        }
-
-        public Vector4 margin { get; set; }
-
-        public float characterSpacing { get; set; }
-
-        public float wordSpacing { get; set; }
-
-        public float lineSpacing { get; set; }
-
-        public float paragraphSpacing { get; set; }
-
-        public int maxVisibleCharacters { get; set; } = 99999;
-
-        public int maxVisibleWords { get; set; } = 99999;
-
-        public int maxVisibleLines { get; set; } = 99999;
-
-        public int firstVisibleCharacter { get; set; }
-
-        public int pageToDisplay { get; set; } = 1;
-
-        public bool isRightToLeftText { get; set; }
-
-        public bool enableKerning { get; set; } = true;
-
-        public bool extraPadding { get; set; }
-
-        public bool parseCtrlCharacters { get; set; } = true;
-
-        public float preferredWidth
-        {
-            get { return GetParsedText().Length * fontSize * 0.5f; }
-        }
-
-        public float preferredHeight
-        {
-            get { return fontSize * 1.2f * GetParsedText().Split('\n').Length; }
-        }
 
         public TMP_TextInfo textInfo
         {
@@ -353,20 +144,7 @@ namespace TMPro
             havePropertiesChanged = false;
         }
 
-        public virtual void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false)
-        {
-            ForceMeshUpdate();
-        }
-
-        public virtual void UpdateVertexData()
-        {
-        }
-
         public virtual void UpdateVertexData(TMP_VertexDataUpdateFlags flags)
-        {
-        }
-
-        public virtual void UpdateMeshPadding()
         {
         }
 
@@ -520,37 +298,12 @@ namespace TMPro
     {
     }
 
-    public class TextMeshPro : TMP_Text
-    {
-        public MeshRenderer renderer
-        {
-            get { return GetComponent<MeshRenderer>(); }
-        }
-
-        public int sortingOrder { get; set; }
-    }
-
     public static class TMP_TextUtilities
     {
         // The link under the pointer: here, the link a console click pointed at, or -1.
         public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera)
         {
             return text == null ? -1 : text.PointedLink;
-        }
-
-        public static int FindIntersectingCharacter(TMP_Text text, Vector3 position, Camera camera, bool visibleOnly)
-        {
-            return -1;
-        }
-
-        public static int FindIntersectingWord(TMP_Text text, Vector3 position, Camera camera)
-        {
-            return -1;
-        }
-
-        public static bool IsIntersectingRectTransform(RectTransform rectTransform, Vector3 position, Camera camera)
-        {
-            return false;
         }
     }
 
@@ -559,11 +312,6 @@ namespace TMPro
         public static Color32 Tint(this Color32 c1, float tint)
         {
             return new Color32((byte)Mathf.Clamp(c1.r * tint, 0f, 255f), (byte)Mathf.Clamp(c1.g * tint, 0f, 255f), (byte)Mathf.Clamp(c1.b * tint, 0f, 255f), c1.a);
-        }
-
-        public static Color Tint(this Color c1, float tint)
-        {
-            return new Color(Mathf.Clamp01(c1.r * tint), Mathf.Clamp01(c1.g * tint), Mathf.Clamp01(c1.b * tint), c1.a);
         }
     }
 }

@@ -31,20 +31,10 @@ namespace UnityEngine.EventSystems
         {
             return isActiveAndEnabled;
         }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
     }
 
     public interface IEventSystemHandler
     {
-    }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
-    {
-        void OnPointerEnter(PointerEventData eventData);
     }
 
     public interface IPointerExitHandler : IEventSystemHandler
@@ -52,49 +42,9 @@ namespace UnityEngine.EventSystems
         void OnPointerExit(PointerEventData eventData);
     }
 
-    public interface IPointerDownHandler : IEventSystemHandler
-    {
-        void OnPointerDown(PointerEventData eventData);
-    }
-
-    public interface IPointerUpHandler : IEventSystemHandler
-    {
-        void OnPointerUp(PointerEventData eventData);
-    }
-
     public interface IPointerClickHandler : IEventSystemHandler
     {
         void OnPointerClick(PointerEventData eventData);
-    }
-
-    public interface IInitializePotentialDragHandler : IEventSystemHandler
-    {
-        void OnInitializePotentialDrag(PointerEventData eventData);
-    }
-
-    public interface IBeginDragHandler : IEventSystemHandler
-    {
-        void OnBeginDrag(PointerEventData eventData);
-    }
-
-    public interface IDragHandler : IEventSystemHandler
-    {
-        void OnDrag(PointerEventData eventData);
-    }
-
-    public interface IEndDragHandler : IEventSystemHandler
-    {
-        void OnEndDrag(PointerEventData eventData);
-    }
-
-    public interface IDropHandler : IEventSystemHandler
-    {
-        void OnDrop(PointerEventData eventData);
-    }
-
-    public interface IScrollHandler : IEventSystemHandler
-    {
-        void OnScroll(PointerEventData eventData);
     }
 
     public interface ISelectHandler : IEventSystemHandler
@@ -112,34 +62,8 @@ namespace UnityEngine.EventSystems
         void OnSubmit(BaseEventData eventData);
     }
 
-    public interface ICancelHandler : IEventSystemHandler
-    {
-        void OnCancel(BaseEventData eventData);
-    }
-
-    public interface IUpdateSelectedHandler : IEventSystemHandler
-    {
-        void OnUpdateSelected(BaseEventData eventData);
-    }
-
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-
-        public virtual bool used
-        {
-            get { return m_Used; }
-        }
-
-        public virtual void Use()
-        {
-            m_Used = true;
-        }
-
-        public virtual void Reset()
-        {
-            m_Used = false;
-        }
     }
 
     public class BaseEventData : AbstractEventData
@@ -149,21 +73,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem)
         {
             system = eventSystem;
-        }
-
-        public BaseInputModule currentInputModule
-        {
-            get { return system != null ? system.currentInputModule : null; }
-        }
-
-        public GameObject selectedObject
-        {
-            get { return system != null ? system.currentSelectedGameObject : null; }
-            set
-            {
-                if (system != null)
-                    system.SetSelectedGameObject(value, this);
-            }
         }
     }
 
@@ -176,14 +85,6 @@ namespace UnityEngine.EventSystems
             Middle = 2
         }
 
-        public enum FramePressState
-        {
-            Pressed,
-            Released,
-            PressedAndReleased,
-            NotChanged
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
             eligibleForClick = false;
@@ -192,23 +93,11 @@ namespace UnityEngine.EventSystems
             useDragThreshold = true;
         }
 
-        public List<GameObject> hovered = new List<GameObject>();
-
-        public GameObject pointerEnter { get; set; }
-
-        public GameObject lastPress { get; private set; }
-
         public GameObject rawPointerPress { get; set; }
-
-        public GameObject pointerDrag { get; set; }
 
         public GameObject pointerClick { get; set; }
 
         public GameObject pointerPress { get; set; }
-
-        public RaycastResult pointerCurrentRaycast { get; set; }
-
-        public RaycastResult pointerPressRaycast { get; set; }
 
         public bool eligibleForClick { get; set; }
 
@@ -216,130 +105,24 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
 
-        public Vector2 delta { get; set; }
-
-        public Vector2 pressPosition { get; set; }
-
-        public float clickTime { get; set; }
-
         public int clickCount { get; set; }
-
-        public Vector2 scrollDelta { get; set; }
 
         public bool useDragThreshold { get; set; }
 
-        public bool dragging { get; set; }
-
         public InputButton button { get; set; }
-
-        public Camera enterEventCamera
-        {
-            get { return null; }
-        }
-
-        public Camera pressEventCamera
-        {
-            get { return null; }
-        }
-
-        public bool IsPointerMoving()
-        {
-            return delta.sqrMagnitude > 0f;
-        }
-
-        public bool IsScrolling()
-        {
-            return scrollDelta.sqrMagnitude > 0f;
-        }
-    }
-
-    public enum MoveDirection
-    {
-        Left,
-        Up,
-        Right,
-        Down,
-        None
-    }
-
-    public class AxisEventData : BaseEventData
-    {
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-            moveVector = Vector2.zero;
-            moveDir = MoveDirection.None;
-        }
-
-        public Vector2 moveVector { get; set; }
-
-        public MoveDirection moveDir { get; set; }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public BaseRaycaster module;
-        public float distance;
-        public float index;
-        public int depth;
-        public int sortingLayer;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
-        public int displayIndex;
-
-        public bool isValid
-        {
-            get { return module != null && gameObject != null; }
-        }
-
-        public void Clear()
-        {
-            this = default(RaycastResult);
-        }
-    }
-
-    public abstract class BaseRaycaster : UIBehaviour
-    {
-        public virtual Camera eventCamera
-        {
-            get { return null; }
-        }
-
-        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
     }
 
     public abstract class BaseInputModule : UIBehaviour
     {
-        protected EventSystem eventSystem
-        {
-            get { return GetComponent<EventSystem>(); }
-        }
-
-        public virtual void Process()
-        {
-        }
-
-        public virtual bool IsPointerOverGameObject(int pointerId)
-        {
-            return false;
-        }
     }
 
     public class StandaloneInputModule : BaseInputModule
     {
-        public string horizontalAxis { get; set; } = "Horizontal";
-
-        public string verticalAxis { get; set; } = "Vertical";
-
-        public string submitButton { get; set; } = "Submit";
-
-        public string cancelButton { get; set; } = "Cancel";
-
-        public float inputActionsPerSecond { get; set; } = 10f;
-
-        public float repeatDelay { get; set; } = 0.5f;
     }
 
     public class EventSystem : UIBehaviour
@@ -366,18 +149,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool sendNavigationEvents { get; set; } = true;
-
-        public int pixelDragThreshold { get; set; } = 10;
-
-        public GameObject firstSelectedGameObject { get; set; }
-
         public GameObject currentSelectedGameObject
-        {
-            get { return selected; }
-        }
-
-        public GameObject lastSelectedGameObject
         {
             get { return selected; }
         }
@@ -385,16 +157,6 @@ namespace UnityEngine.EventSystems
         public bool alreadySelecting
         {
             get { return selecting; }
-        }
-
-        public bool isFocused
-        {
-            get { return true; }
-        }
-
-        public BaseInputModule currentInputModule
-        {
-            get { return GetComponent<BaseInputModule>(); }
         }
 
         protected override void OnEnable()
@@ -454,15 +216,6 @@ namespace UnityEngine.EventSystems
         {
             return false;
         }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return false;
-        }
-
-        public void UpdateModules()
-        {
-        }
     }
 
     public static class ExecuteEvents
@@ -472,31 +225,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler
         {
             get { return (h, e) => h.OnPointerClick((PointerEventData)e); }
-        }
-
-        public static EventFunction<IPointerDownHandler> pointerDownHandler
-        {
-            get { return (h, e) => h.OnPointerDown((PointerEventData)e); }
-        }
-
-        public static EventFunction<IPointerUpHandler> pointerUpHandler
-        {
-            get { return (h, e) => h.OnPointerUp((PointerEventData)e); }
-        }
-
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler
-        {
-            get { return (h, e) => h.OnPointerEnter((PointerEventData)e); }
-        }
-
-        public static EventFunction<IPointerExitHandler> pointerExitHandler
-        {
-            get { return (h, e) => h.OnPointerExit((PointerEventData)e); }
-        }
-
-        public static EventFunction<ISubmitHandler> submitHandler
-        {
-            get { return (h, e) => h.OnSubmit(e); }
         }
 
         // Runs the function on each active handler of the object; true if there was one.
@@ -528,14 +256,6 @@ namespace UnityEngine.EventSystems
                     return t.gameObject;
             }
             return null;
-        }
-
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            GameObject handler = GetEventHandler<T>(root);
-            if (handler != null)
-                Execute(handler, eventData, callbackFunction);
-            return handler;
         }
     }
 }

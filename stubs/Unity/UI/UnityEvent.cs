@@ -9,12 +9,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -26,32 +20,10 @@ namespace UnityEngine.Events
                 listeners.Add(d);
         }
 
-        internal void Remove(Delegate d)
-        {
-            int i = listeners.LastIndexOf(d);
-            if (i >= 0)
-                listeners.RemoveAt(i);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
-
         internal void Call(Action<Delegate> call)
         {
             foreach (Delegate d in listeners.ToArray())
                 call(d);
-        }
-
-        internal int ListenerCount
-        {
-            get { return listeners.Count; }
         }
     }
 
@@ -61,11 +33,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            Remove(call);
         }
 
         public void Invoke()
@@ -82,52 +49,9 @@ namespace UnityEngine.Events
             Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             Call(d => ((UnityAction<T0>)d)(arg0));
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call)
-        {
-            Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            Remove(call);
-        }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            Call(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2> call)
-        {
-            Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1, T2> call)
-        {
-            Remove(call);
-        }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            Call(d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
         }
     }
 }
