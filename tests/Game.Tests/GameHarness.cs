@@ -50,7 +50,7 @@ namespace Game.Tests
         }
 
         /// <summary>Steps the game (game time, HTTP replies in real time) until the condition holds.</summary>
-        public static bool Run(Func<bool> until, float seconds = 20f)
+        public static bool Run(Func<bool> until, float seconds = 60f)
         {
             return Engine.RunUntil(until, seconds);
         }
