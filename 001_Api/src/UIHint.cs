@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A hint shown once, for a few seconds, when its object appears, if hints are on in the settings;
-/// ResetShowing lets it show again.
+/// A hint shown once, for a few seconds, when its object appears, if hints are on in the settings (off, it
+/// stays hidden); it counts as shown when its time has run out. ResetShowing lets it show again.
 /// </summary>
 public class UIHint : MonoBehaviour
 {
@@ -41,19 +41,19 @@ public class UIHint : MonoBehaviour
 
 	private void Show()
 	{
+		hintObject.SetActive(Session.ShowHints);
 		if (!Session.ShowHints)
 		{
 			return;
 		}
 
-		shown = true;
-		hintObject.SetActive(true);
 		CancelInvoke(nameof(Hide));
 		Invoke(nameof(Hide), showTime);
 	}
 
 	private void Hide()
 	{
+		shown = true;
 		hintObject.SetActive(false);
 	}
 }

@@ -89,6 +89,7 @@ public class UIPrimeController : Singleton<UIPrimeController>
 	{
 		Singleton<Session>.I.ChangeLanguage((SystemLanguage)lang);
 		ResetLanguage();
+		Singleton<UIPublicPanel>.I.ActivateLanguageButton(Session.Language);
 	}
 
 	#endregion

@@ -47,17 +47,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J6_ChangeLanguage_KeptAfterRestart()
+        public void J6_ChangeLanguage_ButtonsFollow_KeptAfterRestart()
         {
             Boot();
             Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Exec("call UI ChangeLanguage " + (int)SystemLanguage.Russian);
-            Assert.Contains("GreetingsText: Text \"Добро пожаловать в Соробан!\"", Exec("show"));
+            // English to Russian, back and again: the current language's button is the one that can't be pressed.
+            foreach (var (language, other, greeting) in new[] { ("Russian", "English", "Добро пожаловать в Соробан!"), ("English", "Russian", "Welcome to Soroban!"),
+                ("Russian", "English", "Добро пожаловать в Соробан!") })
+            {
+                Exec("click " + language + "Button");
+                string screen = Exec("show");
+                Assert.Contains("GreetingsText: Text \"" + greeting + "\"", screen);
+                Assert.Contains(language + "Button: Button (not interactable)", screen);
+                Assert.Contains(other + "Button: Button\n", screen);
+            }
 
             Greeting();
             Assert.Equal(SystemLanguage.Russian, Session.Language);
             Exec("click GreetingsButton");
             Assert.Contains("GuestButtonText: Text \"Играть как гость\"", Exec("show"));
+            Exec("click GuestButton");
+            Assert.True(Run(() => Shown("UI/GameTypePanel")));
+            Assert.Contains("MapButtonText: Text \"Карта\"", Exec("show"));
         }
 
         [Fact]
@@ -85,6 +96,17 @@ namespace Game.Tests
             Assert.False(Session.ShowAnimation);
             Exec("click SettingsButton");
             Assert.Contains("HintsToggle: Toggle off", Exec("show"));
+
+            // Hints off: the olympiad's hint stays hidden. On: the start hint shows when the room is up, for 3 s, once.
+            Exec("call UI GoOlympic");
+            Assert.False(Shown("OlympicHintText"));
+            Exec("click HintsToggle");
+            Exec("call UI GoUserTypePanel");
+            Exec("click GuestButton");
+            Assert.True(Run(() => Shown("StartHintText")));
+            Exec("wait 4");
+            Exec("call DisplayController ShowManualStarter");
+            Assert.False(Shown("StartHintText"));
         }
     }
 }
