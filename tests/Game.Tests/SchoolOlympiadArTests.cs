@@ -189,10 +189,19 @@ namespace Game.Tests
 
         // ---------------------------------------------------------------- J17 AR card puzzle
 
-        static Jigsaw OpenAr()
+        /// <summary>Maria opens the AR scene with the AR button; with oldApi anna, who has no button, by the call it makes.</summary>
+        static Jigsaw OpenAr(bool oldApi = false)
         {
-            SignIn("anna", "anna123");
-            Exec("call Session LoadAR");
+            SignIn(oldApi ? "anna" : "maria@school.example", oldApi ? "anna123" : "maria123");
+            if (oldApi)
+                Exec("call Session LoadAR");
+            else
+            {
+                Exec("click StandardGamesButton");
+                Exec("click PlusMinus");
+                Wait(() => Shown("ARButton"));
+                Exec("click ARButton");
+            }
             Wait(() => Jigsaw.Instance != null && Jigsaw.Instance.transform.childCount == 6);
             return Jigsaw.Instance;
         }
@@ -238,9 +247,10 @@ namespace Game.Tests
         {
             var jigsaw = OpenAr();
             var pieces = jigsaw.Pieces;
-            // Card c1: pieces 0, 1 and 3 open.
-            Assert.Equal(new[] { true, true, false, true, false, false }, Enumerable.Range(0, 6).Select(i => jigsaw.transform.GetChild(i).gameObject.activeSelf));
-            Assert.Same(pieces[1, 0].pieceObj, jigsaw.transform.GetChild(3).gameObject);
+            // Card c2: pieces 0 and 2 open.
+            Assert.Equal(new[] { true, false, true, false, false, false }, Enumerable.Range(0, 6).Select(i => jigsaw.transform.GetChild(i).gameObject.activeSelf));
+            Assert.Same(pieces[0, 2].pieceObj, jigsaw.transform.GetChild(2).gameObject);
+            Assert.Contains("CloseButton/ExitButtonText: Text \"Close\"", Exec("show"));
 
             Move(pieces[0, 0]);
             Assert.Same(pieces[0, 1], pieces[0, 0].rightConnect);
@@ -251,7 +261,7 @@ namespace Game.Tests
         [Fact]
         public void CardChange_RemovesThePiecesOfTheOldCard()
         {
-            var jigsaw = OpenAr();
+            var jigsaw = OpenAr(oldApi: true);
             var oldPieces = Enumerable.Range(0, 6).Select(i => jigsaw.transform.GetChild(i).gameObject).ToList();
             EarnPieces(jigsaw, 1);
             Assert.All(oldPieces, p => Assert.True(p == null));
@@ -265,7 +275,7 @@ namespace Game.Tests
         public void AssembledCard_IsReportedSolved()
         {
             var jigsaw = OpenAr();
-            EarnPieces(jigsaw, 3);
+            EarnPieces(jigsaw, 4);
             var pieces = jigsaw.Pieces;
             Assert.All(pieces.Cast<Piece>(), p => Assert.True(p.pieceObj.activeInHierarchy));
             Move(pieces[0, 1], table: true);
