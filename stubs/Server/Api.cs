@@ -64,7 +64,7 @@ namespace SorobanServer
                 case "panel/auth/resume": return Resume(r);
                 case "panel/ar/access":
                     user = NewUser(r);
-                    return Payload(new JObject { ["status"] = Puzzles(user).Count > 0, ["game_topic"] = user["game_topic"], ["digits"] = user["digits"] });
+                    return Payload(new JObject { ["status"] = (bool?)user["ar_access"] ?? Puzzles(user).Count > 0, ["game_topic"] = user["game_topic"], ["digits"] = user["digits"] });
                 case "panel/students/last-topic":
                     user = NewUser(r);
                     return Payload(new JObject { ["game_topic"] = user["game_topic"], ["digits"] = user["digits"], ["status"] = true });

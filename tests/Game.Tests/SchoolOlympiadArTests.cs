@@ -290,10 +290,12 @@ namespace Game.Tests
         [Fact]
         public void PupilWithoutCards_GetsArUnavailablePopup()
         {
-            // Ivan, Maria's fourth profile, has no cards.
+            // Ivan, Maria's fourth profile, has the AR button but no cards.
             SignIn("maria@school.example", "maria123", "\"UserToggle(Clone)#4\"");
-            Wait(() => !Session.I.IsARAvailable);
-            Exec("call Session LoadAR");
+            Exec("click StandardGamesButton");
+            Exec("click PlusMinus");
+            Wait(() => Shown("UI/ARCallPanel/ARButton") && !Session.I.IsARAvailable);
+            Exec("click ARButton");
             Wait(() => PopupText == Session.GetLanguageString("ar_unavailable"));
             Run(() => false, 1f);
             Assert.Null(UnityEngine.Object.FindObjectOfType<PuzzleManager>());
