@@ -110,16 +110,32 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J12_GuessNumberScores_StoredInDatabase_ListedInStatistics()
+        public void J12_GuessNumber_RoundPlayedByClicks_StoredInDatabase_ListedInStatistics()
         {
             Guest();
-            Singleton<DBManager>.I.InsertGuessNumberScore("3", 2, 4, 2, 30f, 1.5f);
+            foreach (string name in new[] { "StandardGamesButton", "GuessNumber", "ThemesGear", "Theme3", "SubmitThemesButton", "Capacity1", "StartButton" })
+            {
+                Exec("click " + name);
+                Engine.RunFor(0.5f); // a touch in the room is taken on the next frame
+            }
+            for (int i = 0; i < 5; i++) // digits 0 and 3, two wide; the last answer is wrong
+            {
+                Assert.True(Run(() => GameObject.Find("UI/GuessNumberPanel/AnswerInput")?.GetComponent<TMP_InputField>().interactable == true));
+                int shown = Singleton<DisplayController>.I.abacus.currentNumber;
+                Assert.Contains(shown, new[] { 0, 3, 30, 33 });
+                foreach (char digit in (i < 4 ? shown : shown + 1).ToString())
+                    Exec("click Num" + digit);
+                Exec("click NumSubmit");
+            }
+            Assert.True(Run(() => Shown("DisplayController/ManualStarter")));
+            Assert.Null(StatManager.GetStat(GameType.GuessNumber)); // SQLite only
 
+            Exec("click GuessNumberBackButton");
             OpenStats();
-            Assert.Equal("Guess the number: 0 / 0 / 6", Text(Row + "/Results"));
+            Assert.Equal("Guess the number: 0 / 0 / 5", Text(Row + "/Results"));
             Exec("click DateItem(Clone)");
-            Assert.Equal("+4 / -2", Text("UI/NewStatPanel/DisplayData/Summary"));
-            Assert.Contains("Guess the number  2  +4 / -2", Text("UI/NewStatPanel/DisplayData/Content/StatRow(Clone)/Label"));
+            Assert.Equal("+4 / -1", Text("UI/NewStatPanel/DisplayData/Summary"));
+            Assert.Contains("Guess the number  2  +4 / -1", Text("UI/NewStatPanel/DisplayData/Content/StatRow(Clone)/Label"));
         }
 
         [Fact]
