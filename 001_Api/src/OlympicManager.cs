@@ -43,8 +43,6 @@ public class OlympicManager : MonoBehaviour, IGameStarter, ICallback, ISubmitAcc
 		this.onEnd = onEnd;
 		panel = Singleton<UIPrimeController>.I.GoOlympic();
 		panel.ResetHints();
-		// Shown now so that the pad has set itself up (its Start) before the first answer.
-		Singleton<UIPrimeController>.I.olympicInputPanel.gameObject.SetActive(true);
 
 		activeCallbacks.Reset();
 		tasksLeft = tasksCount;

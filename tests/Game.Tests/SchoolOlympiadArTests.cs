@@ -124,11 +124,18 @@ namespace Game.Tests
         {
             SignIn("maria@school.example", "maria123");
             // Maria led level 1 yesterday.
-            Wait(() => PopupText.StartsWith(Session.GetLanguageString("olympic_champion_notification").Split('{')[0]));
+            Wait(() => PopupText.StartsWith(Session.GetLanguageString("olympic_champion_notification").Split('{')[0])
+                && PopupText.EndsWith(Session.GetLanguageString("topicLevel1") + ", " + DateTime.Now.AddDays(-1).ToString("dd.MM.yyyy")));
             Exec("click StandardGamesButton");
             Exec("click Olympiad");
             Wait(() => Shown("SorobanPanel"));
             Exec("click StartButton");
+            // A tap on the pad and a look at the ladder during the first countdown; the ladder's rows go when it reopens.
+            Assert.DoesNotContain("Exception", Exec("click Answer1"));
+            var ladder = Singleton<UIPrimeController>.I.olympicLadder;
+            Exec("click OlympicStatsButton");
+            Wait(() => ladder.GetComponentsInChildren<UILadderItem>().Length == 3);
+            Exec("click LadderCloseButton");
 
             var manager = UnityEngine.Object.FindObjectOfType<OlympicManager>();
             var sequence = typeof(OlympicManager).GetField("sequence", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -148,7 +155,6 @@ namespace Game.Tests
                 Wait(() => !Pad.IsInteractable);
             }
 
-            var ladder = Singleton<UIPrimeController>.I.olympicLadder;
             Wait(() => ladder.GetComponentsInChildren<UILadderItem>().Length == 4, 30);
             var rows = ladder.GetComponentsInChildren<UILadderItem>().Select(r => r.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToArray()).ToList();
             Assert.Equal(new[] { "", "Maria Petrova", "19" }, rows[0].Take(3));
