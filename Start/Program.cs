@@ -9,6 +9,18 @@ public static class Program
 	{
 		Scenes.Register();
 		Scenes.Boot(Environment.GetEnvironmentVariable("SOROBAN_SERVER") ?? "http://127.0.0.1:5080/");
+		Engine.Step(); // the first frame loads "main"
+		RunTools(args);
 		Engine.Run(Console.In);
+	}
+
+	// The developer tools, by argument, on the running game: seqgen writes sample sequences to a file, stress runs the
+	// stress loop against the server.
+	public static void RunTools(string[] args)
+	{
+		if (Array.IndexOf(args, "seqgen") >= 0)
+			new SeqGenerator().Start();
+		if (Array.IndexOf(args, "stress") >= 0)
+			Utils.TestHelper.RunTestTask();
 	}
 }

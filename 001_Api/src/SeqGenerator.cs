@@ -96,9 +96,8 @@ public class SeqGenerator
 
         Debug.Log(sb.ToString());
 
-        // Writes the file to the working directory, named with the short date in the current
-        // culture. That date format can contain characters that are not valid in file names.
-        File.WriteAllText($"Примеры_{DateTime.Now.ToShortDateString()}.txt", sb.ToString());
+        // Writes the file to the working directory, named with the date.
+        File.WriteAllText($"Примеры_{DateTime.Now:dd.MM.yyyy}.txt", sb.ToString());
     }
 
     /// <summary>

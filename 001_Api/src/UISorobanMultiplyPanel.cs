@@ -69,7 +69,6 @@ public class UISorobanMultiplyPanel : Replay, IReusable, ICallback, ISubmitAccep
 		currentResponse = null;
 		HideAllSubPanels();
 
-		Singleton<DisplayController>.I.GoAbacusGame();
 		Singleton<UIPrimeController>.I.GoTimerPanel(Singleton<Session>.I.IsHomeworkSet);
 		NextGame();
 	}
@@ -116,6 +115,7 @@ public class UISorobanMultiplyPanel : Replay, IReusable, ICallback, ISubmitAccep
 		{
 			StopCoroutine(showTaskCrt);
 		}
+		Singleton<DisplayController>.I.GoAbacusGame();
 		showTaskCrt = StartCoroutine(ShowTask(response.abacus, gameSettings.ShowTime));
 
 		game.Init(this, gameSettings, activeCallbacks, response, abacus, showTaskCrt, repeatText, answerInput, BLINK_METHOD, anotherTryPanel);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -139,32 +138,45 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J18_MapItem_StartsAGameOfItsMarker_FinishingReturnsToMap()
+        public void J18_MapItem_StartsAGameOfItsMarker_MultiplicationOnTheAbacus_ReturnsToMap_BackToGames()
         {
             Enter();
             Exec("click MapButton");
             Assert.True(Run(() => Shown("MapItem1") && Shown("UI/MapPanel")));
 
-            Assert.Contains("touched MapItem1", Exec("click MapItem1"));
-            Assert.True(Run(() => Shown("SceneLoader") && (AnswerAsked("SorobanMultiplyPanel") || AnswerAsked("SorobanGamePanel"))));
-            bool multiply = Shown("UI/SorobanMultiplyPanel");
-            Transform[] markers = GameObject.Find("GameTypeIndicator").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
-            Assert.Single(markers);
-            Assert.Equal(multiply, markers[0].name == "MarkerMultiply");
+            // Draws until a Multiplication game comes; any other is closed back to the map.
+            for (int draw = 1; ; draw++)
+            {
+                Assert.Contains("touched MapItem1", Exec("click MapItem1"));
+                Assert.True(Run(() => Shown("SceneLoader") && (AnswerAsked("SorobanMultiplyPanel") || Shown("UI/SorobanGamePanel"))));
+                bool multiply = Shown("UI/SorobanMultiplyPanel");
+                Transform[] markers = GameObject.Find("GameTypeIndicator").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
+                Assert.Single(markers);
+                Assert.Equal(multiply, markers[0].name == "MarkerMultiply");
+                if (multiply)
+                    break;
+                Assert.True(draw < 30);
+                Exec("click GameCloseButton");
+                Assert.True(Run(() => Shown("MapItem1")));
+            }
 
             FieldInfo task = typeof(UISorobanMultiplyPanel).GetField("currentResponse", BindingFlags.NonPublic | BindingFlags.Instance);
             for (int round = 0; round < 10 && !Shown("MapItem1"); round++)
             {
-                Assert.True(Run(() => AnswerAsked(multiply ? "SorobanMultiplyPanel" : "SorobanGamePanel") || Shown("MapItem1")));
+                Assert.True(Run(() => AnswerAsked("SorobanMultiplyPanel") || Shown("MapItem1")));
                 if (Shown("MapItem1"))
                     break;
+                Assert.True(Shown("DisplayController/Abacus/Knuckles") && !Shown("DisplayController/ManualStarter")); // the number to multiply
                 var t = (SequenceMultiplyResponse)task.GetValue(Prime.sorobanMultiplyPanel);
-                int answer = multiply ? t.abacus * t.factor : Prime.sorobanGamePanel.GetSeq().Sum();
-                foreach (char c in answer.ToString())
+                foreach (char c in (t.abacus * t.factor).ToString())
                     Exec("click Num" + c);
                 Exec("click NumSubmit");
             }
             Assert.True(Run(() => Shown("MapItem1") && Shown("UI/MapPanel") && !Shown("SceneLoader")));
+
+            Assert.Contains("MapBackButton/BackButtonText: Text \"Back\"", Exec("show"));
+            Exec("click MapBackButton");
+            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection/Multiply") && !Shown("UI/MapPanel")));
         }
 
         [Fact]
@@ -172,18 +184,16 @@ namespace Game.Tests
         {
             Enter("maria@school.example", "maria123", "UserToggle(Clone)#1"); // new API: the loop reloads the token
 
-            // The file is written to the working folder, named with the short date (dd.MM.yyyy for the tool's users).
+            // The file is written to the working folder, named with the date, under the machine's own culture.
             string folder = Path.Combine(DataPath, "samples");
             Directory.CreateDirectory(folder);
             string cwd = Environment.CurrentDirectory;
-            CultureInfo culture = CultureInfo.CurrentCulture;
             HttpListener repeater = Repeater();
             try
             {
                 Api.ApiHelper.OldServerUrl = repeater.Prefixes.Single();
                 Environment.CurrentDirectory = folder;
-                CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
-                new SeqGenerator().Start();
+                Program.RunTools(new[] { "seqgen" });
                 Assert.True(Run(() => Directory.GetFiles(folder).Length > 0, 120));
             }
             finally
@@ -191,7 +201,6 @@ namespace Game.Tests
                 repeater.Stop();
                 Api.ApiHelper.OldServerUrl = Server.Url;
                 Environment.CurrentDirectory = cwd;
-                CultureInfo.CurrentCulture = culture;
             }
             var sections = new List<(int count, List<string> sequences)>();
             foreach (string line in File.ReadAllLines(Directory.GetFiles(folder).Single()))
@@ -210,7 +219,7 @@ namespace Game.Tests
 
             lock (Requests)
                 Requests.Clear();
-            typeof(Utils.TestHelper).GetMethod("RunTestTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Program.RunTools(new[] { "stress" });
             // A round: sequence, log upload, result, token reload, last topic; then the next round's sequence.
             Assert.True(Run(() => Count("api/getFlashSeq") >= 2, 30));
             foreach (string path in new[] { "panel/error/save", "panel/homework/commit-seq", "panel/auth/resume", "panel/students/last-topic" })
