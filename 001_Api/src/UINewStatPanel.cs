@@ -16,10 +16,16 @@ public class UINewStatPanel : MonoBehaviour
 
 	/// <summary>
 	/// Old API and guests: byDates holds the day's results. It is null when the panel is being
-	/// hidden, which leaves the list empty.
+	/// hidden, which leaves the list empty, or shown at day complete (school room, new API), which
+	/// lists today's homework results from the server, as the statistics screen gets them.
 	/// </summary>
 	public void Init(School.Mode mode, List<StatItem> byDates)
 	{
+		if (byDates == null && gameObject.activeSelf)
+		{
+			Api.UserApi.GetStat(statistics => Init(mode, DateTime.Today, null, statistics));
+			return;
+		}
 		headerText.text = byDates != null && byDates.Count > 0 ? byDates[0].dateTime.ToString("yyyy-MM-dd") : string.Empty;
 		_uIDisplayData.SetDay(byDates);
 		_uIDisplayData.UpdateDayView();

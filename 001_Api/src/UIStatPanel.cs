@@ -262,6 +262,9 @@ public class UIStatPanel : MonoBehaviour
 
     private void UpdateDayView()
     {
+        // The current day, not the one last clicked.
+        _uIDisplayData.SetDay(DateTime.Today);
+        _uIDisplayData.SetDay(byDates.GetValueOrDefault(DateTime.Today));
         if (Session.IsNewApi)
         {
             // Graduates see simulator results, others homework. ToList passes a copy, and a null

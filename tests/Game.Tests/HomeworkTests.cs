@@ -172,9 +172,19 @@ namespace Game.Tests
             OpenHomework(3); // Flash on one line with the abacus sign; the next by order (1001) has another date
             Assert.True(Shown("RoomAbacus/EabacusMode"));
             PlayToTheEnd();
-            Assert.True(Run(() => Shown("UI/NewStatPanel")));
+            Assert.True(Run(() => Text("UI/NewStatPanel/NewStatHeader") == DateTime.Today.ToString("yyyy-MM-dd")));
+            string day = Text("UI/NewStatPanel/DisplayData/Summary");
+            Assert.Matches(@"^\+[1-9]\d* / -0$", day); // the day's homework results
             Assert.True(CompleteDay);
             Assert.True(Shown("NewRoomController")); // the statistics open over the room
+
+            Exec("click NewStatCloseButton");
+            Exec("click RoomExitButton");
+            Assert.True(Run(() => Shown("StatButton")));
+            Exec("click StatButton");
+            Assert.True(Run(() => Shown("DateItem(Clone)")));
+            Exec("click StatForDayButton");
+            Assert.Equal(day, Text("UI/NewStatPanel/DisplayData/Summary"));
         }
 
         [Fact]

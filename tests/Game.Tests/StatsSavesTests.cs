@@ -107,6 +107,11 @@ namespace Game.Tests
             Exec("click PieChartButton");
             Assert.False(Shown("UI/StatPanel/UserView"));
             Assert.Equal(new[] { 2f / 3, 1f / 3 }, Pie());
+
+            Exec("click NewStatCloseButton");
+            Exec("click StatForDayButton"); // today, not the day last clicked
+            Assert.Equal("+2 / -1", Text("UI/NewStatPanel/DisplayData/Summary"));
+            Assert.Equal(3, GameObject.Find("UI/NewStatPanel/DisplayData/Content").transform.childCount);
         }
 
         [Fact]
@@ -173,6 +178,8 @@ namespace Game.Tests
             OpenStats();
             Assert.Equal("Abacus: 0 / 0 / 1\nFlash minus: 0 / 0 / 1", Text(Row + "/Results"));
             Assert.False(Asked("api/getStatNew") || Asked("panel/user/stat"));
+            Exec("click StatForDayButton");
+            Assert.Equal("+1 / -1", Text("UI/NewStatPanel/DisplayData/Summary"));
         }
 
         [Fact]
