@@ -64,16 +64,6 @@ public class AbacusController : MonoBehaviour
 		moveCrt = StartCoroutine(MoveTo(number));
 	}
 
-	/// <summary>
-	/// What a touch on a rod does: sets its digit, if the pupil may move the beads now.
-	/// </summary>
-	public void SetColumnDigit(int column, int digit)
-	{
-		if (!controllable)
-			return;
-		currentNumber = WithDigit(currentNumber, column, digit);
-	}
-
 	public void ToggleControllable(bool isControllable)
 	{
 		controllable = isControllable;

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         OSXEditor = 0,
         OSXPlayer = 1,
-        WindowsPlayer = 2,
         WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
@@ -22,55 +21,21 @@ namespace UnityEngine
     // Unity's numbering: the game casts these values to and from its own enums.
     public enum SystemLanguage
     {
-        Afrikaans = 0,
-        Arabic = 1,
-        Basque = 2,
         Belarusian = 3,
-        Bulgarian = 4,
-        Catalan = 5,
-        Chinese = 6,
-        Czech = 7,
-        Danish = 8,
-        Dutch = 9,
         English = 10,
         Estonian = 11,
-        Faroese = 12,
-        Finnish = 13,
-        French = 14,
-        German = 15,
-        Greek = 16,
-        Hebrew = 17,
-        Hungarian = 18,
-        Icelandic = 19,
-        Indonesian = 20,
         Italian = 21,
-        Japanese = 22,
-        Korean = 23,
-        Latvian = 24,
-        Lithuanian = 25,
-        Norwegian = 26,
         Polish = 27,
-        Portuguese = 28,
         Romanian = 29,
         Russian = 30,
-        SerboCroatian = 31,
-        Slovak = 32,
-        Slovenian = 33,
-        Spanish = 34,
-        Swedish = 35,
-        Thai = 36,
-        Turkish = 37,
         Ukrainian = 38,
-        Vietnamese = 39,
         ChineseSimplified = 40,
-        ChineseTraditional = 41,
-        Unknown = 42
+        ChineseTraditional = 41
     }
 
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4
@@ -136,8 +101,6 @@ namespace UnityEngine
         {
             get
             {
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-                    return RuntimePlatform.WindowsPlayer;
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
                     return RuntimePlatform.OSXPlayer;
                 return RuntimePlatform.LinuxPlayer;
@@ -240,21 +203,15 @@ namespace UnityEngine
         }
     }
 
-    // Kept as JSON in <persistentDataPath>/PlayerPrefs.json, written on every change.
+    // Kept as JSON in <persistentDataPath>/PlayerPrefs.json, written on every change. The game stores strings
+    // only (there is no SetInt or SetFloat), so GetInt and GetFloat give the default.
     public static class PlayerPrefs
     {
-        private sealed class Store
-        {
-            public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, float> floats = new Dictionary<string, float>();
-            public Dictionary<string, string> strings = new Dictionary<string, string>();
-        }
-
         private static readonly object sync = new object();
-        private static Store store;
+        private static Dictionary<string, string> store;
         private static string filePath;
 
-        private static Store Data
+        private static Dictionary<string, string> Data
         {
             get
             {
@@ -274,7 +231,7 @@ namespace UnityEngine
                 {
                     try
                     {
-                        store = JsonConvert.DeserializeObject<Store>(File.ReadAllText(filePath));
+                        store = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(filePath));
                     }
                     catch (JsonException e)
                     {
@@ -282,7 +239,7 @@ namespace UnityEngine
                     }
                 }
                 if (store == null)
-                    store = new Store();
+                    store = new Dictionary<string, string>();
             }
         }
 
@@ -296,70 +253,45 @@ namespace UnityEngine
             }
         }
 
-        private static void Remove(Store s, string key)
-        {
-            s.ints.Remove(key);
-            s.floats.Remove(key);
-            s.strings.Remove(key);
-        }
-
         public static void SetString(string key, string value)
         {
             lock (sync)
             {
-                Store s = Data;
-                Remove(s, key);
-                s.strings[key] = value ?? "";
+                Data[key] = value ?? "";
                 Save();
             }
         }
 
         public static int GetInt(string key, int defaultValue)
         {
-            lock (sync)
-            {
-                int v;
-                return Data.ints.TryGetValue(key, out v) ? v : defaultValue;
-            }
+            return defaultValue;
         }
 
         public static float GetFloat(string key, float defaultValue)
         {
-            lock (sync)
-            {
-                float v;
-                return Data.floats.TryGetValue(key, out v) ? v : defaultValue;
-            }
+            return defaultValue;
         }
 
         public static string GetString(string key)
         {
-            return GetString(key, "");
-        }
-
-        public static string GetString(string key, string defaultValue)
-        {
             lock (sync)
             {
                 string v;
-                return Data.strings.TryGetValue(key, out v) ? v : defaultValue;
+                return Data.TryGetValue(key, out v) ? v : "";
             }
         }
 
         public static bool HasKey(string key)
         {
             lock (sync)
-            {
-                Store s = Data;
-                return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
-            }
+                return Data.ContainsKey(key);
         }
 
         public static void DeleteKey(string key)
         {
             lock (sync)
             {
-                Remove(Data, key);
+                Data.Remove(key);
                 Save();
             }
         }

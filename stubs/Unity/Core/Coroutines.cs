@@ -5,15 +5,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal object waitingOn;
         internal int waitFrame;
         internal float resumeAt;
@@ -25,7 +20,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
@@ -35,30 +30,11 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current
-        {
-            get { return null; }
-        }
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
+    public sealed class WaitUntil
     {
         private readonly Func<bool> predicate;
 
@@ -67,7 +43,7 @@ namespace UnityEngine
             this.predicate = predicate;
         }
 
-        public override bool keepWaiting
+        internal bool keepWaiting
         {
             get { return !predicate(); }
         }
@@ -76,7 +52,7 @@ namespace UnityEngine
     // An operation that finishes later (scene loading here; web requests in the Networking stand-in).
     // A subclass either overrides isDone or calls SetDone(); the player loop then raises `completed`
     // on the loop thread and resumes coroutines that yielded the operation.
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         private volatile bool done;
         private float currentProgress;
@@ -170,9 +146,9 @@ namespace UnityEngine
             running.Clear();
         }
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            Coroutine c = new Coroutine { owner = owner, routine = routine };
             running.Add(c);
             Advance(c);
             return c;
@@ -219,7 +195,7 @@ namespace UnityEngine
                 return Wait.EndOfFrame;
             if (y is Coroutine)
                 return Wait.Child;
-            if (y is CustomYieldInstruction)
+            if (y is WaitUntil)
                 return Wait.Custom;
             if (y is AsyncOperation)
                 return Wait.Async;
@@ -229,8 +205,8 @@ namespace UnityEngine
         private static void SetWait(Coroutine c, object y)
         {
             c.waitFrame = Time.frameCount;
-            if (y is IEnumerator nested && !(y is CustomYieldInstruction))
-                y = Start(c.owner, nested, null);
+            if (y is IEnumerator nested)
+                y = Start(c.owner, nested);
             c.waitingOn = y;
             if (y is WaitForSeconds w)
                 c.resumeAt = Time.time + w.seconds;
@@ -277,7 +253,7 @@ namespace UnityEngine
                     case Wait.Custom:
                         try
                         {
-                            ready = !((CustomYieldInstruction)c.waitingOn).keepWaiting;
+                            ready = !((WaitUntil)c.waitingOn).keepWaiting;
                         }
                         catch (Exception e)
                         {

@@ -52,11 +52,6 @@ namespace UnityEngine
             get { return Application.quitRequested; }
         }
 
-        public static void Step(float dt = 0.02f)
-        {
-            PlayerLoop.Step(dt);
-        }
-
         public static bool RunUntil(Func<bool> cond, float maxSeconds = 30f, float dt = 0.02f)
         {
             // The limit is real time: HTTP replies arrive in real time while game time runs ahead.
@@ -67,7 +62,7 @@ namespace UnityEngine
                     return true;
                 if (clock.Elapsed.TotalSeconds >= maxSeconds)
                     return false;
-                Step(dt);
+                PlayerLoop.Step(dt);
                 Thread.Sleep(1);
             }
         }
@@ -77,7 +72,7 @@ namespace UnityEngine
             float end = Time.unscaledTime + seconds;
             while (Time.unscaledTime < end - dt * 0.001f)
             {
-                Step(dt);
+                PlayerLoop.Step(dt);
                 Thread.Sleep(1);
             }
         }
@@ -134,7 +129,7 @@ namespace UnityEngine
                 while (!QuitRequested)
                 {
                     double now = clock.Elapsed.TotalSeconds;
-                    Step((float)Math.Min(Math.Max(now - last, 0.001), 1.0 / 3.0));
+                    PlayerLoop.Step((float)Math.Min(Math.Max(now - last, 0.001), 1.0 / 3.0));
                     last = now;
                     if (QuitRequested)
                         break;

@@ -11,28 +11,19 @@ namespace UnityEngine
         private bool active = true;
         private Scene ownScene;
 
-        public GameObject(string name) : this(name, null)
+        public GameObject(string name) : this(name, false)
         {
         }
 
-        public GameObject(string name, params Type[] components)
+        private GameObject(string name, bool rect)
         {
             this.name = name;
             tag = "Untagged";
-            bool rect = components != null && Array.IndexOf(components, typeof(RectTransform)) >= 0;
             Transform t = rect ? new RectTransform() : new Transform();
             t.Attach(this);
-            this.components.Add(t);
+            components.Add(t);
             ownScene = SceneManager.SceneForNewObjects;
             PlayerLoop.Register(this);
-            if (components != null)
-            {
-                foreach (Type type in components)
-                {
-                    if (type != typeof(RectTransform) && type != typeof(Transform))
-                        AddComponent(type);
-                }
-            }
         }
 
         public Transform transform
@@ -115,7 +106,7 @@ namespace UnityEngine
         // Used by Instantiate: the copy is built inactive, without messages, then activated.
         internal static GameObject CreateInactiveForClone(string name, bool rect)
         {
-            GameObject go = new GameObject(name, rect ? new[] { typeof(RectTransform) } : null);
+            GameObject go = new GameObject(name, rect);
             go.active = false;
             return go;
         }

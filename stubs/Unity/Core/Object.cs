@@ -92,17 +92,12 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Destroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float t)
-        {
             if (!IsAlive(obj))
                 return;
-            PlayerLoop.ScheduleDestroy(obj, t);
+            PlayerLoop.ScheduleDestroy(obj);
         }
 
-        public static void DestroyImmediate(Object obj)
+        internal static void DestroyImmediate(Object obj)
         {
             if (!IsAlive(obj))
                 return;
@@ -134,14 +129,14 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (Object o in PlayerLoop.FindObjects(typeof(T), false))
+            foreach (Object o in PlayerLoop.FindObjects(typeof(T)))
                 return (T)o;
             return null;
         }
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return new List<Object>(PlayerLoop.FindObjects(type, false)).ToArray();
+            return new List<Object>(PlayerLoop.FindObjects(type)).ToArray();
         }
     }
 

@@ -67,20 +67,16 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
     }
 
+    // A perspective camera with Unity's default field of view.
     public class Camera : Behaviour
     {
         public enum GateFitMode
         {
-            None = 0,
-            Vertical = 1,
-            Horizontal = 2,
-            Fill = 3,
-            Overscan = 4
+            Horizontal = 2
         }
 
-        public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
+        private const float FieldOfView = 60f;
+
         public GateFitMode gateFit { get; set; } = GateFitMode.Horizontal;
         public Vector2 sensorSize { get; set; } = new Vector2(36f, 24f);
 
@@ -89,7 +85,7 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Object o in PlayerLoop.FindObjects(typeof(Camera), false))
+                foreach (Object o in PlayerLoop.FindObjects(typeof(Camera)))
                 {
                     Camera c = (Camera)o;
                     if (c.enabled && c.gameObject.CompareTag("MainCamera"))
@@ -104,63 +100,37 @@ namespace UnityEngine
             get { return (float)Screen.width / Screen.height; }
         }
 
-        // Offsets (in camera units) of a screen point from the view's centre.
-        private void ViewOffsets(Vector3 screen, out float dx, out float dy)
+        private static float TanY
         {
+            get { return (float)Math.Tan(FieldOfView * Mathf.Deg2Rad / 2f); }
+        }
+
+        // The direction (not normalised) through a screen point.
+        private Vector3 ViewDirection(Vector3 screen)
+        {
+            Transform t = transform;
             float nx = screen.x / Screen.width * 2f - 1f;
             float ny = screen.y / Screen.height * 2f - 1f;
-            if (orthographic)
-            {
-                dx = nx * orthographicSize * Aspect;
-                dy = ny * orthographicSize;
-            }
-            else
-            {
-                float tanY = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
-                dx = nx * tanY * Aspect;
-                dy = ny * tanY;
-            }
+            return t.forward + t.right * (nx * TanY * Aspect) + t.up * (ny * TanY);
         }
 
         public Ray ScreenPointToRay(Vector3 pos)
         {
-            Transform t = transform;
-            float dx, dy;
-            ViewOffsets(pos, out dx, out dy);
-            if (orthographic)
-                return new Ray(t.position + t.right * dx + t.up * dy, t.forward);
-            return new Ray(t.position, t.forward + t.right * dx + t.up * dy);
+            return new Ray(transform.position, ViewDirection(pos));
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            Transform t = transform;
-            float dx, dy;
-            ViewOffsets(position, out dx, out dy);
-            if (orthographic)
-                return t.position + t.right * dx + t.up * dy + t.forward * position.z;
-            return t.position + (t.forward + t.right * dx + t.up * dy) * position.z;
+            return transform.position + ViewDirection(position) * position.z;
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position)
+        internal Vector3 WorldToScreenPoint(Vector3 position)
         {
             Transform t = transform;
             Vector3 d = position - t.position;
             float z = Vector3.Dot(d, t.forward);
-            float x = Vector3.Dot(d, t.right);
-            float y = Vector3.Dot(d, t.up);
-            float nx, ny;
-            if (orthographic)
-            {
-                nx = x / (orthographicSize * Aspect);
-                ny = y / orthographicSize;
-            }
-            else
-            {
-                float tanY = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
-                nx = z != 0f ? x / (z * tanY * Aspect) : 0f;
-                ny = z != 0f ? y / (z * tanY) : 0f;
-            }
+            float nx = z != 0f ? Vector3.Dot(d, t.right) / (z * TanY * Aspect) : 0f;
+            float ny = z != 0f ? Vector3.Dot(d, t.up) / (z * TanY) : 0f;
             return new Vector3((nx + 1f) / 2f * Screen.width, (ny + 1f) / 2f * Screen.height, z);
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the player loop (object registry, Awake/OnEnable/Start/Update/LateUpdate,
-// OnDisable/OnDestroy, delayed Destroy, Invoke) and messages found by name through reflection.
+// OnDisable/OnDestroy, Destroy at the end of the frame, Invoke) and messages found by name through reflection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        private static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
+        private static readonly List<Object> pendingDestroys = new List<Object>();
         private static readonly List<AsyncOperation> asyncOperations = new List<AsyncOperation>();
         private static readonly object asyncLock = new object();
 
@@ -60,11 +60,12 @@ namespace UnityEngine
             objects.AddRange(rest);
         }
 
-        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+        // Active objects and components of the type.
+        internal static IEnumerable<Object> FindObjects(Type type)
         {
             foreach (GameObject go in HierarchyOrder())
             {
-                if (!includeInactive && !go.activeInHierarchy)
+                if (!go.activeInHierarchy)
                     continue;
                 if (type.IsInstanceOfType(go))
                     yield return go;
@@ -215,41 +216,31 @@ namespace UnityEngine
             }
         }
 
-        internal static bool SendMessageToObject(GameObject go, string methodName, object value)
+        internal static void SendMessageToObject(GameObject go, string methodName)
         {
-            bool any = false;
             foreach (Component c in go.components.ToArray())
             {
-                MonoBehaviour mb = c as MonoBehaviour;
-                if ((object)mb == null || mb.destroyed)
-                    continue;
-                if (Messages.Find(mb.GetType(), methodName, true) != null)
-                {
-                    any = true;
-                    Messages.Send(mb, methodName, value);
-                }
+                if (c is MonoBehaviour mb && !mb.destroyed)
+                    Messages.Send(mb, methodName);
             }
-            return any;
         }
 
         // --- destroy ---
 
-        internal static void ScheduleDestroy(Object obj, float delay)
+        internal static void ScheduleDestroy(Object obj)
         {
-            pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+            pendingDestroys.Add(obj);
         }
 
         private static void RunPendingDestroys()
         {
             if (pendingDestroys.Count == 0)
                 return;
-            foreach (KeyValuePair<Object, float> p in pendingDestroys.ToArray())
+            foreach (Object o in pendingDestroys.ToArray())
             {
-                if (p.Value > Time.time)
-                    continue;
-                pendingDestroys.Remove(p);
-                if (Object.IsAlive(p.Key))
-                    DestroyNow(p.Key);
+                pendingDestroys.Remove(o);
+                if (Object.IsAlive(o))
+                    DestroyNow(o);
             }
         }
 
@@ -456,10 +447,10 @@ namespace UnityEngine
     {
         private static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> cache = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 
-        // A message without argument has no parameter; one with an argument may take it or not.
-        internal static MethodInfo Find(Type type, string name, bool withArgument = false)
+        // A message has no parameter.
+        internal static MethodInfo Find(Type type, string name)
         {
-            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, withArgument ? name + "/1" : name);
+            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
             MethodInfo found;
             lock (cache)
             {
@@ -471,11 +462,8 @@ namespace UnityEngine
             {
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length <= (withArgument ? 1 : 0))
-                    {
-                        if (found == null || m.GetParameters().Length == 0)
-                            found = m;
-                    }
+                    if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == 0)
+                        found = m;
                 }
                 if (found != null)
                     break;
@@ -486,30 +474,27 @@ namespace UnityEngine
         }
 
         // Calls the message if the object has it; an exception is logged as Unity does.
-        internal static void Send(object target, string name, object arg = null)
+        internal static void Send(object target, string name)
         {
-            MethodInfo m = Find(target.GetType(), name, arg != null);
-            if (m == null)
-                return;
-            Call(target, m, arg);
+            MethodInfo m = Find(target.GetType(), name);
+            if (m != null)
+                Call(target, m);
         }
 
-        internal static object Call(object target, MethodInfo m, object arg)
+        private static void Call(object target, MethodInfo m)
         {
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { arg };
             object result;
             try
             {
-                result = m.Invoke(target, args);
+                result = m.Invoke(target, null);
             }
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException ?? e);
-                return null;
+                return;
             }
             if (result is IEnumerator routine && target is MonoBehaviour mb && mb.gameObject.activeInHierarchy)
                 mb.StartCoroutine(routine);
-            return result;
         }
 
         // MonoBehaviour.Invoke: a method without parameters, found by name.
@@ -521,7 +506,7 @@ namespace UnityEngine
                 Debug.LogError("Trying to Invoke method: " + target.GetType().Name + "." + name + " couldn't be called.");
                 return;
             }
-            Call(target, m, null);
+            Call(target, m);
         }
     }
 

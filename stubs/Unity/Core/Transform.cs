@@ -135,7 +135,7 @@ namespace UnityEngine
         public Transform GetChild(int index)
         {
             if (index < 0 || index >= children.Count)
-                throw new UnityException("Transform child out of bounds");
+                throw new System.ArgumentOutOfRangeException(nameof(index), "Transform child out of bounds");
             return children[index];
         }
 
@@ -266,37 +266,14 @@ namespace UnityEngine
         }
     }
 
+    // Anchored at its parent's centre with a centred pivot, as a new RectTransform is.
     public class RectTransform : Transform
     {
-        private Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        private Vector2 anchorMax = new Vector2(0.5f, 0.5f);
-        private Vector2 pivot = new Vector2(0.5f, 0.5f);
-        private Vector2 sizeDeltaValue = new Vector2(100f, 100f);
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
-        public Vector2 sizeDelta
-        {
-            get { return sizeDeltaValue; }
-            set { sizeDeltaValue = value; }
-        }
-
-        // The parent's rectangle (the screen for a root) adds to the size where the anchors are apart.
         public Rect rect
         {
-            get
-            {
-                RectTransform p = parent as RectTransform;
-                Vector2 parentSize = (object)p != null ? p.rect.size : new Vector2(Screen.width, Screen.height);
-                float w = (anchorMax.x - anchorMin.x) * parentSize.x + sizeDeltaValue.x;
-                float h = (anchorMax.y - anchorMin.y) * parentSize.y + sizeDeltaValue.y;
-                return new Rect(-pivot.x * w, -pivot.y * h, w, h);
-            }
-        }
-    }
-
-    public class UnityException : System.Exception
-    {
-        public UnityException(string message) : base(message)
-        {
+            get { return new Rect(-sizeDelta.x / 2f, -sizeDelta.y / 2f, sizeDelta.x, sizeDelta.y); }
         }
     }
 }

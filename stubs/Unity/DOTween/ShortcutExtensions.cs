@@ -6,19 +6,13 @@ namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
-        static Tweener V3(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration, object target, bool snapping = false)
+        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
-            DOSetter<Vector3> set = snapping ? v => setter(new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z))) : setter;
-            Tweener t = DOTween.To(getter, set, endValue, duration);
-            t.target = target;
-            return t;
-        }
-
-        // --- Transform ---
-
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
-        {
-            return V3(() => target.position, v => target.position = v, endValue, duration, target, snapping);
+            return Tweener.Make(() =>
+            {
+                Vector3 start = target.position;
+                return f => target.position = Vector3.Lerp(start, endValue, f);
+            }, duration, target);
         }
 
         public static Tweener DORotateQuaternion(this Transform target, Quaternion endValue, float duration)
@@ -26,7 +20,7 @@ namespace DG.Tweening
             return Tweener.Make(() =>
             {
                 Quaternion start = target.rotation;
-                return f => target.rotation = Quaternion.SlerpUnclamped(start, endValue, f);
+                return f => target.rotation = Quaternion.Slerp(start, endValue, f);
             }, duration, target);
         }
     }

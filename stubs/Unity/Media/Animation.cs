@@ -3,11 +3,7 @@
 
 namespace UnityEngine
 {
-    public class Motion : Object
-    {
-    }
-
-    public sealed class AnimationClip : Motion
+    public sealed class AnimationClip : Object
     {
         float clipLength;
 
@@ -22,20 +18,15 @@ namespace UnityEngine
         }
     }
 
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public struct AnimatorStateInfo
     {
-        internal int nameHash;
+        internal string stateName;
 
+        // The state's name, or its name after a layer ("Base Layer.Idle").
         public bool IsName(string name)
         {
-            return Animator.StringToHash(name) == nameHash || (name != null && name.EndsWith("." + stateName) && stateName != null);
+            return name == stateName || (name != null && name.EndsWith("." + stateName));
         }
-
-        internal string stateName;
     }
 
     // Keeps the state it plays.
@@ -43,34 +34,12 @@ namespace UnityEngine
     {
         string stateName = "Idle";
 
-        public static int StringToHash(string name)
-        {
-            if (name == null)
-                return 0;
-            unchecked
-            {
-                int h = (int)2166136261;
-                foreach (char c in name)
-                    h = (h ^ c) * 16777619;
-                return h;
-            }
-        }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo
-            {
-                nameHash = StringToHash(stateName),
-                stateName = stateName
-            };
+            return new AnimatorStateInfo { stateName = stateName };
         }
 
         public void Play(string stateName)
-        {
-            Play(stateName, -1, 0f);
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime)
         {
             if (string.IsNullOrEmpty(stateName))
                 return;

@@ -10,12 +10,10 @@
 //
 // - "name": the asset's name; LoadAsset matches it without regard to case, also against the last part of a
 //   path ("assets/prefabs/dedsoroban.prefab" finds "DedSoroban").
-// - "type": the UnityEngine type's simple name: GameObject, AnimationClip, AudioClip, Texture2D, Sprite,
-//   Material, TextAsset, RuntimeAnimatorController.
-// - "length" (optional, seconds, default 1): for AnimationClip and AudioClip.
+// - "type": the UnityEngine type's simple name: GameObject or AnimationClip.
+// - "length" (optional, seconds, default 1): for AnimationClip.
 // - "components" (optional, GameObject only): names of component types (simple or full names, searched in the
 //   loaded assemblies) added to the placeholder object.
-// - "text" (optional, TextAsset only): its text.
 // Loading an asset gives a blank placeholder of that type named after it; a name that is not listed, or a
 // type that does not fit, gives null. Bytes that are not such a document are not a bundle (LoadFromMemory
 // gives null; a bundle download then ends with a data processing error).
@@ -34,7 +32,6 @@ namespace UnityEngine
             public string type;
             public float length = 1f;
             public List<string> components = new List<string>();
-            public string text;
             public Object asset;
         }
 
@@ -45,12 +42,7 @@ namespace UnityEngine
         {
         }
 
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            return LoadFromMemory(binary, 0u);
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
+        internal static AssetBundle LoadFromMemory(byte[] binary)
         {
             AssetBundle bundle = Parse(binary);
             if (bundle == null)
@@ -79,7 +71,7 @@ namespace UnityEngine
             {
                 if (!(item is JObject o) || o["name"] == null || o["type"] == null)
                     continue;
-                var entry = new Entry { name = (string)o["name"], type = (string)o["type"], text = (string)o["text"] };
+                var entry = new Entry { name = (string)o["name"], type = (string)o["type"] };
                 if (o["length"] != null && o["length"].Type != JTokenType.Null)
                     entry.length = (float)o["length"];
                 if (o["components"] is JArray comps)
@@ -99,13 +91,6 @@ namespace UnityEngine
             {
                 case "GameObject": return typeof(GameObject);
                 case "AnimationClip": return typeof(AnimationClip);
-                case "AudioClip": return typeof(AudioClip);
-                case "Texture2D": return typeof(Texture2D);
-                case "Texture": return typeof(Texture2D);
-                case "Sprite": return typeof(Sprite);
-                case "Material": return typeof(Material);
-                case "TextAsset": return typeof(TextAsset);
-                case "RuntimeAnimatorController": return typeof(RuntimeAnimatorController);
                 default: return null;
             }
         }
@@ -120,12 +105,8 @@ namespace UnityEngine
                 return null;
             if (type == typeof(GameObject))
                 e.asset = AssetPlaceholders.Template(e.name, e.components);
-            else if (type == typeof(TextAsset))
-                e.asset = new TextAsset(e.text ?? "") { name = e.name };
-            else if (type == typeof(AudioClip))
-                e.asset = AudioClip.Create(e.name, Math.Max(1, (int)(e.length * 44100)), 1, 44100, false);
             else
-                e.asset = AssetPlaceholders.Create(type, e.name, true);
+                e.asset = AssetPlaceholders.Create(type, e.name);
             if (e.asset is AnimationClip clip)
                 clip.SetLength(e.length);
             return e.asset;
@@ -149,11 +130,6 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object
         {
-            return (T)LoadAsset(name, typeof(T));
-        }
-
-        public Object LoadAsset(string name, Type type)
-        {
             if (name == null)
                 throw new NullReferenceException("The input asset name cannot be null.");
             if (name.Length == 0)
@@ -163,8 +139,8 @@ namespace UnityEngine
                 if (!NameMatches(e, name))
                     continue;
                 Object asset = AssetOf(e);
-                if (asset != null && type.IsInstanceOfType(asset))
-                    return asset;
+                if (asset is T t)
+                    return t;
             }
             return null;
         }
@@ -180,24 +156,18 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void Unload(bool unloadAllLoadedObjects)
+        public static void UnloadAllAssetBundles(bool unloadAllObjects)
         {
-            if (unloadAllLoadedObjects)
+            foreach (AssetBundle bundle in loadedBundles)
             {
-                foreach (Entry e in entries)
+                foreach (Entry e in bundle.entries)
                 {
-                    if (e.asset != null)
+                    if (unloadAllObjects && e.asset != null)
                         DestroyImmediate(e.asset);
                     e.asset = null;
                 }
             }
-            loadedBundles.Remove(this);
-        }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (AssetBundle bundle in loadedBundles.ToArray())
-                bundle.Unload(unloadAllObjects);
+            loadedBundles.Clear();
         }
     }
 

@@ -90,9 +90,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         double startedAt;
-        double pausedAt;
         bool playing;
-        bool paused;
         double oneShotEnd;
         float volumeValue = 1f;
 
@@ -109,21 +107,6 @@ namespace UnityEngine
             set { volumeValue = Mathf.Clamp01(value); }
         }
 
-        public float pitch { get; set; } = 1f;
-
-        public bool loop { get; set; }
-
-        float ClipSeconds
-        {
-            get { return clip == null ? 0f : clip.length / Math.Max(Math.Abs(pitch), 0.0001f); }
-        }
-
-        // Seconds since the clip started, in game time.
-        double Elapsed
-        {
-            get { return (paused ? pausedAt : MediaClock.Now) - startedAt; }
-        }
-
         public bool isPlaying
         {
             get
@@ -132,42 +115,28 @@ namespace UnityEngine
                     return false;
                 if (MediaClock.Now < oneShotEnd)
                     return true;
-                if (!playing || paused || clip == null)
-                    return false;
-                return loop || Elapsed < ClipSeconds;
+                return playing && clip != null && MediaClock.Now - startedAt < clip.length;
             }
         }
 
         public void Play()
         {
-            PlayDelayed(0f);
-        }
-
-        public void PlayDelayed(float delay)
-        {
             if (clip == null)
                 return;
             playing = true;
-            paused = false;
-            startedAt = MediaClock.Now + delay;
+            startedAt = MediaClock.Now;
         }
 
         public void PlayOneShot(AudioClip clip)
         {
-            PlayOneShot(clip, 1f);
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
             if (clip == null)
                 return;
-            oneShotEnd = Math.Max(oneShotEnd, MediaClock.Now + clip.length / Math.Max(Math.Abs(pitch), 0.0001f));
+            oneShotEnd = Math.Max(oneShotEnd, MediaClock.Now + clip.length);
         }
 
         public void Stop()
         {
             playing = false;
-            paused = false;
             oneShotEnd = 0;
         }
     }

@@ -29,39 +29,23 @@ namespace UnityEngine
 
         public static string ToJson(object obj)
         {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
             if (obj == null)
                 return "";
             var sw = new StringWriter(System.Globalization.CultureInfo.InvariantCulture);
             using (var writer = new JsonTextWriter(sw))
-            {
-                writer.Formatting = prettyPrint ? Formatting.Indented : Formatting.None;
-                writer.Indentation = 4;
                 serializer.Serialize(writer, obj);
-            }
             return sw.ToString();
         }
 
         public static T FromJson<T>(string json)
         {
-            object result = FromJson(json, typeof(T));
-            return result == null ? default(T) : (T)result;
-        }
-
-        public static object FromJson(string json, Type type)
-        {
             if (string.IsNullOrEmpty(json))
-                return null;
-            if (type == null)
-                throw new ArgumentNullException(nameof(type));
+                return default(T);
+            Type type = typeof(T);
             JObject root = ParseObject(json);
             if (type.IsAbstract || type.IsInterface || typeof(Object).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            return root.ToObject(type, serializer);
+            return (T)root.ToObject(type, serializer);
         }
 
         static JObject ParseObject(string json)

@@ -1,50 +1,27 @@
-// Stand-in for the Unity engine: shaders, materials, renderers and the scene's render settings.
+// Stand-in for the Unity engine: materials, renderers and the scene's render settings.
 // Materials keep the properties set on them; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Shader : Object
-    {
-        public static Shader Find(string name)
-        {
-            return new Shader { name = name };
-        }
-    }
-
     public class Material : Object
     {
         // A list, not a dictionary, so that Instantiate copies it.
-        readonly List<KeyValuePair<string, object>> properties = new List<KeyValuePair<string, object>>();
+        readonly List<KeyValuePair<string, float>> properties = new List<KeyValuePair<string, float>>();
 
-        public Material(Shader shader)
+        internal Material(string name)
         {
-            this.shader = shader;
-            name = shader != null ? shader.name : "";
+            this.name = name;
         }
 
-        public Material(Material source)
+        internal Material(Material source)
         {
-            shader = source.shader;
             name = source.name;
-            properties = new List<KeyValuePair<string, object>>(source.properties);
-            renderQueue = source.renderQueue;
+            properties = new List<KeyValuePair<string, float>>(source.properties);
+            mainTexture = source.mainTexture;
         }
 
-        internal Material() : this(Shader.Find("Standard"))
-        {
-            name = "Default-Material";
-        }
-
-        public Shader shader { get; set; }
-
-        public int renderQueue { get; set; } = 2000;
-
-        public Texture mainTexture
-        {
-            get { return GetTexture("_MainTex"); }
-            set { SetTexture("_MainTex", value); }
-        }
+        public Texture mainTexture { get; set; }
 
         int IndexOf(string key)
         {
@@ -56,39 +33,19 @@ namespace UnityEngine
             return -1;
         }
 
-        T Get<T>(string key, T fallback)
-        {
-            int i = IndexOf(key);
-            return i >= 0 && properties[i].Value is T t ? t : fallback;
-        }
-
-        void Set(string key, object value)
-        {
-            int i = IndexOf(key);
-            if (i >= 0)
-                properties[i] = new KeyValuePair<string, object>(key, value);
-            else
-                properties.Add(new KeyValuePair<string, object>(key, value));
-        }
-
         public void SetFloat(string name, float value)
         {
-            Set(name, value);
+            int i = IndexOf(name);
+            if (i >= 0)
+                properties[i] = new KeyValuePair<string, float>(name, value);
+            else
+                properties.Add(new KeyValuePair<string, float>(name, value));
         }
 
         public float GetFloat(string name)
         {
-            return Get(name, 0f);
-        }
-
-        public void SetTexture(string name, Texture value)
-        {
-            Set(name, value);
-        }
-
-        public Texture GetTexture(string name)
-        {
-            return Get<Texture>(name, null);
+            int i = IndexOf(name);
+            return i >= 0 ? properties[i].Value : 0f;
         }
     }
 
@@ -101,34 +58,22 @@ namespace UnityEngine
             get
             {
                 if (skyboxMaterial == null)
-                    skyboxMaterial = new Material(Shader.Find("Skybox/Panoramic")) { name = "Skybox" };
+                    skyboxMaterial = new Material("Skybox");
                 return skyboxMaterial;
             }
-            set { skyboxMaterial = value; }
         }
     }
 
     // A renderer starts with one material of its own, as one built in the editor does.
     public class Renderer : Component
     {
-        Material[] shared = { new Material() };
+        Material[] shared = { new Material("Default-Material") };
         bool instanced;
 
         public Material sharedMaterial
         {
-            get { return shared.Length > 0 ? shared[0] : null; }
-            set
-            {
-                if (shared.Length == 0)
-                    shared = new Material[1];
-                shared[0] = value;
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])shared.Clone(); }
-            set { shared = value == null ? new Material[0] : (Material[])value.Clone(); }
+            get { return shared[0]; }
+            set { shared[0] = value; }
         }
 
         public Material[] materials
@@ -137,11 +82,6 @@ namespace UnityEngine
             {
                 Instance();
                 return (Material[])shared.Clone();
-            }
-            set
-            {
-                sharedMaterials = value;
-                instanced = true;
             }
         }
 

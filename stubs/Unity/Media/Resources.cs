@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine: Resources and TextAsset.
 // Text assets are read from <AppContext.BaseDirectory>/Resources/<path>.<xml|txt|json|bytes|csv|html|htm|yaml>,
-// images from <path>.<png|jpg|jpeg> (size only). Art that is not there (Sprite, Texture2D, AudioClip as 1 s of
-// silence, AnimationClip, Material, GameObject template) is a blank placeholder named after the path's last
-// part; a missing TextAsset is null. Repeated loads give the same object, as in Unity.
+// images from <path>.<png|jpg|jpeg> (size only). Art that is not there (Sprite, AudioClip as 1 s of silence,
+// AnimationClip, Material) is a blank placeholder named after the path's last part; a missing TextAsset is
+// null. Repeated loads give the same object, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,15 +13,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] content;
-
-        public TextAsset() : this("")
-        {
-        }
-
-        public TextAsset(string text)
-        {
-            content = Encoding.UTF8.GetBytes(text ?? "");
-        }
 
         internal TextAsset(byte[] bytes)
         {
@@ -69,7 +60,7 @@ namespace UnityEngine
             string key = systemTypeInstance.FullName + "|" + path;
             if (loaded.TryGetValue(key, out Object cached) && cached != null)
                 return cached;
-            Object asset = LoadFromDisk(path, systemTypeInstance) ?? AssetPlaceholders.Create(systemTypeInstance, LastPart(path), false);
+            Object asset = LoadFromDisk(path, systemTypeInstance) ?? AssetPlaceholders.Create(systemTypeInstance, LastPart(path));
             if (asset != null)
                 loaded[key] = asset;
             return asset;
@@ -151,15 +142,13 @@ namespace UnityEngine
     // Blank stand-ins for art the stand-in does not have, named after the asset.
     internal static class AssetPlaceholders
     {
-        public static Object Create(Type type, string name, bool fromBundle)
+        public static Object Create(Type type, string name)
         {
             if (type == typeof(Sprite))
             {
                 var texture = new Texture2D(64, 64) { name = name };
                 return Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
             }
-            if (type == typeof(Texture2D) || type == typeof(Texture))
-                return new Texture2D(64, 64) { name = name };
             if (type == typeof(AudioClip))
                 return AudioClip.Create(name, 44100, 1, 44100, false);
             if (type == typeof(AnimationClip))
@@ -169,11 +158,7 @@ namespace UnityEngine
                 return clip;
             }
             if (type == typeof(Material))
-                return new Material(Shader.Find("Standard")) { name = name };
-            if (type == typeof(GameObject))
-                return Template(name, null);
-            if (type == typeof(RuntimeAnimatorController))
-                return new RuntimeAnimatorController { name = name };
+                return new Material(name);
             return null;
         }
 

@@ -15,7 +15,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result
+        internal enum Result
         {
             InProgress,
             Success,
@@ -24,16 +24,13 @@ namespace UnityEngine.Networking
             DataProcessingError
         }
 
-        public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
-
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
 
         readonly List<KeyValuePair<string, string>> requestHeaders = new List<KeyValuePair<string, string>>();
-        Dictionary<string, string> responseHeaders;
+        readonly string method;
         Task<Reply> task;
         CancellationTokenSource cancel;
         UnityWebRequestAsyncOperation operation;
@@ -41,35 +38,19 @@ namespace UnityEngine.Networking
         bool done;
         bool aborted;
 
-        public UnityWebRequest() : this((string)null, kHttpVerbGET)
-        {
-        }
-
-        public UnityWebRequest(string url, string method)
+        internal UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url;
             this.method = method;
-            disposeDownloadHandlerOnDispose = true;
-            disposeUploadHandlerOnDispose = true;
-        }
-
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
-        {
             this.downloadHandler = downloadHandler;
             this.uploadHandler = uploadHandler;
         }
 
         public string url { get; set; }
 
-        public string method { get; set; }
-
         public UploadHandler uploadHandler { get; set; }
 
         public DownloadHandler downloadHandler { get; set; }
-
-        public bool disposeDownloadHandlerOnDispose { get; set; }
-
-        public bool disposeUploadHandlerOnDispose { get; set; }
 
         public int timeout { get; set; }
 
@@ -77,7 +58,7 @@ namespace UnityEngine.Networking
 
         public string error { get; private set; }
 
-        public Result result { get; private set; }
+        Result result;
 
         public bool isDone
         {
@@ -153,7 +134,8 @@ namespace UnityEngine.Networking
             return operation;
         }
 
-        public void Abort()
+        // Aborts a request still under way.
+        public void Dispose()
         {
             if (!sent || done)
                 return;
@@ -162,19 +144,9 @@ namespace UnityEngine.Networking
             Finish(Result.ConnectionError, "Request aborted");
         }
 
-        public void Dispose()
-        {
-            if (sent && !done)
-                Abort();
-            if (disposeDownloadHandlerOnDispose)
-                downloadHandler?.Dispose();
-            if (disposeUploadHandlerOnDispose)
-                uploadHandler?.Dispose();
-        }
-
         HttpRequestMessage BuildMessage()
         {
-            var message = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), new Uri(url));
+            var message = new HttpRequestMessage(new HttpMethod(method), new Uri(url));
             byte[] body = uploadHandler?.data;
             if (body != null)
             {
@@ -202,7 +174,6 @@ namespace UnityEngine.Networking
         sealed class Reply
         {
             public int status;
-            public Dictionary<string, string> headers;
             public byte[] body;
             public Result result;
             public string error;
@@ -217,11 +188,6 @@ namespace UnityEngine.Networking
                 using (HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseContentRead, token).ConfigureAwait(false))
                 {
                     reply.status = (int)response.StatusCode;
-                    reply.headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (var h in response.Headers)
-                        reply.headers[h.Key] = string.Join(", ", h.Value);
-                    foreach (var h in response.Content.Headers)
-                        reply.headers[h.Key] = string.Join(", ", h.Value);
                     reply.body = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
                     if (reply.status >= 400)
                     {
@@ -277,11 +243,8 @@ namespace UnityEngine.Networking
             Reply reply = task.Result;
             if (aborted)
                 return;
-            if (reply.headers != null)
-            {
+            if (reply.status != 0)
                 responseCode = reply.status;
-                responseHeaders = reply.headers;
-            }
             if (reply.body != null && downloadHandler != null)
                 downloadHandler.ReceiveData(reply.body, reply.result == Result.Success);
             Result outcome = reply.result;
@@ -310,19 +273,14 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri)
         {
-            return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
+            return new UnityWebRequest(uri, "GET", new DownloadHandler(), null);
         }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             byte[] data = formData?.data;
             var upload = new UploadHandlerRaw(data) { contentType = "application/x-www-form-urlencoded" };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
-        }
-
-        public static string EscapeURL(string s)
-        {
-            return s == null ? null : WebUtility.UrlEncode(s);
+            return new UnityWebRequest(uri, "POST", new DownloadHandler(), upload);
         }
 
         public static string UnEscapeURL(string s)
@@ -334,7 +292,7 @@ namespace UnityEngine.Networking
     // Yielded by a coroutine until the request's reply has arrived.
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; }
+        readonly UnityWebRequest webRequest;
 
         internal UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
@@ -365,12 +323,7 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetTexture(string uri)
         {
-            return GetTexture(uri, false);
-        }
-
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable)
-        {
-            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
+            return new UnityWebRequest(uri, "GET", new DownloadHandlerTexture(), null);
         }
     }
 
@@ -378,7 +331,7 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc)
         {
-            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, crc), null);
+            return new UnityWebRequest(uri, "GET", new DownloadHandlerAssetBundle(uri), null);
         }
 
         public static UnityWebRequest GetAssetBundle(Uri uri, uint version, uint crc)

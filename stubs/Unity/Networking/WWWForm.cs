@@ -8,10 +8,6 @@ namespace UnityEngine
     {
         readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
 
-        public WWWForm()
-        {
-        }
-
         public void AddField(string fieldName, string value)
         {
             fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
@@ -31,9 +27,9 @@ namespace UnityEngine
                 {
                     if (sb.Length > 0)
                         sb.Append('&');
-                    sb.Append(Networking.UnityWebRequest.EscapeURL(pair.Key));
+                    sb.Append(System.Net.WebUtility.UrlEncode(pair.Key));
                     sb.Append('=');
-                    sb.Append(Networking.UnityWebRequest.EscapeURL(pair.Value));
+                    sb.Append(System.Net.WebUtility.UrlEncode(pair.Value));
                 }
                 return Encoding.UTF8.GetBytes(sb.ToString());
             }

@@ -16,12 +16,12 @@ namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            ClassName = className;
-        }
+        readonly string className;
 
-        protected string ClassName { get; }
+        internal AndroidJavaObject(string className)
+        {
+            this.className = className;
+        }
 
         public T GetStatic<T>(string fieldName)
         {
@@ -44,7 +44,7 @@ namespace UnityEngine
 
         private PlatformNotSupportedException Refuse()
         {
-            return new PlatformNotSupportedException("Android Java (" + ClassName + ") is not available on this platform.");
+            return new PlatformNotSupportedException("Android Java (" + className + ") is not available on this platform.");
         }
     }
 

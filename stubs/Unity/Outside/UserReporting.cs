@@ -8,8 +8,6 @@ namespace Unity.Cloud.UserReporting
 {
     public enum UserReportEventLevel
     {
-        Info = 0,
-        Success = 1,
         Warning = 2,
         Error = 3
     }

@@ -14,10 +14,6 @@ namespace UnityEngine
             get { return alphaValue; }
             set { alphaValue = Mathf.Clamp01(value); }
         }
-
-        public bool interactable { get; set; } = true;
-
-        public bool ignoreParentGroups { get; set; }
     }
 }
 
@@ -50,20 +46,20 @@ namespace UnityEngine.UI
             }
             foreach (TMPro.TMP_Text text in self.GetComponents<TMPro.TMP_Text>())
                 text.PointAtFirstLink();
-            var data = new PointerEventData(EventSystem.current)
+            for (Transform t = self.transform; t != null; t = t.parent)
             {
-                position = Input.mousePosition,
-                button = PointerEventData.InputButton.Left,
-                clickCount = 1,
-                eligibleForClick = true
-            };
-            data.pointerPress = ExecuteEvents.GetEventHandler<IPointerClickHandler>(self.gameObject);
-            if (data.pointerPress == null)
-                return false;
-            data.pointerClick = data.pointerPress;
-            data.rawPointerPress = self.gameObject;
-            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
-            return true;
+                IPointerClickHandler[] handlers = t.GetComponents<IPointerClickHandler>();
+                if (handlers.Length == 0)
+                    continue;
+                var data = new PointerEventData(EventSystem.current);
+                foreach (IPointerClickHandler h in handlers)
+                {
+                    if (!(h is Behaviour b) || b.isActiveAndEnabled)
+                        h.OnPointerClick(data);
+                }
+                return true;
+            }
+            return false;
         }
 
         internal static string Quote(string s)
@@ -73,15 +69,9 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour, IConsoleControl
+    public abstract class Graphic : MonoBehaviour, IConsoleControl
     {
-        protected Color m_Color = Color.white;
-
-        public virtual Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
+        public Color color { get; set; } = Color.white;
 
         // What the console shows for this component (null: nothing).
         public virtual string Describe()
@@ -100,13 +90,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
+    public class Text : Graphic
     {
-    }
-
-    public class Text : MaskableGraphic
-    {
-        protected string m_Text = "";
+        string m_Text = "";
 
         public virtual string text
         {
@@ -120,31 +106,21 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public enum Type
         {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
             Filled = 3
         }
 
         public enum FillMethod
         {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
             Radial360 = 4
         }
 
         public enum Origin360
         {
-            Bottom = 0,
-            Right = 1,
-            Top = 2,
-            Left = 3
+            Top = 2
         }
 
         float fill = 1f;
