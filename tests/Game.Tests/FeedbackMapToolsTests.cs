@@ -4,10 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading.Tasks;
 using SmtpStandIn;
 using TMPro;
 using UnityEngine;
@@ -20,29 +17,6 @@ namespace Game.Tests
     public class FeedbackMapToolsTests
     {
         private static UIPrimeController Prime => Singleton<UIPrimeController>.I;
-        private static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
-        private static int Count(string path) { lock (Requests) return Requests.Count(r => r.Contains(" /" + path + " ")); }
-
-        // Boots and enters as a guest, or signs in and picks the row; ends on the game type panel.
-        private static void Enter(string login = null, string password = null, string row = "UserToggle(Clone)")
-        {
-            Boot();
-            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Exec("click GreetingsButton");
-            if (login == null)
-                Exec("click GuestButton");
-            else
-            {
-                Exec("click UserButton");
-                Exec("type LoginInput " + login);
-                Exec("type PasswordInput " + password);
-                Exec("click AuthorizationEnterButton");
-                Assert.True(Run(() => Shown("UserToggle(Clone)")));
-                Exec("click \"" + row + "\"");
-            }
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
-        }
-
         // Opens the feedback panel as the game panels' feedback buttons do, fills it and sends; returns the result shown.
         private static string SendFeedback(string email, string message)
         {
@@ -65,36 +39,6 @@ namespace Game.Tests
         {
             Assert.True(Run(() => smtp.Received.Count >= count));
             return smtp.Received.ElementAt(count - 1);
-        }
-
-        // An old-API sequence source that serves every sequence twice in a row (request n gets "n/2"), so that the
-        // tool meets duplicates for certain and must drop them.
-        private static HttpListener Repeater()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var http = new HttpListener();
-            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            http.Start();
-            int n = 0;
-            Task.Run(() =>
-            {
-                while (http.IsListening)
-                {
-                    try
-                    {
-                        HttpListenerContext c = http.GetContext();
-                        c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"sequence\":[\"" + n++ / 2 + "\"],\"start_time\":\"0\"}"));
-                        c.Response.Close();
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
-            });
-            return http;
         }
 
         [Fact]
@@ -177,7 +121,9 @@ namespace Game.Tests
             Directory.CreateDirectory(folder);
             string cwd = Environment.CurrentDirectory;
             CultureInfo culture = CultureInfo.CurrentCulture;
-            HttpListener repeater = Repeater();
+            // Serves every sequence twice in a row (request n gets "n/2"), so that the tool meets duplicates for certain
+            // and must drop them.
+            HttpListener repeater = Serve(n => "{\"sequence\":[\"" + n / 2 + "\"],\"start_time\":\"0\"}");
             try
             {
                 Api.ApiHelper.OldServerUrl = repeater.Prefixes.Single();

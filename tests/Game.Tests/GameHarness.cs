@@ -1,7 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using SorobanServer;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -72,6 +80,95 @@ namespace Game.Tests
         {
             lock (Requests)
                 return Requests.Exists(r => r.Contains(" /" + path + " "));
+        }
+
+        /// <summary>How many times the server was asked for the path.</summary>
+        public static int Count(string path) { lock (Requests) return Requests.Count(r => r.Contains(" /" + path + " ")); }
+
+        /// <summary>The text of the shown TMP text at this path, or null.</summary>
+        public static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
+
+        /// <summary>What the server holds now (its /_state).</summary>
+        public static JObject ServerState() { using (var c = new HttpClient()) return JObject.Parse(c.GetStringAsync(Server.Url + "_state").Result); }
+
+        /// <summary>A changed copy of the server's data file, for Boot's serverData.</summary>
+        public static string ServerData(Action<JObject> change)
+        {
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            change(data);
+            string path = Path.Combine(Path.GetTempPath(), "soroban-data-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, data.ToString());
+            return path;
+        }
+
+        /// <summary>An HTTP source on a free port of this machine: request n (from 0) gets reply(n).</summary>
+        public static HttpListener Serve(Func<int, string> reply)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var http = new HttpListener();
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+            int n = 0;
+            Task.Run(() =>
+            {
+                while (http.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext c = http.GetContext();
+                        c.Response.OutputStream.Write(Encoding.UTF8.GetBytes(reply(n++)));
+                        c.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            });
+            return http;
+        }
+
+        /// <summary>
+        /// Boots (see Boot) and, after the loading as a player does, leaves the greeting for the user type panel
+        /// (entering before the bundles are in reloads them and clears the saves).
+        /// </summary>
+        public static void Greet(bool keepData = false, string serverData = null)
+        {
+            Boot(keepData, serverData);
+            Assert.True(Run(() => Shown("UI/GreetingsPanel") && Singleton<Session>.I.bundlesLoaded));
+            Exec("click GreetingsButton");
+        }
+
+        /// <summary>Types the login and password into the authorization panel and enters.</summary>
+        public static void Authorize(string login, string password)
+        {
+            Exec("type LoginInput " + login);
+            Exec("type PasswordInput " + password);
+            Exec("click AuthorizationEnterButton");
+        }
+
+        /// <summary>Whether the authorization panel lists profile rows (rows it clears leave the list at once).</summary>
+        public static bool Rows() => GameObject.Find("UI/AuthorizationPanel/UserList").transform.childCount > 0;
+
+        /// <summary>On the authorization panel: signs in and picks the profile row (its console name).</summary>
+        public static void SignIn(string login, string password, string row = "UserToggle(Clone)")
+        {
+            Authorize(login, password);
+            Assert.True(Run(Rows));
+            Exec("click \"" + row + "\"");
+            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+        }
+
+        /// <summary>Greets, then enters as a guest, or signs in (see SignIn); ends on the game selection.</summary>
+        public static void Enter(string login = null, string password = null, string row = "UserToggle(Clone)", bool keepData = false, string serverData = null)
+        {
+            Greet(keepData, serverData);
+            Exec(login == null ? "click GuestButton" : "click UserButton");
+            if (login != null)
+                SignIn(login, password, row);
+            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
         }
     }
 }

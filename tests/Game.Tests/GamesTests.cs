@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
@@ -26,25 +21,11 @@ namespace Game.Tests
         private static bool AnswerAsked() => Shown("UI/NumpadPanel") && new[] { "SorobanGamePanel", "SorobanMultiplyPanel" }
             .Any(p => GameObject.Find("UI/" + p + "/AnswerInput")?.GetComponent<TMP_InputField>().interactable == true);
         private static bool Interactable(string path) => GameObject.Find(path).GetComponent<Button>().interactable;
-        private static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
-        private static int Count(string path) { lock (Requests) return Requests.Count(r => r.Contains(" /" + path + " ")); }
-        private static JObject ServerState() { using (var c = new HttpClient()) return JObject.Parse(c.GetStringAsync(Server.Url + "_state").Result); }
 
-        // Boots and enters as a guest, or signs in and picks the row; ends on the standard games.
+        // Enters (see GameHarness.Enter) and opens the standard games.
         private static void Enter(string login = null, string password = null, string row = "UserToggle(Clone)")
         {
-            Boot();
-            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Click("GreetingsButton", login == null ? "GuestButton" : "UserButton");
-            if (login != null)
-            {
-                Exec("type LoginInput " + login);
-                Exec("type PasswordInput " + password);
-                Exec("click AuthorizationEnterButton");
-                Assert.True(Run(() => Shown("UserToggle(Clone)")));
-                Exec("click " + row);
-            }
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+            GameHarness.Enter(login, password, row);
             Exec("click StandardGamesButton");
         }
 
@@ -226,25 +207,9 @@ namespace Game.Tests
         public void SequenceRequest_EmptyReply_AskedAgain_AnsweredOnce()
         {
             Enter();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
             int requests = 0;
-            Task.Run(() =>
-            {
-                while (listener.IsListening)
-                {
-                    var context = listener.GetContext();
-                    byte[] body = Encoding.UTF8.GetBytes(requests++ == 0 ? "{}" : "{\"sequence\":[\"3\",\"-1\"]}");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
-            Api.ApiHelper.OldServerUrl = url; // the next Boot sets it back
+            var listener = Serve(n => requests++ == 0 ? "{}" : "{\"sequence\":[\"3\",\"-1\"]}");
+            Api.ApiHelper.OldServerUrl = listener.Prefixes.Single(); // the next Boot sets it back
             var got = new List<SequenceResponse>();
             S.RequestSorobanSequence(new[] { 0 }, GameType.PlusMinus, 2, Capacity.One, "", "", false, got.Add);
             Assert.True(Run(() => got.Count > 0));

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using Api.Types;
 using Newtonsoft.Json.Linq;
@@ -21,21 +19,9 @@ namespace Game.Tests
         private static object Get(object o, string field) => (o as Type ?? o.GetType()).GetField(field, All).GetValue(o is Type ? null : o);
         private static void SetStatic(string type, string field, object value) => Game.GetType(type).GetField(field, All).SetValue(null, value);
         private static MonoBehaviour Room => GameObject.Find("NewRoomController")?.GetComponent<MonoBehaviour>();
-        private static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
-        private static JObject State() { using (var c = new HttpClient()) return JObject.Parse(c.GetStringAsync(Server.Url + "_state").Result); }
         private static bool CompleteDay => (bool)Get(Game.GetType("Api.HomeworkApi"), "CompleteDay");
         private static Saves.SaveFile CurrentSave => (Saves.SaveFile)Get(Game.GetType("Saves.SaveManager"), "currentSave");
         private static bool Posted(string path) { lock (Requests) return Requests.Any(r => r.StartsWith("POST /" + path + " ")); }
-
-        // A copy of the server's data, changed.
-        private static string Data(Action<JObject> change)
-        {
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            change(data);
-            string path = Path.Combine(Path.GetTempPath(), "soroban-hw-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(path, data.ToString());
-            return path;
-        }
 
         private static JObject Homework(JObject data, int id) => (JObject)data["new_accounts"][0]["profiles"][0]["homework"].First(h => (int)h["id"] == id);
         private static void Maria(string data = null, bool keepData = false) => SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1", keepData, data);
@@ -45,16 +31,8 @@ namespace Game.Tests
         {
             SetStatic("Saves.SaveManager", "currentSave", null);
             SetStatic("Api.HomeworkApi", "CompleteDay", false);
-            Boot(keepData, data);
-            Assert.True(Run(() => Shown("UI/GreetingsPanel") && Singleton<Session>.I.bundlesLoaded));
-            Exec("click GreetingsButton");
-            Exec("click UserButton");
-            Exec("type LoginInput " + login);
-            Exec("type PasswordInput " + password);
-            Exec("click AuthorizationEnterButton");
-            Assert.True(Run(() => Shown("UserToggle(Clone)")));
-            Exec("click " + row);
-            Assert.True(Run(() => Shown("UI/HomeworkPanel") && Shown("GameSelection")));
+            Enter(login, password, row, keepData, data);
+            Assert.True(Run(() => Shown("UI/HomeworkPanel")));
         }
 
         // The pupil picks the homework row n of the list (0: the only one) and starts it in the school room.
@@ -88,7 +66,7 @@ namespace Game.Tests
             Assert.True(Posted("panel/homework/student"));
         }
 
-        private static JArray Commits(int id) => new JArray(State()["commits"].Where(c => (string)c["fields"]["id"] == id.ToString()));
+        private static JArray Commits(int id) => new JArray(ServerState()["commits"].Where(c => (string)c["fields"]["id"] == id.ToString()));
 
         [Fact]
         public void J13_J14_NewApi_ListPreviewStart_RightWrongAnotherTrySkip_TimeUp_CommitsAndResultsOnServer()
@@ -117,7 +95,7 @@ namespace Game.Tests
 
             // Time up: the results reach the server, the day goes on (1002 has the same date), the list is back without 1001.
             Assert.True(Run(() => Exec("show").Contains("HomeworkItem(Clone)#1/Label: Text \"Multiplication Multiplication 7\"")));
-            JObject state = State();
+            JObject state = ServerState();
             Assert.True((bool)state["progress"]["homework 1001"]["done"]);
             JArray commits = Commits(1001);
             JArray results = (JArray)state["homework_results"].Single()["results"];
@@ -145,14 +123,14 @@ namespace Game.Tests
             Assert.True(Run(() => ((System.Collections.IList)Get(Room, "homeworkResults")).Count == 2));
             Assert.Equal(timer, (float)Get(Room, "_allTimer"));
             PlayToTheEnd();
-            Assert.Equal(Commits(1001).Count, State()["homework_results"].Single()["results"].Count());
+            Assert.Equal(Commits(1001).Count, ServerState()["homework_results"].Single()["results"].Count());
         }
 
         [Fact]
         public void J13_ExitBeforeFirstSequence_BacksUpNothing_BackToHomework_TimerInHours()
         {
             // The probe pupil's homework has a topic the server refuses: its first sequence never comes.
-            SignIn("probe@school.example", "probe123", data: Data(d => d["new_accounts"][2]["profiles"][0]["homework"][0]["playtime"] = 13 * 3600 + 5));
+            SignIn("probe@school.example", "probe123", data: ServerData(d => d["new_accounts"][2]["profiles"][0]["homework"][0]["playtime"] = 13 * 3600 + 5));
             OpenHomework(0);
             Assert.True(Run(() => Asked("panel/error/save")));
             Assert.Null(Get(Room, "_currentSeq"));
@@ -168,7 +146,7 @@ namespace Game.Tests
         [Fact]
         public void J13_LastOfTheDay_DayComplete_StatisticsShown()
         {
-            Maria(Data(d => Homework(d, 1003)["playtime"] = 20));
+            Maria(ServerData(d => Homework(d, 1003)["playtime"] = 20));
             OpenHomework(3); // Flash on one line with the abacus sign; the next by order (1001) has another date
             Assert.True(Shown("RoomAbacus/EabacusMode"));
             PlayToTheEnd();
@@ -180,7 +158,7 @@ namespace Game.Tests
         [Fact]
         public void J13_Multiplication_TaskOnAbacus_HelpButtonPlays()
         {
-            Maria(Data(d => Homework(d, 1002)["playtime"] = 25));
+            Maria(ServerData(d => Homework(d, 1002)["playtime"] = 25));
             OpenHomework(2);
             Assert.True(Run(() => Shown("NewRoomController/RoomNumpad")));
             var seq = (GameSequence)Get(Room, "_currentSeq");
@@ -233,7 +211,7 @@ namespace Game.Tests
             GameAnswer();
             Assert.True(Run(() => Shown("UI/HomeworkPanel") && Text("UI/HomeworkPanel/NextSetPanel/NextSetHeader") == ""));
 
-            JObject state = State();
+            JObject state = ServerState();
             Assert.Equal(new[] { "mh-1", "mh-1", "mh-1", "mh-1", "mh-2", "mh-2" }, state["results"].Select(r => (string)r["fields"]["task_id"]));
             Assert.True((bool)state["progress"]["manual homework mh-1"]["done"] && (bool)state["progress"]["manual homework mh-2"]["done"]);
             Assert.False(Singleton<Session>.I.IsHomeworkSet);
@@ -242,7 +220,7 @@ namespace Game.Tests
         [Fact]
         public void J14_OldApi_AutoHomework_MapSetsAgainstTimer_PartsReported_Finished()
         {
-            SignIn("bogdan", "bogdan123", data: Data(d => d["old_accounts"][1]["users"][0]["auto_homework"]["time_remainder"] = 115));
+            SignIn("bogdan", "bogdan123", data: ServerData(d => d["old_accounts"][1]["users"][0]["auto_homework"]["time_remainder"] = 115));
             Assert.True(Run(() => Text("UI/HomeworkPanel/CyclesText") == "3/10"));
             Assert.Equal(2, Enumerable.Range(0, 10).Count(i => Shown("UI/HomeworkPanel/TimerParts/Part" + i))); // 115 of 600 s
             Assert.True(Run(() => Text("UI/HomeworkPanel/NextSetPanel/NextSetHeader") == "Flash plus")); // set-1, brief 1: used 485 s
@@ -256,7 +234,7 @@ namespace Game.Tests
             Assert.Equal("4/10", Text("UI/HomeworkPanel/CyclesText"));
             Assert.Equal(10, Enumerable.Range(0, 10).Count(i => Shown("UI/HomeworkPanel/TimerParts/Part" + i))); // a new cycle
 
-            var stats = State()["results"].Select(r => r["fields"]).ToList();
+            var stats = ServerState()["results"].Select(r => r["fields"]).ToList();
             Assert.All(stats.Take(2), f => Assert.Equal(("set-1", "1"), ((string)f["set_id"], (string)f["brief_index"]))); // used 485 s
             Assert.Equal("set-2", (string)stats.Last()["set_id"]);
             Assert.Equal("1", (string)stats.Last()["end_point"]);

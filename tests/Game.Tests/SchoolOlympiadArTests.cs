@@ -17,16 +17,8 @@ namespace Game.Tests
         /// <summary>Signs in from the greeting screen with the account's first profile (or the row named).</summary>
         static void SignIn(string login, string password, string row = "UserToggle(Clone)")
         {
-            Boot();
-            Wait(() => Shown("GreetingsButton"));
-            Exec("click GreetingsButton");
-            Exec("click UserButton");
-            Exec("type LoginInput " + login);
-            Exec("type PasswordInput " + password);
-            Exec("click AuthorizationEnterButton");
-            Wait(() => Shown("UserToggle(Clone)"));
-            Exec("click " + row);
-            Wait(() => Shown("StandardGamesButton") && Session.I.MaxTopicId != 2);
+            Enter(login, password, row);
+            Wait(() => Session.I.MaxTopicId != 2);
         }
 
         static string PopupText => ((UIWarning)Singleton<PopupController>.I.warningPanels[0]).message.text;
@@ -281,7 +273,7 @@ namespace Game.Tests
         public void PupilWithoutCards_GetsArUnavailablePopup()
         {
             // Ivan, Maria's fourth profile, has no cards.
-            SignIn("maria@school.example", "maria123", "\"UserToggle(Clone)#4\"");
+            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#4");
             Wait(() => !Session.I.IsARAvailable);
             Exec("call Session LoadAR");
             Wait(() => PopupText == Session.GetLanguageString("ar_unavailable"));

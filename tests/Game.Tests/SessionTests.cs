@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using SorobanServer;
-using TMPro;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.GameHarness;
@@ -16,37 +14,16 @@ namespace Game.Tests
     // Sign-in, profiles, log-out (issue 9: J3, J4, J5); teacher's message, offline and server errors (issue 21: J20, J21).
     public class SessionTests
     {
-        private static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
-
         private static UIOfflinePanel Offline => Singleton<UIPrimeController>.I.offlinePanel;
 
         // Runs through the retries' waits (10 s of game time each) in longer frames.
         private static bool RunRetries(Func<bool> until) => Engine.RunUntil(until, 60f, 0.2f);
 
-        private static bool Rows() => GameObject.Find("UI/AuthorizationPanel/UserList").transform.childCount > 0;
-
-        private static void ToAuthorization()
+        private static void ToAuthorization(bool keepData = false, string serverData = null)
         {
-            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Exec("click GreetingsButton");
+            Greet(keepData, serverData);
             Exec("click UserButton");
             Assert.True(Shown("UI/AuthorizationPanel"));
-        }
-
-        private static void Enter(string login, string password)
-        {
-            Exec("type LoginInput " + login);
-            Exec("type PasswordInput " + password);
-            Exec("click AuthorizationEnterButton");
-        }
-
-        // Signs in and picks the row (console name of the UIUserAuthToggle row); ends on the game selection.
-        private static void SignIn(string login, string password, string row = "UserToggle(Clone)")
-        {
-            Enter(login, password);
-            Assert.True(Run(Rows));
-            Exec("click " + row);
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
         }
 
         // The new API's requests of a sign-in have been answered.
@@ -59,16 +36,6 @@ namespace Game.Tests
             return Text("UI/PublicPanel/MessagePanel/MessageText");
         }
 
-        // A copy of the server's data file with one value changed.
-        private static string ServerData(string key, JToken value)
-        {
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
-            data[key] = value;
-            string path = Path.Combine(Path.GetTempPath(), "soroban-data-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(path, data.ToString());
-            return path;
-        }
-
         private static JObject Post(string path, Dictionary<string, string> form)
         {
             using (var client = new HttpClient())
@@ -78,9 +45,8 @@ namespace Game.Tests
         [Fact]
         public void J3_OldApi_WrongPasswordStays_SignInShowsRoleAndTopicLimit_LoginRemembered()
         {
-            Boot();
             ToAuthorization();
-            Enter("anna", "wrong");
+            Authorize("anna", "wrong");
             Assert.True(Run(() => Text("UI/AuthorizationPanel/AuthMessage") == "Wrong login or password"));
             Assert.True(Shown("UI/AuthorizationPanel"));
             Assert.False(Rows());
@@ -94,8 +60,7 @@ namespace Game.Tests
             Assert.False(Shown("GameSelection/Plus/Locked")); // topic 12 opens the flash games
             Assert.True(Shown("GameSelection/GuessNumber/Locked"));
 
-            Boot(keepData: true);
-            ToAuthorization();
+            ToAuthorization(keepData: true);
             Assert.Contains("LoginInput: Input \"anna\"", Exec("show"));
             Assert.Contains("PasswordInput: Input \"anna123\"", Exec("show"));
         }
@@ -103,9 +68,8 @@ namespace Game.Tests
         [Fact]
         public void J4_NewApi_ProfilesListed_BlockedAndDeletedRefused_PickLoads_OutdatedTokenRefreshed()
         {
-            Boot(serverData: ServerData("token_lifetime_seconds", 2));
-            ToAuthorization();
-            Enter("maria@school.example", "maria123");
+            ToAuthorization(serverData: ServerData(d => d["token_lifetime_seconds"] = 2));
+            Authorize("maria@school.example", "maria123");
             Assert.True(Run(Rows));
             string screen = Exec("show");
             foreach (string name in new[] { "Maria Petrova", "Pavlo Petrov", "Olga Petrova", "Ivan Petrov", "Sofia Petrova" })
@@ -136,9 +100,7 @@ namespace Game.Tests
         [Fact]
         public void J5_LogOut_BackToUserTypeAsGuest()
         {
-            Boot();
-            ToAuthorization();
-            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1");
+            Enter("maria@school.example", "maria123", "UserToggle(Clone)#1");
             Exec("click LogoutButton");
             Assert.True(Run(() => Shown("UI/UserTypePanel")));
             Assert.False(Shown("GameSelection"));
@@ -149,9 +111,7 @@ namespace Game.Tests
         [Fact]
         public void J20_TeachersMessage_OfTheGroup_OrNoneOnEitherApi()
         {
-            Boot();
-            ToAuthorization();
-            SignIn("anna", "anna123");
+            Enter("anna", "anna123");
             Assert.Equal("Dear pupils of 3A, please finish your homework by Friday. Your teacher, Olena Ivanivna.", OpenMessage());
             Assert.True(Asked("api/getMessage"));
             Exec("click MessageCloseButton");
@@ -164,24 +124,26 @@ namespace Game.Tests
             Assert.True(Asked("panel/groups/getmessage"));
         }
 
-        [Fact]
-        public void J21_ServerStoppedDuringGame_OfflinePanelWithProgress_ClosesWhenBack()
+        // A guest starts a flash game while the server is down: the offline panel fills its bar, with no exit button yet.
+        private static int StartOffline()
         {
-            Boot();
-            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Exec("click GreetingsButton");
-            Exec("click GuestButton");
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+            Enter();
             Exec("click StandardGamesButton");
             Exec("click PlusMinus");
             Assert.True(Run(() => Shown("UI/SorobanPanel") && Shown("StartButton")));
             int port = Server.Port;
             Server.Stop();
             Exec("click StartButton");
-
             Assert.True(RunRetries(() => Shown("UI/OfflinePanel") && Offline.progressBar.fillAmount > 0.3f));
             Assert.True(Offline.progressBar.fillAmount < 1f);
             Assert.False(Shown("OfflineExitButton"));
+            return port;
+        }
+
+        [Fact]
+        public void J21_ServerStoppedDuringGame_OfflinePanelWithProgress_ClosesWhenBack_ExitAfterTheLastTry()
+        {
+            int port = StartOffline();
             Assert.True(Run(() => Text("UI/OfflinePanel/Diagnostic/PingText") == "Server unreachable"));
 
             StandInServer back = StandInServer.Start(port);
@@ -195,23 +157,8 @@ namespace Game.Tests
             {
                 back.Dispose();
             }
-        }
 
-        [Fact]
-        public void SendRequest_LastTryFails_ExitButtonQuits()
-        {
-            Boot();
-            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Exec("click GreetingsButton");
-            Exec("click GuestButton");
-            Assert.True(Run(() => Shown("GameSelection")));
-            Exec("click StandardGamesButton");
-            Exec("click PlusMinus");
-            Assert.True(Run(() => Shown("UI/SorobanPanel") && Shown("StartButton")));
-            Server.Stop();
-            Exec("click StartButton");
-            Assert.True(Run(() => Shown("UI/OfflinePanel")));
-            Assert.False(Shown("OfflineExitButton"));
+            StartOffline();
             Assert.True(RunRetries(() => Shown("OfflineExitButton")));
             Exec("click OfflineExitButton");
             Assert.True(Engine.QuitRequested);
@@ -220,9 +167,8 @@ namespace Game.Tests
         [Fact]
         public void SendRequest_VersionOutOfDate_LogsOutWithConfirmPanel_OldApiShowsMessage()
         {
-            Boot(serverData: ServerData("lowest_app_version", "9.0.0"));
-            ToAuthorization();
-            Enter("maria@school.example", "maria123");
+            ToAuthorization(serverData: ServerData(d => d["lowest_app_version"] = "9.0.0"));
+            Authorize("maria@school.example", "maria123");
             Assert.True(Run(() => Shown("UI/ConfirmPanel") && Shown("UI/UserTypePanel")));
             Assert.Equal("Your version is out of date. Please update the app.", Text("UI/ConfirmPanel/ConfirmMessage"));
             Assert.Equal("OK", Text("UI/ConfirmPanel/YesButton/YesLabel"));
@@ -231,7 +177,7 @@ namespace Game.Tests
             Assert.False(Shown("UI/ConfirmPanel"));
 
             Exec("click UserButton");
-            Enter("anna", "anna123");
+            Authorize("anna", "anna123");
             Assert.True(Run(() => Text("UI/AuthorizationPanel/AuthMessage") == "Your version is out of date. Please update the app."));
             Assert.False(Rows());
         }
@@ -239,9 +185,7 @@ namespace Game.Tests
         [Fact]
         public void SendRequest_TokenChanged_LogsOutWithConfirmPanel()
         {
-            Boot();
-            ToAuthorization();
-            SignIn("maria@school.example", "maria123", "UserToggle(Clone)#1");
+            Enter("maria@school.example", "maria123", "UserToggle(Clone)#1");
             Assert.True(Run(Loaded));
             Engine.RunFor(1f);
             // The same profile signs in on another device.
@@ -259,18 +203,14 @@ namespace Game.Tests
         [Fact]
         public void SendRequest_IdError_UploadsTheLogToTheServer()
         {
-            Boot();
-            ToAuthorization();
-            SignIn("probe@school.example", "probe123");
+            Enter("probe@school.example", "probe123");
             Assert.True(Run(() => Shown("HomeworkItem(Clone)")));
             Exec("click HomeworkItem(Clone)");
             Assert.True(Run(() => GameObject.Find("UI/HomeworkPanel/HomeworkSubmitButton").GetComponent<UnityEngine.UI.Button>().interactable));
             Exec("click HomeworkSubmitButton");
             Assert.True(Run(() => Asked("panel/error/save")));
 
-            JObject state;
-            using (var client = new HttpClient())
-                state = JObject.Parse(client.GetStringAsync(Server.Url + "_state").Result);
+            JObject state = ServerState();
             JObject error = state["errors"].Cast<JObject>().First();
             Assert.Equal((string)state["server_errors"][0]["id_error"], (string)error["id_error"]);
             Assert.Contains("panel/homework/getSequance", (string)error["text_error"]);

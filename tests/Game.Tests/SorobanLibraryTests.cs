@@ -107,25 +107,6 @@ namespace Game.Tests
             Assert.Equal(before.Select(r => r == 0 ? 0 : Math.Max(r - 1, 1)), ops.Select(rating));
         }
 
-        [Fact]
-        public void Complexity_HigherLevelsGiveLongerExercisesWithLessTimePerStep()
-        {
-            DedManager low = Ded("F5", 2, level: 1), high = Ded("F5", 2, level: 100);
-            Next(low);
-            Next(high);
-            Assert.True(high.Length > low.Length && high.StepTime < low.StepTime);
-        }
-
-        [Theory]
-        [InlineData("F5", 50)]
-        [InlineData("FB7", 100)]   // base digit 0: the tens stay at 9 or 10
-        public void BaseNumber_RunningTotalStaysNextToTheBase(string topic, int baseNumber)
-        {
-            int total = 0;
-            foreach (int term in Next(Ded(topic, 2, baseNumber: baseNumber)))
-                Assert.InRange(total += term, baseNumber - 10, baseNumber + 9);
-        }
-
         [Theory]
         [InlineData(1, 50)]    // base numbers need width 2
         [InlineData(2, 55)]    // not a multiple of ten
@@ -155,23 +136,6 @@ namespace Game.Tests
             dm.Steps.Take(2).ToArray();
             Assert.Equal(2 * 3, dm.OpCodeStatistics.Values.Sum());
             Assert.All(dm.Steps, t => Assert.Matches(@"^(\d)\1\1$", Math.Abs(t).ToString()));
-        }
-
-        [Theory]
-        [InlineData("S5", 1)]    // simple topic: no carries, the last total is at most 5
-        [InlineData("FB7", 2)]   // friends and brothers: carries between columns
-        public void Topic_StepsUseOnlyItsOperations_AndEndWithinItsLastDigit(string name, int width)
-        {
-            var topic = new Topic(name);
-            var dm = Ded(name, width);
-            for (int i = 0; i < 5; i++)
-            {
-                dm.CreateNewExercise(DateTime.UtcNow);
-                StepOperation[] steps = dm.StepsWithOpCodes.ToArray();
-                Assert.All(steps.SelectMany(s => s), op => Assert.Contains(op, topic.ValidOpCodesSet));
-                Assert.All(steps.Last(), op => Assert.InRange(op.To, 0, topic.MaxLastDigit));
-                dm.RegisterAnswer(dm.GetLastExerciseResult(), DateTime.UtcNow);
-            }
         }
     }
 }

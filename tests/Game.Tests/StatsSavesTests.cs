@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Mono.Data.Sqlite;
 using Saves;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
@@ -21,7 +20,6 @@ namespace Game.Tests
         private const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
         private const string Row = "UI/StatPanel/UserView/Content/DateItem(Clone)";
-        private static string Text(string path) => GameObject.Find(path)?.GetComponent<TMP_Text>().text;
         private static string Pass => new string(SecurePlayerPrefs.GetPass());
         private static string Decrypt(string file) => new DESEncryption().TryDecrypt(File.ReadAllText(Path.Combine(DataPath, file)), Pass, out var s) ? s : null;
         private static bool InitSaveFile() => (bool)SaveManagerType.GetMethod("InitSaveFile").Invoke(null, null);
@@ -37,33 +35,18 @@ namespace Game.Tests
             public void Notify(bool success, ConfirmAnswerCallbacks.CallbackAction action) => done = true;
         }
 
-        // A new start of the game; keepData: the same device. Statics a new process would not have are cleared.
-        private static void Start(bool keepData = false)
-        {
-            CurrentSave = null;
-            Boot(keepData);
-            // As a player does, after the loading: entering before the bundles are in reloads them and clears the saves.
-            Assert.True(Run(() => Shown("UI/GreetingsPanel") && Singleton<Session>.I.bundlesLoaded));
-            Exec("click GreetingsButton");
-        }
-
+        // A new start of the game (keepData: the same device) as a guest or signed in; statics a new process would not
+        // have are cleared.
         private static void Guest(bool keepData = false)
         {
-            Start(keepData);
-            Exec("click GuestButton");
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+            CurrentSave = null;
+            Enter(keepData: keepData);
         }
 
         private static void SignIn(string login, string password, bool keepData = false)
         {
-            Start(keepData);
-            Exec("click UserButton");
-            Exec("type LoginInput " + login);
-            Exec("type PasswordInput " + password);
-            Exec("click AuthorizationEnterButton");
-            Assert.True(Run(() => Shown("UserToggle(Clone)")));
-            Exec("click UserToggle(Clone)");
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+            CurrentSave = null;
+            Enter(login, password, keepData: keepData);
         }
 
         // One result as a game writes it (the sequence asked, then the answer): two actions count as one answer.
