@@ -9,7 +9,7 @@ public static class Program
 	{
 		Scenes.Register();
 		Scenes.Boot(Environment.GetEnvironmentVariable("SOROBAN_SERVER") ?? "http://127.0.0.1:5080/");
-		Engine.Step(); // the first frame loads "main"
+		Engine.RunFor(0.02f); // the first frame loads "main"
 		RunTools(args);
 		Engine.Run(Console.In);
 	}
