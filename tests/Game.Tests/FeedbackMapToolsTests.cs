@@ -92,7 +92,7 @@ namespace Game.Tests
             for (int draw = 1; ; draw++)
             {
                 Assert.Contains("touched MapItem1", Exec("click MapItem1"));
-                Assert.True(Run(() => Shown("SceneLoader") && (AnswerAsked("SorobanMultiplyPanel") || Shown("UI/SorobanGamePanel"))));
+                Assert.True(Run(() => Shown("SceneLoader") && (AnswerAsked("SorobanMultiplyPanel") || AnswerAsked("SorobanGamePanel"))));
                 bool multiply = Shown("UI/SorobanMultiplyPanel");
                 Transform[] markers = GameObject.Find("GameTypeIndicator").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
                 Assert.Single(markers);
