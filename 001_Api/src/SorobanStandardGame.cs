@@ -86,9 +86,11 @@ public class SorobanStandardGame : IGame
 	/// </summary>
 	public void ConfirmAnswer(params object[] args)
 	{
-		inputAnswerInt = -1;
-		// TryParse leaves 0 on failure, so a blank entry is wrong even when the sum is 0.
+		// TryParse leaves 0 on failure; -1, never a sum, keeps a blank or "-" entry wrong in the stored
+		// result too, even when the sum is 0.
 		bool inputParsed = int.TryParse(answerInput.text, out inputAnswerInt);
+		if (!inputParsed)
+			inputAnswerInt = -1;
 		nextCorrectAnswer = SorobanUtility.ParseSequenceStr(currentResponse.sequence).Sum();
 
 		answerCorrect = inputParsed && inputAnswerInt == nextCorrectAnswer;

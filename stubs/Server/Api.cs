@@ -25,7 +25,7 @@ namespace SorobanServer
                 case "api/profile-select":
                     JObject selected = grants.TryGetValue(r["token"] ?? "", out Grant g) && g.Kind == "login-old" ? g.User : throw new ApiError(401, "Not find user");
                     return Json(new JObject { ["token"] = SignIn("old", selected).Key, ["error"] = "" });
-                case "api/getMessage": return Json(new JObject { ["text"] = Message(OldUser(r)) });
+                case "api/getMessage": return Json(new JObject { ["text"] = r["token"] == "GUEST" ? "" : Message(OldUser(r)) }); // a guest has no group
                 case "api/getDedSeq":
                 case "api/getFlashSeq": return OldSequence(r);
                 case "api/getMultSeq": return OldMultSequence(r);
@@ -165,11 +165,11 @@ namespace SorobanServer
         int TopicIndex(string code) => data["topics"].Cast<JProperty>().Select(t => t.Name).ToList().IndexOf(code);
 
         /// <summary>Terms of the width whose running sum (from start) stays within 0..10^digits-1. Each term is made rod
-        /// by rod from the moves ("digit+k", "digit-k") of the topics up to topicIndex; when none fits, any term in range
-        /// does. sign: +1 only adding, -1 only subtracting after a large first term, 0 both; the sum of one-way (flash)
-        /// terms may outgrow the width, and they leave room for the terms still to come. The sequence ends early when
-        /// no term keeps the sum in range.</summary>
-        List<int> MakeSequence(int topicIndex, int digits, int count, int sign, int start)
+        /// by rod from the moves ("digit+k", "digit-k") of the topics up to topicIndex, with sign 0 of the other sign when
+        /// none fits. sign: +1 only adding, -1 only subtracting after a large first term, 0 both; the sum of one-way (flash)
+        /// terms may outgrow the width, and they leave room for the terms still to come where they can. A sequence that
+        /// runs out of moves is made anew, up to tries times; the last one ends early.</summary>
+        List<int> MakeSequence(int topicIndex, int digits, int count, int sign, int start, int tries = 50)
         {
             var moves = new HashSet<string>(Topics().Take(topicIndex + 1).SelectMany(t => t));
             int max = (int)Math.Pow(10, digits) - 1, sum = start;
@@ -189,7 +189,7 @@ namespace SorobanServer
                 int limit = sign == 0 || first ? max : Math.Min(max, Math.Max(1, (s > 0 ? top - sum : sum) / (count - i)));
                 int? term = Term(sum, digits, s, top, moves, limit) ?? (sign == 0 ? Term(sum, digits, -s, top, moves, limit) : null);
                 if (term == null)
-                    break;
+                    return tries > 1 ? MakeSequence(topicIndex, digits, count, sign, start, tries - 1) : terms;
                 terms.Add(term.Value);
                 sum += term.Value;
             }
@@ -209,26 +209,26 @@ namespace SorobanServer
                     if (ks.Length > 0 && random.Next(3) > 0)
                         term += ks[random.Next(ks.Length)] * power;
                 }
-                if (term != 0 && term <= limit && sum + sign * term >= 0 && sum + sign * term <= max)
+                if (term != 0 && (term <= limit || attempt >= 25) && sum + sign * term >= 0 && sum + sign * term <= max)
                     return sign * term;
             }
-            int room = Math.Min(limit, sign > 0 ? max - sum : sum);
-            return room > 0 ? sign * random.Next(1, room + 1) : (int?)null;
+            return null;
         }
 
         /// <summary>Old topic id (0 = S2 ... 24 = FB9, the order of AccessStatus.GetOldTopic) of the highest
-        /// flag in {"data":[0,1,...]}, as an index into data.json's "topics" (whose first is S1).</summary>
-        int OldTopicIndex(string topicJson)
+        /// flag in {"data":[0,1,...]}, as an index into data.json's "topics" (whose first is S1). The flags of
+        /// Plus and Minus (type 1, 2) start at F9 (12), as in SorobanUtility.GetMaxTopic.</summary>
+        int OldTopicIndex(string topicJson, string type)
         {
             int[] flags = JObject.Parse(topicJson)["data"].ToObject<int[]>();
-            return Math.Min(Array.FindLastIndex(flags, f => f != 0) + 1, data["topics"].Count() - 1);
+            return Math.Min(Array.FindLastIndex(flags, f => f != 0) + 1 + (type == "1" || type == "2" ? 12 : 0), data["topics"].Count() - 1);
         }
 
         Reply OldSequence(Request r)
         {
             int type = r.Int("type", 0); // the game's GameType: 1 Plus, 2 Minus, others both
             int sign = r.Path == "api/getFlashSeq" ? (type == 2 ? -1 : 1) : 0;
-            List<int> terms = MakeSequence(OldTopicIndex(r["topic"] ?? "{\"data\":[]}"), Math.Max(1, r.Int("digits", 1)), r.Int("count", 5), sign, 0);
+            List<int> terms = MakeSequence(OldTopicIndex(r["topic"] ?? "{\"data\":[]}", r["type"]), Math.Max(1, r.Int("digits", 1)), r.Int("count", 5), sign, 0);
             return Json(new JObject
             {
                 ["sequence"] = new JArray(terms.Select(t => t.ToString())),
@@ -279,8 +279,8 @@ namespace SorobanServer
         // ----- results and statistics -----
 
         /// <summary>api/writeStat, api/writeMultStat, api/writeAutoHWStat: kept, and the homework they belong to
-        /// moves on (manual: results counted against game_count by task_id; auto: the timer remainder, and a cycle
-        /// done at end_point 1). A right answer opens the next piece of the current card.</summary>
+        /// moves on (manual: right results counted against game_count by task_id; auto: the timer remainder, and a
+        /// cycle done at end_point 1). A right answer opens the next piece of the current card.</summary>
         Reply WriteResult(Request r)
         {
             JObject user = OldUser(r);
@@ -290,7 +290,7 @@ namespace SorobanServer
             if (manual != null)
             {
                 JObject p = ManualProgress(manual);
-                p["results"] = (int)p["results"] + 1;
+                p["results"] = (int)p["results"] + (r["result"] == "0" ? 0 : 1); // writeMultStat comes for right ones only
                 p["done"] = (int)p["results"] >= (int)manual["game_count"];
             }
             if (r.Path == "api/writeAutoHWStat" && user["auto_homework"] is JObject auto)
@@ -324,7 +324,7 @@ namespace SorobanServer
                 if (mult && (string)x["endpoint"] == "api/writeMultStat")
                     rows.Add(new JArray("4", time, (string)f["digits"], "M" + f["factor"], Number((string)f["time"]).ToString("0.00", CultureInfo.InvariantCulture), "1", "1", "2"));
                 else if (!mult && (string)x["endpoint"] == "api/writeStat" && (string)f["type"] == r["type"])
-                    rows.Add(new JArray((string)f["type"], time, data["topics"].Cast<JProperty>().ElementAt(OldTopicIndex((string)f["theme"])).Name,
+                    rows.Add(new JArray((string)f["type"], time, data["topics"].Cast<JProperty>().ElementAt(OldTopicIndex((string)f["theme"], (string)f["type"])).Name,
                         Number((string)f["speed"]).ToString("0.00", CultureInfo.InvariantCulture), (string)f["digits"], "1", (string)f["result"], (string)f["calculate"]));
             }
             var headers = mult ? new JArray("type", "date", "digits", "factor", "time", "count", "result", "calculate")

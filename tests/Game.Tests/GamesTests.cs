@@ -95,6 +95,9 @@ namespace Game.Tests
             Click(n.ToString().Select(c => c == '-' ? "NumMinus" : "Num" + c).Append("NumSubmit").ToArray());
         }
 
+        // Each term a move of the topic from the sum before it, by the game's rule (SorobanUtility.CheckExample).
+        private static bool Moves(int[] seq, string topic) => seq.Select((t, i) => SorobanUtility.CheckExample(seq.Take(i).Sum(), t, topic)).All(ok => ok);
+
         [Fact]
         public void J8_Guest_ChoosesTopicsAndOptionsForPlusMinusPlusGuessNumber_InGameSettings()
         {
@@ -173,9 +176,11 @@ namespace Game.Tests
             Answer(seq.Sum());
             Assert.True(Run(AnswerAsked));
             Assert.False(S.IsWinStreakBonus); // streak 1
+            Singleton<UIPrimeController>.I.sorobanGamePanel.SequenceReceived(new SequenceResponse { sequence = new[] { "2", "-2" } }); // sum 0
+            Assert.True(Run(AnswerAsked));
             seq = Seq;
             int count = Count("api/getDedSeq");
-            Answer(seq.Sum() + 1);
+            Click("NumMinus", "NumSubmit"); // not a number: wrong, though the sum is 0
             Assert.True(Run(AnswerAsked));
             Assert.Equal(seq, Seq); // the same sequence again, not asked anew
             Assert.Equal(count, Count("api/getDedSeq"));
@@ -183,6 +188,7 @@ namespace Game.Tests
 
             for (int i = 0; i < 4; i++)
             {
+                Assert.True(Moves(Seq, "S2")); // topic 0
                 Answer(Seq.Sum());
                 Assert.True(Run(() => AnswerAsked() || Shown("DisplayController/ManualStarter")));
             }
@@ -293,6 +299,7 @@ namespace Game.Tests
             int[] seq = Seq;
             Assert.True(Asked("api/getFlashSeq"));
             Assert.All(seq.Skip(1), t => Assert.True(t < 0));
+            Assert.True(Moves(seq, "F9")); // topic 0 of Minus
             Answer(seq.Sum());
             Assert.True(Run(AnswerAsked));
             Exec("click GameCloseButton");

@@ -225,6 +225,8 @@ namespace Game.Tests
             GameAnswer();
             GameAnswer(false); // shown again, not counted
             GameAnswer();
+            Assert.True(Run(() => Asking() != null));
+            Assert.False((bool)State()["progress"]["manual homework mh-1"]["done"]); // two of three right
             GameAnswer();
             Assert.True(Run(() => Text("UI/HomeworkPanel/NextSetPanel/NextSetHeader") == "Multiplication"));
             Assert.Contains("Field: Text \"Topic: Multiplier 5\"", Exec("show"));

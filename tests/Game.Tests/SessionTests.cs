@@ -150,7 +150,16 @@ namespace Game.Tests
         public void J20_TeachersMessage_OfTheGroup_OrNoneOnEitherApi()
         {
             Boot();
-            ToAuthorization();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+            Exec("click GreetingsButton");
+            Exec("click GuestButton");
+            Assert.True(Run(() => Shown("GameSelection")));
+            Assert.Equal("No message from the teacher", OpenMessage()); // a guest has no group
+            Assert.False(Shown("UI/ConfirmPanel")); // not logged out
+            Exec("click MessageCloseButton");
+            Exec("click LogoutButton");
+            Assert.True(Run(() => Shown("UI/UserTypePanel")));
+            Exec("click UserButton");
             SignIn("anna", "anna123");
             Assert.Equal("Dear pupils of 3A, please finish your homework by Friday. Your teacher, Olena Ivanivna.", OpenMessage());
             Assert.True(Asked("api/getMessage"));

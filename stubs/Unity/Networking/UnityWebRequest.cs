@@ -27,7 +27,8 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
 
-        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false })
+        // A connection idle for 10 s is not reused: the server stand-in closes one after 15 s idle.
+        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false, PooledConnectionIdleTimeout = TimeSpan.FromSeconds(10) })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
