@@ -111,6 +111,10 @@ namespace Game.Tests
         [Fact]
         public void J20_TeachersMessage_OfTheGroup_OrNoneOnEitherApi()
         {
+            Enter();
+            Assert.Equal("No message from the teacher", OpenMessage()); // a guest has no group
+            Assert.False(Shown("UI/ConfirmPanel")); // not logged out
+            Exec("click MessageCloseButton");
             Enter("anna", "anna123");
             Assert.Equal("Dear pupils of 3A, please finish your homework by Friday. Your teacher, Olena Ivanivna.", OpenMessage());
             Assert.True(Asked("api/getMessage"));

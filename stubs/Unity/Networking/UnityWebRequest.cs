@@ -24,7 +24,8 @@ namespace UnityEngine.Networking
             DataProcessingError
         }
 
-        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false })
+        // A connection idle for 10 s is not reused: the server stand-in closes one after 15 s idle.
+        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseCookies = false, PooledConnectionIdleTimeout = TimeSpan.FromSeconds(10) })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
