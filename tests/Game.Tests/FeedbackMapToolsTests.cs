@@ -175,20 +175,13 @@ namespace Game.Tests
         [Fact]
         public void J25_SocialSignInRefused_LinkInText_StoreAndSiteLinks_PrintUrls()
         {
-            Boot();
-            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
-            Exec("click GreetingsButton");
+            Greet();
             Exec("click FBButton");
             Assert.Equal("Social sign-in is not available", Text("UI/PopupController/PopupDefault/PopupMessage"));
             Assert.True(Shown("UI/UserTypePanel") && !Shown("UI/GameTypePanel"));
 
             Exec("click UserButton");
-            Exec("type LoginInput maria@school.example");
-            Exec("type PasswordInput maria123");
-            Exec("click AuthorizationEnterButton");
-            Assert.True(Run(() => Shown("UserToggle(Clone)")));
-            Exec("click \"UserToggle(Clone)#1\"");
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
+            SignIn("maria@school.example", "maria123");
             Assert.Contains("OpenURL: https://site-ua.example/", Exec("click SiteButton"));
 
             // The store link: the update path opens it on phones; elsewhere it is the site.
