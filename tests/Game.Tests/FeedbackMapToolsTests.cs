@@ -167,9 +167,9 @@ namespace Game.Tests
                 Requests.Clear();
             Program.RunTools(new[] { "stress" });
             // A round: sequence, log upload, result, token reload, last topic; then the next round's sequence.
-            Assert.True(Run(() => Count("api/getFlashSeq") >= 2, 30));
-            foreach (string path in new[] { "panel/error/save", "panel/homework/commit-seq", "panel/auth/resume", "panel/students/last-topic" })
-                Assert.True(Asked(path), path);
+            // The log upload is not awaited: its request may still be on its way when the next round starts.
+            string[] round = { "panel/error/save", "panel/homework/commit-seq", "panel/auth/resume", "panel/students/last-topic" };
+            Assert.True(Run(() => Count("api/getFlashSeq") >= 2 && round.All(Asked), 30));
         }
 
         [Fact]
