@@ -187,7 +187,6 @@ public class AbacusController : MonoBehaviour
 			{
 				yield return move.Current;
 			}
-			Debug.Log("Abacus: " + currentNumber);
 		}
 		moveCrt = null;
 		stepsProcessingEnd?.Invoke();
@@ -206,6 +205,7 @@ public class AbacusController : MonoBehaviour
 			yield return new WaitForSeconds(columnMoveTime);
 		}
 		currentNumber = number;
+		Debug.Log("Abacus: " + currentNumber); // what the beads show, for the console
 	}
 
 	private void StopAnimation()
