@@ -66,6 +66,8 @@ public class UISorobanGamePanel : MonoBehaviour, IReusable, ICallback, ISubmitAc
 		calculateImage.sprite = CalculateTypes[gameSettings.CalculateId];
 		HideAllSubPanels();
 		Singleton<UIPrimeController>.I.GoTimerPanel(Singleton<Session>.I.IsHomeworkSet);
+		// The game knows its host before the first sequence comes, so that it can be closed while it waits.
+		game.Init(this, gameSettings, activeCallbacks, null, gameType, null, repeatText, answerInput, BLINK_METHOD);
 
 		NextGame();
 	}
