@@ -264,7 +264,6 @@ public class UIStatPanel : MonoBehaviour
     {
         // The current day, not the one last clicked.
         _uIDisplayData.SetDay(DateTime.Today);
-        _uIDisplayData.SetDay(byDates.GetValueOrDefault(DateTime.Today));
         if (Session.IsNewApi)
         {
             // Graduates see simulator results, others homework. ToList passes a copy, and a null
@@ -277,6 +276,7 @@ public class UIStatPanel : MonoBehaviour
         }
         else
         {
+            _uIDisplayData.SetDay(byDates.GetValueOrDefault(DateTime.Today));
             _uIDisplayData.UpdateDayView();
         }
     }
