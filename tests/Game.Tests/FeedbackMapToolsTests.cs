@@ -198,6 +198,8 @@ namespace Game.Tests
             }
             Assert.Equal("OpenURL: https://site-ua.example/", output.ToString().Trim());
 
+            // The AR button shows only once the access answer is in, so a player reads the screen before choosing.
+            Assert.True(Run(() => Session.I.ArCityEnable));
             Exec("click StandardGamesButton");
             Exec("click PlusMinus");
             Assert.True(Run(() => Shown("UI/ARCallPanel/ARButton")));

@@ -195,6 +195,7 @@ namespace Game.Tests
                 Exec("call Session LoadAR");
             else
             {
+                Wait(() => Session.I.ArCityEnable); // the AR button needs the access answer
                 Exec("click StandardGamesButton");
                 Exec("click PlusMinus");
                 Wait(() => Shown("ARButton"));
@@ -290,6 +291,7 @@ namespace Game.Tests
         {
             // Ivan, Maria's fourth profile, has the AR button but no cards.
             SignIn("maria@school.example", "maria123", "UserToggle(Clone)#4");
+            Wait(() => Session.I.ArCityEnable);
             Exec("click StandardGamesButton");
             Exec("click PlusMinus");
             Wait(() => Shown("UI/ARCallPanel/ARButton") && !Session.I.IsARAvailable);
