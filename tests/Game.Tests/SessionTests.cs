@@ -53,7 +53,7 @@ namespace Game.Tests
 
             SignIn("anna", "anna123");
             Assert.False(Session.IsNewApi);
-            Assert.True(Asked("api/profile-select") && Asked("api/getTopicDigits"));
+            Assert.True(Run(() => Asked("api/profile-select") && Asked("api/getTopicDigits"))); // asked beside the screen change
             Assert.True(Shown("UI/HomeworkPanel")); // a pupil (role "student") starts on the homework
             Assert.True(Run(() => Singleton<Session>.I.MaxTopicId == 12));
             Exec("click StandardGamesButton");
@@ -85,7 +85,7 @@ namespace Game.Tests
             Exec("click UserToggle(Clone)#1");
             Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
             Assert.True(Session.IsNewApi);
-            Assert.True(Asked("panel/students/last-topic"));
+            Assert.True(Run(() => Asked("panel/students/last-topic")));
             Assert.True(Run(() => Singleton<Session>.I.MaxTopicId == 10 && Loaded())); // game_topic B2
             Assert.Equal("Maria Petrova", Text("UI/ProfilePanel/UserName"));
 
