@@ -39,7 +39,8 @@ public class ActiveCallbacks {
 
     public void Add(CallbackAction callbackAction) {
         Vector2 v = callbackActions[callbackAction];
-        v.Set(v.x + 1, Time.time);
+        // A count left from before the current Start is stale and starts again from zero.
+        v.Set((v.y < callbackActions[CallbackAction.Start].y ? 0 : v.x) + 1, Time.time);
         callbackActions[callbackAction] = v;
     }
 

@@ -55,8 +55,8 @@ public class AssetLoader : MonoBehaviour
     public void InitLoad(System.Action callback, Uri[] uri, uint[] version)
     {             
         loadGameAfterBundle = false;
-        // Bundles already loaded: skip the download and run the callback at once.
-        if (Bundles != null && Bundles.Count > 0) { callback(); return; }               
+        // Both bundles already loaded: skip the download and run the callback at once.
+        if (Bundles != null && Bundles.ContainsKey("Static")) { callback(); return; }               
         Bundles = new Dictionary<string, AssetBundle>();
         isBundeLoading = true;
         StartCoroutine(DownloadBundles(callback, uri, version));
@@ -115,6 +115,7 @@ public class AssetLoader : MonoBehaviour
 
     private void ShowBundleError(string text)
     {
+        startLoading = false;
         UIPrimeController.I.GoLoadingPanel(false);
 
         // Outside the gaming scene the error is only flagged for the caller to poll; no popup is
@@ -141,6 +142,7 @@ public class AssetLoader : MonoBehaviour
 
     private void UseDefaultBundles()
     {
+        startLoading = false;
         useDefaultBundles = true;
         lastCallback();
     }
@@ -168,8 +170,8 @@ public class AssetLoader : MonoBehaviour
         {
             yield break;
         }
-        // Guards against a second overlapping download; the flag is reset only by
-        // ReloadBundleLoading.
+        // Guards against a second overlapping download; the flag is reset when the download ends
+        // and by ReloadBundleLoading.
         if (startLoading)
         {
             yield break;
@@ -201,7 +203,7 @@ public class AssetLoader : MonoBehaviour
 
         LogHelper.ProcessResponse(request, true);
         // Any failure stops the chain; the "Ded" bundle stays in Bundles if only the second
-        // request fails.
+        // request fails, and the next InitLoad downloads both again.
         if (request.isNetworkError || request.isHttpError || request.error != null)
         {
             ShowBundleError(request.error + " at URI=" + request.url);
@@ -252,6 +254,7 @@ public class AssetLoader : MonoBehaviour
         // Waits a frame end before handing control to the callback.
         yield return new WaitForEndOfFrame();
 
+        startLoading = false;
         callback();
     }
 

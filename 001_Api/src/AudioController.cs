@@ -63,7 +63,7 @@ public class AudioController : Singleton<AudioController>
             currentDelay = delay;
             // The first number may get extra time to be spoken in full, which can let it be voiced
             // even when the base delay is short.
-            if (i == 0 && CheckNeedSound(sequence, gameSettings.OpnumStr.Length - 2, 0, null, delay) && GetTimeForFirstNumber(sequence[i], out float time, delay))
+            if (i == 0 && CheckNeedSound(sequence, gameSettings.OpnumStr.Length - 2, 0, null, delay) && GetTimeForFirstNumber(Mathf.Abs(sequence[i]), out float time, delay))
                 currentDelay = time;
             anyNote = IsNote(sequence[i], currentDelay);
             if (anyNote)
@@ -72,7 +72,7 @@ public class AudioController : Singleton<AudioController>
         for (int i = 0; i < sequence.Length; i++)
         {
             currentDelay = delay;
-            if (i == 0 && CheckNeedSound(sequence, gameSettings.OpnumStr.Length - 2, 0, null, delay) && GetTimeForFirstNumber(sequence[i], out float time, delay))
+            if (i == 0 && CheckNeedSound(sequence, gameSettings.OpnumStr.Length - 2, 0, null, delay) && GetTimeForFirstNumber(Mathf.Abs(sequence[i]), out float time, delay))
                 currentDelay = time;
 
             if ((i != 0 && anyNote) || IsNote(sequence[i], currentDelay))

@@ -48,6 +48,7 @@ public class DBManager : Singleton<DBManager>
                 yield return request.SendWebRequest();
                 LogHelper.ProcessResponse(request, true);
                 bytes = request.downloadHandler.data;
+                request.Dispose();
             }
             else
             {    
@@ -356,6 +357,7 @@ public class DBManager : Singleton<DBManager>
                         break;
                     }
                 }
+                reader.Close();
                 dbcmd.Dispose();
             }
 
@@ -450,6 +452,7 @@ public class DBManager : Singleton<DBManager>
                     reader.GetValues(values);
                     datalist.Add(values);
                 }
+                reader.Close();
             }
         }
         return datalist;

@@ -118,14 +118,14 @@ public class GameSelection : Singleton<GameSelection>
     }
 
     /// <summary>
-    /// Items are centred on zero one unit apart; for example three items start at -1 and sit at -1,
-    /// 0 and 1 when the offset is 1.
+    /// Items are centred on zero, horizontalItemOffset apart; for example three items sit at -1, 0
+    /// and 1 when the offset is 1.
     /// </summary>
     void Sort(){
         CheckOlympicAccess();
         var activeItems = standardGames.Where(item => item.gameObject.activeSelf).ToList();
 
-        float startPos = activeItems.Count * -0.5f + .5f;
+        float startPos = (activeItems.Count * -0.5f + .5f) * horizontalItemOffset;
 
         for (int i = 0; i < activeItems.Count; i++)
 		{

@@ -26,6 +26,16 @@ public class JPieceController : MonoBehaviour
     {
         if (!drag)
         {
+            // A lifted piece leaves the pieces it was attached to; the drop attaches it anew.
+            Piece p = Jigsaw.Instance.GetPieceByGameObject(gameObject);
+            foreach (Piece lp in Jigsaw.Instance.Pieces)
+            {
+                if (lp.topConnect == p) lp.topConnect = null;
+                if (lp.rightConnect == p) lp.rightConnect = null;
+                if (lp.bottomConnect == p) lp.bottomConnect = null;
+                if (lp.leftConnect == p) lp.leftConnect = null;
+            }
+            p.topConnect = p.rightConnect = p.bottomConnect = p.leftConnect = null;
             // A drag lifts the piece one unit and a drop lowers it back by the same unit.
             transform.position += Vector3.up;
             drag = true;

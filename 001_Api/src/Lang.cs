@@ -55,10 +55,10 @@ public class Lang
         }
 
         // Card files hold one card per line, keyed from 1 in line order. The text after the first
-        // dot is stored, or the whole line when there is no dot.
+        // dot is stored, or the whole line when there is no dot. A language without a card file has no cards.
         string[] cardPool = Resources.Load<TextAsset>("LanguageTexts/Cards/" + language)?.text.Split(new char[] { '\n' });
         cards = new Dictionary<int, string>();
-        for (int i = 0, ii = 0, n = cardPool.Length; i < n; i++)
+        for (int i = 0, ii = 0, n = cardPool?.Length ?? 0; i < n; i++)
         {
             ii = cardPool[i].IndexOf(".");
             cards.Add(i + 1, cardPool[i].Substring(ii + 1).Trim());

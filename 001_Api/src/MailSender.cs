@@ -11,10 +11,6 @@ public class MailSender : Singleton<MailSender>
 {
     private Action<string> callback;
 
-    /// <summary>
-    /// Only one callback is stored, so a second Send before the first completes replaces the
-    /// earlier callback.
-    /// </summary>
     public void Send(string from, string userName, string to, string subject, string body, Action<string> callback)
     {
         this.callback = callback;
@@ -36,7 +32,8 @@ public class MailSender : Singleton<MailSender>
             EnableSsl = true,
             DeliveryMethod = SmtpDeliveryMethod.Network,
             UseDefaultCredentials = false,
-            Credentials = new NetworkCredential("game@mail.example", "<SMTP_PASSWORD>")
+            // SOROBAN_SMTP_LOGIN and SOROBAN_SMTP_PASSWORD hold the mail account.
+            Credentials = new NetworkCredential(Environment.GetEnvironmentVariable("SOROBAN_SMTP_LOGIN") ?? "game@mail.example", Environment.GetEnvironmentVariable("SOROBAN_SMTP_PASSWORD") ?? "<SMTP_PASSWORD>")
         };
 
         // The sender's display name is encoded as UTF-8, so non-Latin names survive.
@@ -49,8 +46,10 @@ public class MailSender : Singleton<MailSender>
         message.Subject = subject;
         message.SubjectEncoding = Encoding.UTF8;
 
+        // Each send completes with its own callback, even when another Send came in between.
+        client.SendCompleted += (sender, e) => this.callback = callback;
         client.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
-        client.SendCompleted += (sender, e) => message.Dispose();
+        client.SendCompleted += (sender, e) => { message.Dispose(); client.Dispose(); };
 
         string userState = subject;
         client.SendAsync(message, userState);
@@ -71,7 +70,7 @@ public class MailSender : Singleton<MailSender>
             result = e.Error.ToString();
             Debug.Log(string.Format("[{0}] {1}", userState, result));
         }
-        else
+        else if (!e.Cancelled)
         {
             Debug.Log("Message sent.");
         }

@@ -43,6 +43,11 @@ public class ManualStarter : MonoBehaviour
         GameSelectionItem.GameChosenEvent += OnGameChosen;
     }
 
+    private void OnDestroy()
+    {
+        GameSelectionItem.GameChosenEvent -= OnGameChosen;
+    }
+
     /// <summary>
     /// Remembers the latest selection for the next press of the start button.
     /// </summary>

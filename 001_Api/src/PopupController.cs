@@ -10,6 +10,7 @@ public struct PopupItem
     public string text;
     public string[] buttons;
     public Action[] buttonsCallback;
+    public Action callback;
     
     public PopupItem(string text, float showTime, PopupType type, string[] buttons, Action[] buttonsCallback)
     {
@@ -35,9 +36,10 @@ public class PopupController : Singleton<PopupController>
     {
         skipAllMessage = false;
 
-        messageQueue.Enqueue(new PopupItem(text, showTime, warningType, buttons, buttonsCallback));
+        // Each message keeps its own callback, run when that message closes.
+        messageQueue.Enqueue(new PopupItem(text, showTime, warningType, buttons, buttonsCallback) { callback = callback });
         if (currentWarningCrt == null)
-            currentWarningCrt = StartCoroutine(ShowWarningQueue(callback));
+            currentWarningCrt = StartCoroutine(ShowWarningQueue());
     }
 
     public void SkipMessage()
@@ -51,7 +53,7 @@ public class PopupController : Singleton<PopupController>
         SkipMessage();
     }
 
-    private IEnumerator ShowWarningQueue(Action callback)
+    private IEnumerator ShowWarningQueue()
     {
         while (messageQueue.Count > 0)
         {
@@ -89,7 +91,7 @@ public class PopupController : Singleton<PopupController>
             warningPanels[id].ChangeTransparency(0);
             warningPanels[id].SetActive(false);
 
-            callback?.Invoke();
+            content.callback?.Invoke();
         }
 
         currentWarningCrt = null;

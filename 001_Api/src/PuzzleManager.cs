@@ -168,7 +168,8 @@ public class PuzzleManager : Singleton<PuzzleManager>
 
     void CurrentCardCallback(CardResponse card)
     {
-        if (prevCard != null && prevCard._id == card._id &&
+        // No current card is ignored, as in UpdatePuzzle.
+        if (card == null || prevCard != null && prevCard._id == card._id &&
             prevCard.puzzles.Sum() == (card.puzzles?.Sum() ?? 0)
             && statCallback == null)
             return;

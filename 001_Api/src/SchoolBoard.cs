@@ -144,9 +144,8 @@ public class SchoolBoard : Clickable
             }
             else
             {
-                // resultStr holds only digits and is not empty, but a long enough answer still
-                // overflows int.Parse and throws.
-                if (int.Parse(resultStr) == exampleResult)
+                // resultStr holds only digits and is not empty; an answer too long for an int is wrong.
+                if (int.TryParse(resultStr, out int result) && result == exampleResult)
                 {
                     resultField.textComponent.color = correctColor;
                     // On a correct answer the coloured result stays visible for two seconds before

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using AR.Utils;
 using Api;
@@ -512,6 +513,7 @@ public class Session : Singleton<Session>
 			notification = 0,
 			franch_email = string.Empty,
 			role_id = DEFAULT_ROLE_ID,
+			role = OLD_DEFAULT_ROLE_ID,
 			status = 7
 		};
         }
@@ -1882,7 +1884,7 @@ public class Session : Singleton<Session>
 		var form = new WWWForm();
 		form.AddField("token", statReq.token);
 		form.AddField("theme", JsonUtility.ToJson(statReq.theme));
-		form.AddField("speed", statReq.speed.ToString("0.00"));
+		form.AddField("speed", statReq.speed.ToString("0.00", CultureInfo.InvariantCulture));
 		// The action count and the sequence fields come from the last fetched sequence, not from
 		// statReq. This needs currentSequenceResponse and its sequence to be non-null when the
 		// result is written.
@@ -1919,11 +1921,11 @@ public class Session : Singleton<Session>
 	{
 		var form = new WWWForm();
 		form.AddField("token", statReq.token);
-		form.AddField("time", statReq.time.ToString("0.00"));
+		form.AddField("time", statReq.time.ToString("0.00", CultureInfo.InvariantCulture));
 		form.AddField("factor", statReq.factor);
 		form.AddField("digits", statReq.digits);
 		form.AddField("task_id", statReq.task_id);
-		form.AddField("show_time", statReq.show_time.ToString());
+		form.AddField("show_time", statReq.show_time.ToString(CultureInfo.InvariantCulture));
 
 		var url = ApiHelper.OldServerUrl + STAT_MULT_URL;
 
@@ -1998,7 +2000,7 @@ public class Session : Singleton<Session>
 		form.AddField("token", Token);
 		form.AddField("levelId", levelId);
 		form.AddField("correct_answer", correctAnswers);
-		form.AddField("play_time", playTime.ToString("0.0000"));
+		form.AddField("play_time", playTime.ToString("0.0000", CultureInfo.InvariantCulture));
 
 		var url = ApiHelper.OldServerUrl + SAVE_OLYMPIC_RESULT;
 
@@ -2110,6 +2112,7 @@ public class Session : Singleton<Session>
 		webReq.ProcessResponse();
  
 		var response = JsonUtility.FromJson<CardResponse>(webReq.downloadHandler.text);
+		webReq.Dispose();
 		
 		callback.Invoke(response);
 	}
@@ -2125,6 +2128,7 @@ public class Session : Singleton<Session>
 		webReq.ProcessResponse();
 		
 		var response = JsonArrayHelper.FromJson<CardResponse>(webReq.downloadHandler.text);
+		webReq.Dispose();
 
 		callback?.Invoke(response);
 	}
@@ -2171,6 +2175,7 @@ public class Session : Singleton<Session>
 		webReq.ProcessResponse();
 		
 		var response = JsonArrayHelper.FromJson<CardResponse>(webReq.downloadHandler.text);
+		webReq.Dispose();
 		
 		callback.Invoke(response);
 	}
@@ -2183,6 +2188,7 @@ public class Session : Singleton<Session>
 		webReq.ProcessResponse();
 		
 		var response = JsonUtility.FromJson<CardResponse>(webReq.downloadHandler.text);
+		webReq.Dispose();
 		
 		callback.Invoke(response);
 	}
@@ -2214,10 +2220,12 @@ public class Session : Singleton<Session>
 		if (webReq.isNetworkError || webReq.isHttpError)
 		{
 			Debug.Log(webReq.error);
+			webReq.Dispose();
 			yield break;
 		}
 		
 		var texture = ((DownloadHandlerTexture)webReq.downloadHandler).texture;
+		webReq.Dispose();
 		
 		callback.Invoke(texture);
 	}
@@ -2231,9 +2239,11 @@ public class Session : Singleton<Session>
 		if (webReq.isNetworkError || webReq.isHttpError)
 		{
 			Debug.LogError(webReq.error);
+			webReq.Dispose();
 			yield break;
 		}
 		var texture = ((DownloadHandlerTexture)webReq.downloadHandler).texture;
+		webReq.Dispose();
 		// The texture is rescaled to a square of the given size before the sprite is cut from it.
 		texture.Bilinear(size, size);
 		callback?.Invoke(
@@ -2255,12 +2265,14 @@ public class Session : Singleton<Session>
 		if (request.isNetworkError || request.isHttpError)
 		{
 			Debug.Log(request.error);
+			request.Dispose();
 			// On failure the callback receives null, so callers must handle a missing bundle.
 			callback.Invoke(null);
 			yield break;
 		}
 
 		var assetBundle = DownloadHandlerAssetBundle.GetContent(request);
+		request.Dispose();
 		callback.Invoke(assetBundle);
 	}
 	

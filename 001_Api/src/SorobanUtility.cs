@@ -170,7 +170,7 @@ public static class SorobanUtility
         result += "]";
       }
     }
-    return result;
+    return seqStrArray.Length == 0 ? "[]" : result;
   }
 
   /// <summary>

@@ -30,7 +30,7 @@ public class UIOlympicInput : MonoBehaviour, INumpadInput
 		this.inputObj = inputObj;
 		submitTo = submitObj;
 
-		MyObject.SetActive(true);
+		gameObject.SetActive(true);
 		SetInteractable(true);
 
 		inputObj.text = string.Empty;
@@ -176,7 +176,8 @@ public class UIOlympicInput : MonoBehaviour, INumpadInput
 		}
 	}
 
-	private void Start()
+	// Awake runs when the pad is first activated, so Init finds its keys on an inactive pad too.
+	private void Awake()
 	{
 		MyObject = this.gameObject;
 		buttons = this.gameObject.GetComponentsInChildren<Button>();

@@ -114,6 +114,7 @@ namespace Api
                     // when it may have been opened.
                     if (Singleton<UIPrimeController>.I != null && offlineCheck && repeatIndex > 0) 
                         Singleton<UIPrimeController>.I.GoOfflinePanel(false);
+                    unityWebRequest.Dispose();
                     break;
                 }
 
@@ -216,6 +217,7 @@ namespace Api
                 }
 
                 payload = null;
+                unityWebRequest.Dispose();
                 if (checkAuthorization)
                 {
                     break;
@@ -225,7 +227,7 @@ namespace Api
                 {
                     if(Singleton<UIPrimeController>.I) Singleton<UIPrimeController>.I.GoOfflinePanel(true);
                     // On the last attempt the offline panel also offers an exit button.
-                    if (repeatIndex >= repeatCount) Singleton<UIPrimeController>.I.offlinePanel.ShowExitButton();
+                    if (repeatIndex >= repeatCount) Singleton<UIPrimeController>.I?.offlinePanel.ShowExitButton();
                     Singleton<UIPrimeController>.I?.offlinePanel.StartTimer(timeout);
                     // Waits out the rest of the timeout. Example: timeout 10 and a failure after 3
                     // s gives a 7 s wait.
@@ -235,9 +237,10 @@ namespace Api
                 repeatIndex++;
             }
 
-            // Callback paths that break out early already got null; this call is skipped unless
-            // error was cleared.
+            // Callback paths that break out early already got null; when the attempts are used up,
+            // the callback gets an empty reply, as the callers read no answer.
             if(error == false)callback?.Invoke(responseString);
+            else if (repeatIndex > repeatCount) callback?.Invoke(string.Empty);
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace Api
 
         /// <summary>
         /// Sends results only if the current homework is still in the server list, so each
-        /// submission first makes an extra fetch.
+        /// submission first makes an extra fetch; otherwise the callback gets null.
         /// </summary>
         public static void WriteResult(List<HomeworkResult> homeworkResults, Action<PayloadBase> callback)
         {
@@ -143,6 +143,10 @@ namespace Api
                     {
                         CompleteDay = true;
                     }
+                }
+                else
+                {
+                    callback?.Invoke(null);
                 }
             });
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Api.Types;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -15,7 +16,7 @@ namespace Api
             {
                 {"level_id", levelId.ToString()},
                 {"answer_correct", correctAnswers.ToString()},
-                {"play_time", playTime.ToString("0.0000")}
+                {"play_time", playTime.ToString("0.0000", CultureInfo.InvariantCulture)}
             };
             // The leading slash combined with serverUrl, which ends in '/', gives a double slash
             // in the URL.

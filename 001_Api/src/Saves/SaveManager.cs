@@ -36,7 +36,9 @@ namespace Saves
                         jsonData = Decrypt(jsonData);
                     }
                    
-                    File.Delete(oldPath);
+                    // An old file that cannot be decrypted is kept.
+                    if (!string.IsNullOrEmpty(jsonData))
+                        File.Delete(oldPath);
                 }
             }
             catch (Exception e)

@@ -112,8 +112,8 @@ namespace Utils
 
         static void ApplicationOnlogMessageReceived(string condition, string stacktrace, LogType type)
         {
-            // Messages starting with the error-save URL are not collected.
-            if (condition.StartsWith("panel/error/save")) return;
+            // Messages about the error-save URL, after their time prefix, are not collected.
+            if (condition.Contains("panel/error/save")) return;
             // Everything from the last &transactionKey= onward is cut, e.g. "a=1&transactionKey=x"
             // keeps "a=1"; a match at index 0 is kept whole.
             var index = condition.LastIndexOf("&transactionKey=", System.StringComparison.InvariantCulture);

@@ -70,6 +70,9 @@ public class OpenHyperlinks : MonoBehaviour, IPointerClickHandler, IPointerExitH
     /// </summary>
     List<Color32[]> SetLinkToColor(int linkIndex, Color32 color)
     {
+        // A text without that link has nothing to colour.
+        if (linkIndex >= pTextMeshPro.textInfo.linkCount)
+            return new List<Color32[]>();
         TMP_LinkInfo linkInfo = pTextMeshPro.textInfo.linkInfo[linkIndex];
         var oldVertexColors = new List<Color32[]>();
 

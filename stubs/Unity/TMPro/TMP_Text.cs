@@ -44,6 +44,7 @@ namespace TMPro
         public TMP_CharacterInfo[] characterInfo;
         public TMP_LinkInfo[] linkInfo;
         public TMP_MeshInfo[] meshInfo;
+        public int linkCount => linkInfo.Length;
     }
 
     public abstract class TMP_Text : Graphic, IConsoleControl
