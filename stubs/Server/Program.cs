@@ -228,7 +228,7 @@ namespace SorobanServer
 
         static string Day(DateTime time) => time.ToString("yyyy-MM-dd");
 
-        static double Number(string text) => double.Parse(text.Replace(',', '.'), CultureInfo.InvariantCulture);
+        static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
 
         static JObject Pick(JObject from, params string[] names) =>
             new JObject(names.Where(n => from[n] != null).Select(n => new JProperty(n, from[n])));

@@ -207,6 +207,8 @@ namespace Game.Tests
             Assert.True(Run(() => Shown("ARCanvas/ARCameraButton")));
             Exec("click ARCameraButton");
             Assert.Contains("OpenURL: market://details?id=com.Soroban.WorldsOfSoroban", Exec("click WarningText"));
+            GameObject.Find("WarningText").GetComponent<TMPro.TextMeshProUGUI>().text = "No link here";
+            Assert.DoesNotContain("Exception", Exec("wait 0.1"));
         }
     }
 }

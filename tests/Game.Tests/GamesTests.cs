@@ -226,6 +226,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnswerCallbacks_ACallLeftFromAnEarlierTask_IsNotPendingAfterTheNextStart()
+        {
+            Boot();
+            var callbacks = new ActiveCallbacks();
+            callbacks.Reset();
+            callbacks.Add(ConfirmAnswerCallbacks.CallbackAction.DataSave);
+            Engine.RunFor(0.1f);
+            callbacks.Add(ConfirmAnswerCallbacks.CallbackAction.Start);
+            Engine.RunFor(0.1f);
+            callbacks.Add(ConfirmAnswerCallbacks.CallbackAction.DataSave);
+            Assert.True(callbacks.IsNotEmpty());
+            Assert.True(callbacks.Finish(ConfirmAnswerCallbacks.CallbackAction.DataSave));
+            Assert.False(callbacks.IsNotEmpty());
+        }
+
+        [Fact]
         public void J10_Guest_RightWrongAndRoundEnd_StoredLocallyAsMultiply()
         {
             Enter();

@@ -108,6 +108,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WriteResult_HomeworkNoLongerListed_AnswersWithNothing()
+        {
+            Maria();
+            SetStatic("Api.HomeworkApi", "currentHomework", new Api.Types.Homework { id = 999 });
+            bool answered = false;
+            Game.GetType("Api.HomeworkApi").GetMethod("WriteResult").Invoke(null,
+                new object[] { new System.Collections.Generic.List<HomeworkResult>(), (Action<PayloadBase>)(result => answered = result == null) });
+            Assert.True(Run(() => answered));
+            Assert.False(Posted("panel/homework/student"));
+        }
+
+        [Fact]
         public void J13_Resume_BackupAfterRestartGoesOn()
         {
             Maria();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -156,6 +157,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OlympiadPlayTime_SentWithAPoint_InACommaCulture()
+        {
+            SignIn("maria@school.example", "maria123");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                bool saved = false;
+                Api.OlympiadApi.WriteStat(1, 3, 10.5f, result => saved = true);
+                Wait(() => saved);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Contains(ServerState()["olympiad"], r => (int?)r["user"] == 101 && (double)r["answer_avg_time"] == 3.5);
+        }
+
+        [Fact]
         public void OlympicPad_RightAnswerLandsOnEveryButton_TheLastOneToo()
         {
             Boot();
@@ -255,6 +275,11 @@ namespace Game.Tests
             Assert.Same(pieces[0, 1], pieces[0, 0].rightConnect);
             Assert.Same(pieces[1, 0], pieces[0, 0].bottomConnect);
             Assert.Equal(pieces[1, 0].pieceObj.transform.position.z + 9.9f, pieces[0, 0].pieceObj.transform.position.z, 3);
+
+            // Taken away to the table, it leaves its neighbours.
+            Move(pieces[0, 0], table: true);
+            Assert.Null(pieces[0, 0].rightConnect);
+            Assert.Null(pieces[0, 1].leftConnect);
         }
 
         [Fact]

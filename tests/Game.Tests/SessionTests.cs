@@ -106,6 +106,8 @@ namespace Game.Tests
             Assert.False(Shown("GameSelection"));
             Assert.True(Singleton<Session>.I.IsGuest);
             Assert.False(Session.IsNewApi);
+            Exec("click GuestButton");
+            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
         }
 
         [Fact]
@@ -163,7 +165,10 @@ namespace Game.Tests
             }
 
             StartOffline();
-            Assert.True(RunRetries(() => Shown("OfflineExitButton")));
+            // A request of the new API whose attempts all fail still answers, with nothing.
+            bool answered = false;
+            Api.OlympiadApi.GetStat(1, stat => answered = stat == null);
+            Assert.True(RunRetries(() => Shown("OfflineExitButton") && answered));
             Exec("click OfflineExitButton");
             Assert.True(Engine.QuitRequested);
         }

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.GameHarness;
@@ -30,6 +33,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Bundles_LoadAgainAfterACacheClear_AndBothAfterAFailedSecondBundle()
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel") && Singleton<Session>.I.bundlesLoaded));
+            object Field(string name) => typeof(Session).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<Session>.I);
+            var uris = new[] { (Uri)Field("dedAssetUri"), (Uri)Field("staticAssetUri") };
+            var versions = new[] { (uint)Field("dedAssetUriVersion"), (uint)Field("staticAssetUriVersion") };
+            AssetLoader loader = Singleton<Session>.I.AssetLoader;
+
+            loader.ForceClearCache();
+            bool loaded = false;
+            loader.InitLoad(() => loaded = true, uris, versions);
+            Assert.True(Run(() => loaded));
+            Assert.Equal(2, Count("bundles/static"));
+
+            loader.ForceClearCache();
+            loader.InitLoad(() => { }, new[] { uris[0], new Uri(Server.Url + "bundles/none") }, versions);
+            Assert.True(Run(() => loader.isError));
+            loaded = false;
+            loader.InitLoad(() => loaded = loader.Bundles.ContainsKey("Static"), uris, versions);
+            Assert.True(Run(() => loaded));
+        }
+
+        [Fact]
+        public void Popups_EachMessageRunsItsOwnCallback()
+        {
+            Boot();
+            Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+            var closed = new List<string>();
+            Singleton<PopupController>.I.Show("one", 0.1f, callback: () => closed.Add("one"));
+            Singleton<PopupController>.I.Show("two", 0.1f, callback: () => closed.Add("two"));
+            Assert.True(Run(() => closed.Count == 2));
+            Assert.Equal(new[] { "one", "two" }, closed);
+        }
+
+        [Fact]
         public void J2_Guest_GameSelectionWithAvailability_ProfileName()
         {
             Boot();
@@ -51,6 +90,9 @@ namespace Game.Tests
         {
             Boot();
             Assert.True(Run(() => Shown("UI/GreetingsPanel")));
+            // A language without its texts or cards falls back to English texts.
+            Assert.DoesNotContain("Exception", Exec("call Session ChangeLanguage Italian"));
+            Assert.Equal("Welcome to Soroban!", Session.GetLanguageString("GreetingsText"));
             // English to Russian, back and again: the current language's button is the one that can't be pressed.
             foreach (var (language, other, greeting) in new[] { ("Russian", "English", "Добро пожаловать в Соробан!"), ("English", "Russian", "Welcome to Soroban!"),
                 ("Russian", "English", "Добро пожаловать в Соробан!") })
