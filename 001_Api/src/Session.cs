@@ -513,7 +513,6 @@ public class Session : Singleton<Session>
 			notification = 0,
 			franch_email = string.Empty,
 			role_id = DEFAULT_ROLE_ID,
-			role = OLD_DEFAULT_ROLE_ID,
 			status = 7
 		};
         }

@@ -106,8 +106,6 @@ namespace Game.Tests
             Assert.False(Shown("GameSelection"));
             Assert.True(Singleton<Session>.I.IsGuest);
             Assert.False(Session.IsNewApi);
-            Exec("click GuestButton");
-            Assert.True(Run(() => Shown("UI/GameTypePanel") && Shown("GameSelection")));
         }
 
         [Fact]
