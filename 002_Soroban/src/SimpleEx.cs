@@ -584,10 +584,10 @@ namespace Soroban
                 OpCode lastEdge = leftContext[row];
                 for (int step = 0; step < this.length; step++)
                 {
-                    byte to = GetDigit(packedState, step);
+                    byte through = GetDigit(packedState, step);
                     // Value cannot be null here because the digits were produced by this generator
                     // for exactly these types.
-                    lastEdge = OpCode.ContinueDigitForward(lastEdge.To, types[step], to).Value;
+                    lastEdge = OpCode.ContinueDigitForward(lastEdge.To, types[step], through).Value;
                     if (!TryStepEdge(step, lastEdge, packedState, stateFine, ref nextList))
                         return;
                 }
@@ -600,9 +600,9 @@ namespace Soroban
                 OpCode lastOp = leftContext[row];
                 for (int step = 0; step < this.length; step++)
                 {
-                    byte to = GetDigit(packedPath, step);
+                    byte through = GetDigit(packedPath, step);
                     OpCode.OpType opType = GetType(packedPath, step);
-                    lastOp = OpCode.ContinueDigitForward(lastOp.To, opType, to).Value;
+                    lastOp = OpCode.ContinueDigitForward(lastOp.To, opType, through).Value;
                     collector[row, step] = lastOp;
                 }
             }
@@ -618,9 +618,9 @@ namespace Soroban
                 {
                     sb.Append('[');
                     OpCode.OpType opType = GetType(packed, step);
-                    byte to = GetDigit(packed, step);
+                    byte through = GetDigit(packed, step);
                     char sign = (opType & OpCode.OpType.Subtract) != 0 ? '-' : '+';
-                    sb.Append(sign); sb.Append(to);
+                    sb.Append(sign); sb.Append(through);
                     if ((opType & OpCode.OpType.CarryIn) != 0)
                     { sb.Append(sign); sb.Append(1); }
                     if ((opType & OpCode.OpType.CarryOut) != 0)
@@ -797,7 +797,7 @@ namespace Soroban
                 for (byte through = 0; through < DigitsCount; through++)
                     nextEdges[result, through].Fine = OpCodeQuality.InfiniteFine;
 
-                OpCodeQuality worstBestDerivative = new OpCodeQuality() { Fine = OpCodeQuality.InfiniteFine };
+                OpCodeQuality bestInput = new OpCodeQuality() { Fine = OpCodeQuality.InfiniteFine };
                 SingleDigitOpCodeTable opcodes = fines.GetOpCodeFines(row, step);
                 SingleDigitOpCodeTable.Range opcodesForResultAndType = opcodes.GetRange(types[step], (byte)result);
                 for (int idx = 0; idx < opcodesForResultAndType.Length; idx++)
@@ -819,14 +819,14 @@ namespace Soroban
                         }
 
                         work.Fine += prevResult.Fine;
-                        if (work.Fine < worstBestDerivative.Fine)
-                            worstBestDerivative = work;
+                        if (work.Fine < bestInput.Fine)
+                            bestInput = work;
                         nextEdges[work.OpCode.To, work.OpCode.Through] = work;
                     }
                 }
-                nodes[step, result] = worstBestDerivative;
+                nodes[step, result] = bestInput;
 
-                return worstBestDerivative.HasFiniteFine;
+                return bestInput.HasFiniteFine;
             }
 
             /// <summary>
@@ -934,18 +934,18 @@ namespace Soroban
 
                 OpCodeQuality[,] nextEdges = edges[step];
 
-                byte since = oldEdge.To;
+                byte result = oldEdge.To;
                 // The operand of the following step decides whether a mirror fine applies to this
                 // edge.
-                byte until = (step < this.length - 1) ? GetDigit(packedState, step + 1) : (byte)0;
+                byte nextThrough = (step < this.length - 1) ? GetDigit(packedState, step + 1) : (byte)0;
 
                 // should we add mirror fine to the result? If so, where should it be applied?
-                int mirrorFine = (until != 0) ? mirrorFines[step + 1] : 0;
+                int mirrorFine = (nextThrough != 0) ? mirrorFines[step + 1] : 0;
 
                 // This relies on edges[step] holding this edge's total fine, filled in by
                 // PrepareGraph for the same types.
-                int ownFine = nextEdges[(int)since, (int)oldEdge.Through].Fine;
-                if (oldEdge.Through == until)
+                int ownFine = nextEdges[result, oldEdge.Through].Fine;
+                if (oldEdge.Through == nextThrough)
                     ownFine += mirrorFine;
 
                 // find an alternative minimally greater than this one, also checking fines with the mirror fine.
@@ -954,8 +954,8 @@ namespace Soroban
                 byte through;
                 for (through = 0; through < oldEdge.Through; through++)
                 {
-                    OpCodeQuality newEdge = nextEdges[since, through];
-                    if (through == until) newEdge.Fine += mirrorFine;
+                    OpCodeQuality newEdge = nextEdges[result, through];
+                    if (through == nextThrough) newEdge.Fine += mirrorFine;
                     // An equal fine at a lower through comes before this edge in order, so this
                     // branch is not the first to reach it.
                     if (newEdge.Fine <= ownFine)
@@ -965,8 +965,8 @@ namespace Soroban
                 }
                 for (through++; through < DigitsCount; through++)
                 {
-                    OpCodeQuality newEdge = nextEdges[since, through];
-                    if (through == until) newEdge.Fine += mirrorFine;
+                    OpCodeQuality newEdge = nextEdges[result, through];
+                    if (through == nextThrough) newEdge.Fine += mirrorFine;
                     if (newEdge.Fine < ownFine)
                         hasGreater = false;
                     else if (newEdge.Fine < betterVariant.Fine)
@@ -1043,8 +1043,8 @@ namespace Soroban
                 for (int step = 0; step < this.length; step++)
                 {
                     OpCode.OpType opType = GetType(packed, step);
-                    byte result = GetDigit(packed, step);
-                    OpCode opCode = OpCode.ContinueDigitForward(leftOp.To, opType, result).Value;
+                    byte through = GetDigit(packed, step);
+                    OpCode opCode = OpCode.ContinueDigitForward(leftOp.To, opType, through).Value;
                     var stepOpcodes = fines.GetOpCodeFines(row, step);
                     var range = stepOpcodes.GetRange(opType, opCode.To);
                     OpCodeQuality opFine = default(OpCodeQuality);

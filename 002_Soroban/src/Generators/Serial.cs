@@ -42,9 +42,9 @@ namespace Soroban.Generators
         private void CalcFine()
         {
             int sum = 0;
-            foreach (State obj in childStates)
+            foreach (State child in childStates)
             {
-                sum += obj.Fine;
+                sum += child.Fine;
             }
             fine = sum;
         }

@@ -64,23 +64,23 @@ namespace Soroban.Generators
             // There are 8 types (3 flag bits) and 10 result digits; a pair that never occurs keeps
             // Length 0.
             index = new Range[8, 10];
-            int has = 0;
+            int start = 0;
             // Collects runs of equal type and result. The final run is saved after the loop; an
-            // empty table leaves has 0, which is not less than 0.
+            // empty table leaves start 0, which is not less than 0.
             for (int seek = 1; seek < table.Length; seek++)
             {
-                if (table[seek].OpCode.Type != table[has].OpCode.Type ||
-                    table[seek].OpCode.To != table[has].OpCode.To)
+                if (table[seek].OpCode.Type != table[start].OpCode.Type ||
+                    table[seek].OpCode.To != table[start].OpCode.To)
                 {
-                    index[(byte)table[has].OpCode.Type, table[has].OpCode.To] =
-                        new Range() { Start = (ushort)has, Length = (ushort)(seek - has) };
-                    has = seek;
+                    index[(byte)table[start].OpCode.Type, table[start].OpCode.To] =
+                        new Range() { Start = (ushort)start, Length = (ushort)(seek - start) };
+                    start = seek;
                 }
             }
-            if (has < table.Length)
+            if (start < table.Length)
             {
-                index[(byte)table[has].OpCode.Type, table[has].OpCode.To] =
-                    new Range() { Start = (ushort)has, Length = (ushort)(table.Length - has) };
+                index[(byte)table[start].OpCode.Type, table[start].OpCode.To] =
+                    new Range() { Start = (ushort)start, Length = (ushort)(table.Length - start) };
             }
         }
 

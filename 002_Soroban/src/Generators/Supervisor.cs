@@ -32,9 +32,9 @@ namespace Soroban.Generators
                 // 既に次が生成済みのケース。
                 return next;
             }
-            Supervisor next2 = ((SupervisorGenerator)generatorOrNext).GenerateNext(context);
-            generatorOrNext = next2;
-            return next2;
+            Supervisor generated = ((SupervisorGenerator)generatorOrNext).GenerateNext(context);
+            generatorOrNext = generated;
+            return generated;
         }
 
 

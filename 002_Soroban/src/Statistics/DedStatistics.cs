@@ -106,8 +106,8 @@ namespace Soroban.Statistics
                 {
                     // Runs of good answers are capped at 5 and runs of bad answers at 2, so wrong
                     // answers pull the level down sooner.
-                    int thre = Math.Min(threshold, answerGood ? MAX_GOOD_THRESHOLD : MAX_BAD_THRESHOLD);
-                    if (++sameTypeLength >= thre)
+                    int cappedThreshold = Math.Min(threshold, answerGood ? MAX_GOOD_THRESHOLD : MAX_BAD_THRESHOLD);
+                    if (++sameTypeLength >= cappedThreshold)
                         MoveLevel(answerGood);
                 }
                 else

@@ -107,10 +107,10 @@ namespace Soroban.Statistics
 
         public static Params GetDedParams(ExerciseFeatures feat, PupilStatistics stat)
         {
-            var t = stat[feat];
+            var classStatistics = stat[feat];
             // Level runs from 1 to 100, so each table needs at least 100 rows. Level 1 reads row
             // 0.
-            return GetTable(feat, t.Ded.OpenedTopicName)[t.Ded.Level - 1];
+            return GetTable(feat, classStatistics.Ded.OpenedTopicName)[classStatistics.Ded.Level - 1];
         }
 
         private static Params[] GetTable(ExerciseFeatures feat, string topicName)

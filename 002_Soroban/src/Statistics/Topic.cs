@@ -66,8 +66,8 @@ namespace Soroban.Statistics
         };
 
         /// <summary>
-        /// Rows are indexed by From minus one (1..9), columns by Through (0..9); a zero From has no
-        /// row and is handled separately.
+        /// Rows are indexed by Through minus one (1..9), columns by From (0..9); a zero Through has
+        /// no row and is handled separately.
         /// </summary>
         private readonly TopicIndex topic;
         private readonly HashSet<OpCode> validSet;
@@ -184,15 +184,15 @@ namespace Soroban.Statistics
 
         private static void AddOpCodesWithoutCarryIn(HashSet<OpCode> set, TopicIndex topic)
         {
-            // From starts at 1 because the table has no row for zero.
-            for (int from = 1; from < 10; from++)
+            // Through starts at 1 because the table has no row for zero.
+            for (int through = 1; through < 10; through++)
             {
-                for (int through = 0; through < 10; through++)
+                for (int from = 0; from < 10; from++)
                 {
-                    TopicIndex i = knownTable[from - 1, through];
+                    TopicIndex cellTopic = knownTable[through - 1, from];
                     // Every op whose table topic is this topic or an earlier one is allowed.
-                    if (i <= topic)
-                        AddAddOpCode(set, through, from);
+                    if (cellTopic <= topic)
+                        AddAddOpCode(set, from, through);
                 }
             }
         }
@@ -237,10 +237,6 @@ namespace Soroban.Statistics
             set.UnionWith(newSet);
         }
 
-        /// <summary>
-        /// The parameter names are swapped relative to the call site; the first argument is passed
-        /// as From and the second as Through.
-        /// </summary>
         private static void AddAddOpCode(HashSet<OpCode> set, int from, int through)
         {
             OpCode op = OpCode.CreateOneDigit(false, (byte)from, false, (byte)through);
