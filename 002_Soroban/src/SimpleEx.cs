@@ -1014,8 +1014,7 @@ namespace Soroban
             {
                 uint path = GetBestPackedPathTo(this.length - 1, lastSliceEdge.OpCode);
                 path |= (uint)row << RowShift;
-                var newState = new PathGeneratorState(nextList, path, lastSliceEdge.Fine);
-                return newState;
+                return new PathGeneratorState(nextList, path, lastSliceEdge.Fine);
             }
 
             /// <summary>

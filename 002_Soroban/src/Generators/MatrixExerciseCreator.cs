@@ -79,8 +79,7 @@ namespace Soroban.Generators
         private State CreateMatrix()
         {
             State allOps = CreateAllOperationsGraph();
-            State withGlob = CreateGlobalContextSupervisor(allOps);
-            return withGlob;
+            return CreateGlobalContextSupervisor(allOps);
         }
 
         private State CreateAllOperationsGraph()
@@ -147,8 +146,8 @@ namespace Soroban.Generators
             List<State> childs = new List<State>();
             for (int carryOut = 0; carryOut < finalRowNodes.Length; carryOut++)
             {
-                if (finalRowNodes[(int)carryOut]!=null)
-                    childs.Add(finalRowNodes[(int)carryOut]);
+                if (finalRowNodes[carryOut]!=null)
+                    childs.Add(finalRowNodes[carryOut]);
             }
             return CreateParallel(childs);
         }
@@ -196,8 +195,7 @@ namespace Soroban.Generators
             Debug.Assert(carryIn<1<<windowLength);
             Debug.Assert(carryOut<1<<windowLength);
             pathGenerator.Reset(row, subtractsMask, carryIn, carryOut);
-            State c = pathGenerator.GetFirstState();
-            return c;
+            return pathGenerator.GetFirstState();
         }
 
         internal  PathGenerator PathGenerator
@@ -235,10 +233,9 @@ namespace Soroban.Generators
 
         private void CollectResults(State state)
         {
-            int countStepsForNextLoop = steps.Count;
-            int countLeftSteps =  length - countStepsForNextLoop; // steps still to generate
+            int countLeftSteps =  length - steps.Count; // steps still to generate
             // Only the first step is committed unless the window reaches the end of the exercise.
-            int countOutputSteps = countLeftSteps<= windowLength ? (int)windowLength : 1;
+            int countOutputSteps = countLeftSteps<= windowLength ? windowLength : 1;
             state.GetResults(collector);
             for (int stp=0; stp<countOutputSteps; stp++)
             {

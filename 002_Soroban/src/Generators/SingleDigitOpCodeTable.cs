@@ -90,7 +90,7 @@ namespace Soroban.Generators
             if (diff != 0)
                 return diff;
 
-            diff = (byte)x.OpCode.To - (byte)y.OpCode.To;
+            diff = x.OpCode.To - y.OpCode.To;
             if (diff != 0)
                 return diff;
 

@@ -115,11 +115,11 @@ namespace Soroban.Generators
 
         private void CreateStepOffset(int stepOffset)
         {
-            SymmetryOpCodeTable table = symmetryFines[(int)stepOffset];
+            SymmetryOpCodeTable table = symmetryFines[stepOffset];
             for (int to = 0; to <= 18; to++)
             {
                 //  Clear the edges for the stepOffset node to
-                ClearNode(stepOffset, (byte)to);
+                ClearNode(stepOffset, to);
                 
                 //  Use the step table to build the edges lead to to
                 SymmetryOpCodeTable.Range range = table.GetRange((byte)to);
@@ -193,10 +193,10 @@ namespace Soroban.Generators
                 OpCodeQuality tmpOp;
                 // Insertion keeps the slots in increasing fine order; a displaced entry moves down
                 // to be tested against the next slot.
-                if (op.Fine < edges[step, to, (int)slot].Fine)
+                if (op.Fine < edges[step, to, slot].Fine)
                 {
-                    tmpOp = edges[step, to, (int)slot];
-                    edges[step, to, (int)slot]=op;
+                    tmpOp = edges[step, to, slot];
+                    edges[step, to, slot]=op;
                     op = tmpOp;
                 }
             }
@@ -205,7 +205,7 @@ namespace Soroban.Generators
         private void OutputResults()
         {
             OpCodeQuality best = new OpCodeQuality() { Fine = SMALL_FINE};
-            int prevStep = (int)windowLength - 1;
+            int prevStep = windowLength - 1;
             for (int to = 0; to <=18; to++)
             {
                 OpCodeQuality cand = edges[prevStep, to, 0];
@@ -263,7 +263,7 @@ namespace Soroban.Generators
             for (int s = 0; s < operations.Length; s++)
             {
                 OpCode newOp = OpCode.CreateOneDigit(op.Subtract, f, withCarry, op.Through);
-                operations[(int)s] = newOp;
+                operations[s] = newOp;
                 f = to;
                 withCarry = newOp.CarryOut;
             }

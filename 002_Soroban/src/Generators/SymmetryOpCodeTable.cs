@@ -84,7 +84,7 @@ namespace Soroban.Generators
             {
                 OpCode op = OpCode.CreateOneDigit(
                     symmetryOpCode.Subtract, (byte)f, withCarry, symmetryOpCode.Through);
-                fine += cache.GetOpCodeFines((int)s, offset).FindFine(op);
+                fine += cache.GetOpCodeFines(s, offset).FindFine(op);
                 withCarry = op.CarryOut;
                 f = to;
             }
@@ -111,14 +111,14 @@ namespace Soroban.Generators
             {
                 if (table[i].OpCode.To!=table[start].OpCode.To)
                 {
-                    index[(int)table[start].OpCode.To] = new Range 
+                    index[table[start].OpCode.To] = new Range 
                     { Start=(ushort)start, Length=(ushort)(i-start)};
                     start = i;
                 }
             }
             if (start<table.Count)
             {
-                index[(int)table[start].OpCode.To] = new Range 
+                index[table[start].OpCode.To] = new Range 
                 { Start=(ushort)start, Length=(ushort)(table.Count-start)};
             }
         }

@@ -163,8 +163,7 @@ namespace Soroban.Statistics
 					{
 						creator.GenerateSteps(1);  // generate one step at a time
 					}
-					StepOperation op = creator.GetStepOperation(i);
-					yield return op;
+					yield return creator.GetStepOperation(i);
                 }
 			}
 		}
@@ -174,7 +173,7 @@ namespace Soroban.Statistics
 		{
 			// Only valid while an exercise exists; RegisterAnswer clears the creator, so calling
 			// this afterwards fails.
-			return (uint)creator.GetStepOperation(complexityParams.Length - 1).Result * (uint)roundingScale;
+			return creator.GetStepOperation(complexityParams.Length - 1).Result * (uint)roundingScale;
 		}
 
 

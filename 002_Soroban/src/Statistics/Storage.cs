@@ -16,8 +16,7 @@ namespace Soroban.Statistics
 		public TuningParams ReadTuningParams()
 		{
 			// No stored values are read; defaults are always returned.
-			TuningParams tp = new TuningParams();
-			return tp;
+			return new TuningParams();
         }
 	}
 }
