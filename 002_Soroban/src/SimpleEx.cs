@@ -632,7 +632,7 @@ namespace Soroban
 
             private static int GetRow(uint packed)
             {
-                return (int)(packed >> RowShift) & 7;
+                return (int)((packed >> RowShift) & RowMask);
             }
 
             private static OpCode.OpType GetType(uint packed, int step)

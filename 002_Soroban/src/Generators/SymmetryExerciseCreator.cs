@@ -20,10 +20,6 @@ namespace Soroban.Generators
         /// to the second best.
         /// </summary>
         private const int BEST_EDGES_PER_NODE = 2;
-        /// <summary>
-        /// Fines at or above this value mean "no path"; it must stay above any sum of real fines.
-        /// </summary>
-        private const int SMALL_FINE = 1048576;
 
         /// <summary>
         /// A database to single box fines 
@@ -99,7 +95,7 @@ namespace Soroban.Generators
                 mirrorFines[i] = 0;
                 for (int j = 0; j < singleDigitFines.Width; j++)
                 {
-                    Debug.Assert(singleDigitFines.GetMirrorFine(j, i) <= SMALL_FINE);
+                    Debug.Assert(singleDigitFines.GetMirrorFine(j, i) <= OpCodeQuality.InfiniteFine);
                     mirrorFines[i] += singleDigitFines.GetMirrorFine(j, i);
                 }
             }
@@ -116,7 +112,7 @@ namespace Soroban.Generators
         private void CreateStepOffset(int stepOffset)
         {
             SymmetryOpCodeTable table = symmetryFines[stepOffset];
-            for (int to = 0; to <= 18; to++)
+            for (int to = 0; to <= OpCode.MAX_SYMMETRY_VALUE; to++)
             {
                 //  Clear the edges for the stepOffset node to
                 ClearNode(stepOffset, to);
@@ -141,7 +137,7 @@ namespace Soroban.Generators
             {
                 // The first step must start where the last committed row ended.
                 if (leftContext.To!=op.From)
-                    return SMALL_FINE;
+                    return OpCodeQuality.InfiniteFine;
                 if (op.IsMirror(leftContext))
                 {
                     Debug.Assert(op.IsMirror(leftContext));
@@ -150,7 +146,7 @@ namespace Soroban.Generators
                 return 0;
             }
 
-            int f = SMALL_FINE;
+            int f = OpCodeQuality.InfiniteFine;
 
             OpCodeQuality prevSubphase0 = edges[step-1, op.From, 0];
             if (!prevSubphase0.HasFiniteFine)
@@ -177,7 +173,7 @@ namespace Soroban.Generators
         {
             for (int bestEdge=0; bestEdge < BEST_EDGES_PER_NODE; bestEdge++)
             {
-                edges[step, to, bestEdge].Fine=SMALL_FINE;
+                edges[step, to, bestEdge].Fine=OpCodeQuality.InfiniteFine;
             }
         }
 
@@ -185,7 +181,7 @@ namespace Soroban.Generators
         {
             for (int slot = 0; slot < BEST_EDGES_PER_NODE; slot++)
             {
-                // A fine at SMALL_FINE or above is never stored, so cleared slots keep meaning "no
+                // A fine at OpCodeQuality.InfiniteFine or above is never stored, so cleared slots keep meaning "no
                 // edge".
                 if (!op.HasFiniteFine)
                     return;
@@ -204,9 +200,9 @@ namespace Soroban.Generators
 
         private void OutputResults()
         {
-            OpCodeQuality best = new OpCodeQuality() { Fine = SMALL_FINE};
+            OpCodeQuality best = new OpCodeQuality() { Fine = OpCodeQuality.InfiniteFine};
             int prevStep = windowLength - 1;
-            for (int to = 0; to <=18; to++)
+            for (int to = 0; to <= OpCode.MAX_SYMMETRY_VALUE; to++)
             {
                 OpCodeQuality cand = edges[prevStep, to, 0];
                 if (cand.Fine < best.Fine)

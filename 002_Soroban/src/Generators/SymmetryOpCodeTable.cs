@@ -49,11 +49,11 @@ namespace Soroban.Generators
             // Capacity covers every To in 0..18 with up to ten add and ten subtract choices.
             table=new  List<OpCodeQuality>(20*19);
 
-            for (int to = 0; to <= 18; to++)
+            for (int to = 0; to <= OpCode.MAX_SYMMETRY_VALUE; to++)
             {
                 // Limits keep From within 0..18 (two digits with a carry), e.g. To 12 allows
                 // subtracting at most 6.
-                int maxSubtract =  Math.Min(9, 18-to);
+                int maxSubtract =  Math.Min(9, OpCode.MAX_SYMMETRY_VALUE - to);
                 for (int subtractBorrow = 0; subtractBorrow <= maxSubtract; subtractBorrow++)
                 {
                     TryAddOpCode(cache, offset, OpCode.CreateSymmetry(false, (byte)to, (byte)subtractBorrow));
@@ -89,9 +89,9 @@ namespace Soroban.Generators
                 f = to;
             }
 
-            // Entries whose total reaches the "impossible" fine of 1048576 are left out, so
+            // Entries whose total reaches the "impossible" fine of OpCodeQuality.InfiniteFine are left out, so
             // GetRange may return an empty range.
-            if (fine < 1048576)
+            if (fine < OpCodeQuality.InfiniteFine)
             {
                 table.Add(new OpCodeQuality(){OpCode=symmetryOpCode, Fine=fine});
             }

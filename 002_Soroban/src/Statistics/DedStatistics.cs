@@ -72,7 +72,7 @@ namespace Soroban.Statistics
             openedTopicName = newTopic;
             // Each new topic restarts the streak logic, so one first answer of either kind needs a
             // streak of one.
-            threshold = 1;
+            threshold = MIN_THRESHOLD;
             wasUp = false;
             sameTypeLength = 0;
         }

@@ -46,7 +46,7 @@ namespace Soroban.Statistics
 		private int MultiplierIndex(int multiplier)
         {
 			// Multipliers outside 2 to 12 fall outside the array and throw.
-			return multiplier - 2;
+			return multiplier - MinMultiplier;
         }
     }
 }
