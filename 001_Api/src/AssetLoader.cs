@@ -15,7 +15,7 @@ using Utils;
 public class AssetLoader : MonoBehaviour
 {
     [NonSerialized]
-    public bool isBundeLoading = false;
+    public bool isBundleLoading = false;
     public bool testAssets = false;
     public GameObject DedSoroban;
     private const string SchoolSignObjectName = "SchoolSign";
@@ -58,7 +58,7 @@ public class AssetLoader : MonoBehaviour
         // Both bundles already loaded: skip the download and run the callback at once.
         if (Bundles != null && Bundles.ContainsKey("Static")) { callback(); return; }               
         Bundles = new Dictionary<string, AssetBundle>();
-        isBundeLoading = true;
+        isBundleLoading = true;
         StartCoroutine(DownloadBundles(callback, uri, version));
     }
 
@@ -79,23 +79,23 @@ public class AssetLoader : MonoBehaviour
     {
         // Without default bundles this throws KeyNotFoundException if the "Ded" bundle was never
         // added, e.g. after a failed download.
-        GameObject obj0 = useDefaultBundles ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
+        GameObject dedPrefab = useDefaultBundles ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
         // The character is placed only when a position and rotation are passed; the scenery always
         // goes at the origin.
-        if (obj0 != null && args.Length != 0)
+        if (dedPrefab != null && args.Length != 0)
         {
-            GameObject objectForInstance = Instantiate(obj0, args[0].Key, args[0].Value);
+            GameObject objectForInstance = Instantiate(dedPrefab, args[0].Key, args[0].Value);
             objectForInstance.name = DedSorobanObjectName;
         }
 
-        GameObject obj1 = useDefaultBundles ? StaticEnvironment : Bundles["Static"].LoadAsset<GameObject>(StaticEnvironmentObjectName);
-        if (obj1 != null) { GameObject objectForInstance = Instantiate(obj1, Vector3.zero, Quaternion.identity); objectForInstance.name = StaticEnvironmentObjectName; }
+        GameObject environmentPrefab = useDefaultBundles ? StaticEnvironment : Bundles["Static"].LoadAsset<GameObject>(StaticEnvironmentObjectName);
+        if (environmentPrefab != null) { GameObject objectForInstance = Instantiate(environmentPrefab, Vector3.zero, Quaternion.identity); objectForInstance.name = StaticEnvironmentObjectName; }
 
-        GameObject obj2 = useDefaultBundles ? Trees : Bundles["Static"].LoadAsset<GameObject>(TreesObjectName);
-        if (obj2 != null) { GameObject objectForInstance = Instantiate(obj2, Vector3.zero, Quaternion.identity); objectForInstance.name = TreesObjectName; }
+        GameObject treesPrefab = useDefaultBundles ? Trees : Bundles["Static"].LoadAsset<GameObject>(TreesObjectName);
+        if (treesPrefab != null) { GameObject objectForInstance = Instantiate(treesPrefab, Vector3.zero, Quaternion.identity); objectForInstance.name = TreesObjectName; }
 
-        GameObject obj3 = useDefaultBundles ? Lights : Bundles["Static"].LoadAsset<GameObject>(LightsObjectName);
-        if (obj3 != null) { GameObject objectForInstance = Instantiate(obj3, Vector3.zero, Quaternion.identity); objectForInstance.name = LightsObjectName; }
+        GameObject lightsPrefab = useDefaultBundles ? Lights : Bundles["Static"].LoadAsset<GameObject>(LightsObjectName);
+        if (lightsPrefab != null) { GameObject objectForInstance = Instantiate(lightsPrefab, Vector3.zero, Quaternion.identity); objectForInstance.name = LightsObjectName; }
 
         // Runs even if some prefabs were missing from the bundle.
         instantiateCallback.Invoke();
@@ -103,10 +103,10 @@ public class AssetLoader : MonoBehaviour
 
     public void InstantiateSchoolDed(System.Action callback, Vector3 dedPosition, Quaternion dedRotation)
     {
-        GameObject obj0 = useDefaultBundles ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
-        if (obj0 != null)
+        GameObject dedPrefab = useDefaultBundles ? DedSoroban : Bundles["Ded"].LoadAsset<GameObject>(DedSorobanObjectName);
+        if (dedPrefab != null)
         {
-            GameObject objectForInstance = Instantiate(obj0, dedPosition, dedRotation);
+            GameObject objectForInstance = Instantiate(dedPrefab, dedPosition, dedRotation);
             objectForInstance.name = DedSorobanObjectName;
             // The callback runs only when the character prefab was found.
             callback?.Invoke();

@@ -154,19 +154,19 @@ public class AudioController : Singleton<AudioController>
         int length = Mathf.Abs(numbers[0]).ToString().Length;
         for (int i = 1; i < numbers.Length; i++)
         {
-            int tmp = Mathf.Abs(numbers[i]).ToString().Length;
-            if (length != tmp)
+            int digitCount = Mathf.Abs(numbers[i]).ToString().Length;
+            if (length != digitCount)
                 return true;
         }
 
-        bool allNotes = true;
+        bool noNotes = true;
         for (int i = 1; i < numbers.Length; i++)
         {
             if (IsNote(numbers[i], delays != null ? delays[i]: delay))
-                allNotes = false;
+                noNotes = false;
         }
 
-        return allNotes;
+        return noNotes;
     }
 
     /// <summary>

@@ -99,7 +99,7 @@ public class DBManager : Singleton<DBManager>
         }
 	}
 
-    public void InserGameTypes(GameType gameType, StatisticsRequest statReq, Action<bool> callback)
+    public void InsertGameTypes(GameType gameType, StatisticsRequest statReq, Action<bool> callback)
     {
         // Milliseconds since the Unix epoch in UTC, the same unit PlayTimestamp uses everywhere
         // else in this class.

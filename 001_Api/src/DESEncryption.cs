@@ -16,20 +16,20 @@ public class DESEncryption : IEncryption
         if (string.IsNullOrEmpty(password))
             throw new ArgumentNullException("password");
 
-        DESCryptoServiceProvider decryptingService = new DESCryptoServiceProvider();
+        DESCryptoServiceProvider encryptingService = new DESCryptoServiceProvider();
         
-        decryptingService.GenerateIV();
+        encryptingService.GenerateIV();
         
-        byte[] key = new Rfc2898DeriveBytes(password, decryptingService.IV, Iterations).GetBytes(8);
+        byte[] key = new Rfc2898DeriveBytes(password, encryptingService.IV, Iterations).GetBytes(8);
 
         // Encrypt the message.
         using (MemoryStream encrypted = new MemoryStream())
         {
-            using (CryptoStream encryptor = new CryptoStream(encrypted, decryptingService.CreateEncryptor(key, decryptingService.IV), CryptoStreamMode.Write))
+            using (CryptoStream encryptor = new CryptoStream(encrypted, encryptingService.CreateEncryptor(key, encryptingService.IV), CryptoStreamMode.Write))
             {
                 // Write the IV in the first block of the encrypted message
                 // as first 8 bytes, because we need it by the decryption.
-                encrypted.Write(decryptingService.IV, 0, decryptingService.IV.Length);
+                encrypted.Write(encryptingService.IV, 0, encryptingService.IV.Length);
 
                 //encrypt message
                 var plain = Encoding.UTF8.GetBytes(plainText);

@@ -207,9 +207,9 @@ public static class GameHelper
     /// </summary>
     static void DeleteNonPersistentObjects()
     {
-        var persistObjects = UnityEngine.Object.FindObjectsOfType(typeof(GameObject));
+        var allObjects = UnityEngine.Object.FindObjectsOfType(typeof(GameObject));
 
-        foreach (GameObject baseGo in persistObjects)
+        foreach (GameObject baseGo in allObjects)
         {
             if (!baseGo.CompareTag("Persistent"))
             {
@@ -248,13 +248,13 @@ public static class GameHelper
         async.completed += returnAction;
         // The progress coroutine runs on the Session object, so it keeps going while the scene
         // changes.
-        Session.I.StartCoroutine(Process(async, sceneName));
+        Session.I.StartCoroutine(ShowLoadProgress(async, sceneName));
     }
 
     /// <summary>
     /// Pushes load progress into the loading panel every frame until the operation is done.
     /// </summary>
-    static IEnumerator Process(AsyncOperation asyncOp, string sceneName)
+    static IEnumerator ShowLoadProgress(AsyncOperation asyncOp, string sceneName)
     {
         while (!asyncOp.isDone)
         {
@@ -330,10 +330,10 @@ public static class GameHelper
     {
         string appName = "com.Soroban.WorldsOfSoroban";
 
-        AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject ca = up.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 
-        AndroidJavaObject packageManager = ca.Call<AndroidJavaObject>("getPackageManager");
+        AndroidJavaObject packageManager = currentActivity.Call<AndroidJavaObject>("getPackageManager");
 
         AndroidJavaObject launchIntent = null;
         try
@@ -351,12 +351,12 @@ public static class GameHelper
         {
 
             //open the app
-            ca.Call("startActivity", launchIntent);
+            currentActivity.Call("startActivity", launchIntent);
         }
         // The Java references are disposed after use; the launch intent is null-checked because it
         // is absent in the store path.
-        up.Dispose();
-        ca.Dispose();
+        unityPlayer.Dispose();
+        currentActivity.Dispose();
         packageManager.Dispose();
         launchIntent?.Dispose();
     }

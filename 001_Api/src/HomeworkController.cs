@@ -190,7 +190,7 @@ public class HomeworkController : Singleton<HomeworkController>
 			foreach (Homework homework in list.OrderBy(h => h.order))
 			{
 				GameObject item = Instantiate(homeworkItemPrefab);
-				item.GetComponentInChildren<TextMeshProUGUI>().text = homework.GetGameTypeLocalization() + " " + homework.GetGameTopicLolization();
+				item.GetComponentInChildren<TextMeshProUGUI>().text = homework.GetGameTypeLocalization() + " " + homework.GetGameTopicLocalization();
 				item.GetComponent<Button>().onClick.AddListener(() => ChooseHomework(homework));
 				item.transform.SetParent(homeworkList);
 				item.transform.localScale = Vector3.one;

@@ -56,15 +56,15 @@ public class JPieceController : MonoBehaviour
     {
         Piece p = Jigsaw.Instance.GetPieceByGameObject(gameObject);
 
-        Piece[,] array2D = Jigsaw.Instance.Pieces;
-        int ubound0 = array2D.GetUpperBound(0);
-        int ubound1 = array2D.GetUpperBound(1);
+        Piece[,] grid = Jigsaw.Instance.Pieces;
+        int ubound0 = grid.GetUpperBound(0);
+        int ubound1 = grid.GetUpperBound(1);
 
-        for (int i = array2D.GetLowerBound(0); i <= ubound0; i++)
+        for (int i = grid.GetLowerBound(0); i <= ubound0; i++)
         {
-            for (int j = array2D.GetLowerBound(1); j <= ubound1; j++)
+            for (int j = grid.GetLowerBound(1); j <= ubound1; j++)
             {
-                Piece lp = array2D[i, j];
+                Piece lp = grid[i, j];
 
                 // Only pieces within 13 units count; the 3-unit dead zone below decides the
                 // direction.

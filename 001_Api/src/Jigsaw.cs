@@ -123,15 +123,15 @@ public class Jigsaw : MonoBehaviour
     /// </summary>
     public Piece GetPieceByGameObject(GameObject go)
     {
-        Piece[,] array2D = pieces;
-        int ubound0 = array2D.GetUpperBound(0);
-        int ubound1 = array2D.GetUpperBound(1);
+        Piece[,] grid = pieces;
+        int ubound0 = grid.GetUpperBound(0);
+        int ubound1 = grid.GetUpperBound(1);
 
-        for (int i = array2D.GetLowerBound(0); i <= ubound0; i++)
+        for (int i = grid.GetLowerBound(0); i <= ubound0; i++)
         {
-            for (int j = array2D.GetLowerBound(1); j <= ubound1; j++)
+            for (int j = grid.GetLowerBound(1); j <= ubound1; j++)
             {
-                Piece p = array2D[i, j];
+                Piece p = grid[i, j];
 
                 if (p.pieceObj == go)
                 {
@@ -217,7 +217,7 @@ public class Jigsaw : MonoBehaviour
 
         for (int i = 0; i < jigsawHeight; i++)
         {
-            List<Transform> pices = new List<Transform>();
+            List<Transform> rowPieces = new List<Transform>();
 
             for (int j = 0; j < jigsawWidth; j++)
             {
@@ -249,59 +249,59 @@ public class Jigsaw : MonoBehaviour
                 
                 // A prefab whose name contains the four-digit side code provides the mesh; when
                 // none matches, the cell gets no object.
-                foreach (Transform t in jigsawPiecePrefabs)
+                foreach (Transform prefab in jigsawPiecePrefabs)
                 {
-                    if (t.name.Contains(pieces[i, j].ToString()))
+                    if (prefab.name.Contains(pieces[i, j].ToString()))
                     {
                         // Centres the grid on the parent: with width 6, column 0 sits at x = -2.5
                         // and column 5 at 2.5.
                         float x = -jigsawWidth * 0.5f + j + 0.5f;
                         float z = -jigsawHeight * 0.5f - i + 1.5f;
 
-                        Transform e = GameObject.Instantiate(t, transform) as Transform;
-                        e.localPosition = new Vector3(x, 0, z);
-                        e.localEulerAngles = Vector3.zero;
-                        e.localScale = Vector3.one / 10;
-                        e.name = pieces[i, j].ToString();
+                        Transform instance = GameObject.Instantiate(prefab, transform) as Transform;
+                        instance.localPosition = new Vector3(x, 0, z);
+                        instance.localEulerAngles = Vector3.zero;
+                        instance.localScale = Vector3.one / 10;
+                        instance.name = pieces[i, j].ToString();
 
-                        Renderer r = e.GetComponentInChildren<Renderer>(true);
+                        Renderer r = instance.GetComponentInChildren<Renderer>(true);
                         // Extra texture margin for the tab on that side: 20 for convex, 10
                         // otherwise, 0 on a flat border, in a 100-unit cell.
-                        int a = pieces[i, j].left == SideType.NONE ? 0 : (pieces[i, j].left == SideType.CONVEX ? 20 : 10);
-                        int b = pieces[i, j].top == SideType.NONE ? 0 : (pieces[i, j].top == SideType.CONVEX ? 20 : 10);
+                        int leftMargin = pieces[i, j].left == SideType.NONE ? 0 : (pieces[i, j].left == SideType.CONVEX ? 20 : 10);
+                        int topMargin = pieces[i, j].top == SideType.NONE ? 0 : (pieces[i, j].top == SideType.CONVEX ? 20 : 10);
 
                         // Pixels per cell unit, taken from the shorter image side so the grid
-                        // fits: a 600 px high picture with 6 rows gives f = 1.
-                        float f;
+                        // fits: a 600 px high picture with 6 rows gives pixelsPerUnit = 1.
+                        float pixelsPerUnit;
                         if (pic.width > pic.height)
                         {
-                           f = (float)pic.height / jigsawHeight / 100;                           
+                           pixelsPerUnit = (float)pic.height / jigsawHeight / 100;                           
                         }
                         else
                         {
-                            f = (float)pic.width / jigsawWidth / 100;
+                            pixelsPerUnit = (float)pic.width / jigsawWidth / 100;
                         }
 
-                        int xx = (int)((100 * j - a) * f);
-                        int yy = (int)((100 * i - b) * f);
-                        int width = (int)((100 + a + (pieces[i, j].right == SideType.NONE ? 0 : (pieces[i, j].right == SideType.CONVEX ? 20 : 10))) * f);
-                        int height = (int)((100 + b + (pieces[i, j].bottom == SideType.NONE ? 0 : (pieces[i, j].bottom == SideType.CONVEX ? 20 : 10))) * f);
+                        int cropX = (int)((100 * j - leftMargin) * pixelsPerUnit);
+                        int cropY = (int)((100 * i - topMargin) * pixelsPerUnit);
+                        int width = (int)((100 + leftMargin + (pieces[i, j].right == SideType.NONE ? 0 : (pieces[i, j].right == SideType.CONVEX ? 20 : 10))) * pixelsPerUnit);
+                        int height = (int)((100 + topMargin + (pieces[i, j].bottom == SideType.NONE ? 0 : (pieces[i, j].bottom == SideType.CONVEX ? 20 : 10))) * pixelsPerUnit);
 
                         // Clamps the crop so it never reads past the right or lower edge of the
                         // picture.
-                        if (xx + width > pic.width)
+                        if (cropX + width > pic.width)
                         {
-                            width = pic.width - xx;
+                            width = pic.width - cropX;
                         }
 
-                        if (yy + height > pic.height)
+                        if (cropY + height > pic.height)
                         {
-                            height = pic.height - yy;
+                            height = pic.height - cropY;
                         }
 
                         // GetPixels counts y from the bottom, so the top-down row offset is
                         // flipped.
-                        Color[] colors = pic.GetPixels(xx, pic.height - yy - height, width, height);
+                        Color[] colors = pic.GetPixels(cropX, pic.height - cropY - height, width, height);
 
                         Texture2D texture = new Texture2D(width, height);
                         texture.SetPixels(0, 0, width, height, colors);
@@ -309,17 +309,17 @@ public class Jigsaw : MonoBehaviour
 
                         r.materials[0].mainTexture = texture;
 
-                        pieces[i, j].pieceObj = e.gameObject;
+                        pieces[i, j].pieceObj = instance.gameObject;
                         // x holds the row and y the column.
                         pieces[i, j].x = i;
                         pieces[i, j].y = j;
 
-                        pices.Add(e);
+                        rowPieces.Add(instance);
                     }
                 }
             }
 
-            pieceObjs.Add(pices);
+            pieceObjs.Add(rowPieces);
         }
     }
 
@@ -332,9 +332,9 @@ public class Jigsaw : MonoBehaviour
 
     void MixPieces()
     {
-        foreach (List<Transform> pieces_ in pieceObjs)
+        foreach (List<Transform> row in pieceObjs)
         {
-            foreach (Transform p in pieces_)
+            foreach (Transform p in row)
             {
                 Vector3 p1 = Camera.main.ScreenToWorldPoint(new Vector3(Random.Range(100, Screen.width - 100), Random.Range(100, Screen.height - 100), 80));
                 p.position = new Vector3(p1.x, p1.y, p1.z);

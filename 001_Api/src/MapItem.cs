@@ -37,18 +37,18 @@ public class MapItem : MonoBehaviour
 
         Singleton<GameTypeIndicator>.I.PlaceIndicator(gameType);
 
-        UIPrimeController c = Singleton<UIPrimeController>.I;
+        UIPrimeController prime = Singleton<UIPrimeController>.I;
 
         switch (gameType)
         {
             case GameType.Multiply:
-                c.GoSorobanMultiply(true);
-                c.sorobanMultiplyPanel.OnStartGame(GameType.Multiply, new MultiplyStandardGame(), c.numpadPanel, OnEndSolving);
+                prime.GoSorobanMultiply(true);
+                prime.sorobanMultiplyPanel.OnStartGame(GameType.Multiply, new MultiplyStandardGame(), prime.numpadPanel, OnEndSolving);
                 break;
             
             default:
-                c.GoSoroban(false);
-                c.sorobanPanel.OnStartGame(gameType, new SorobanStandardGame(), c.numpadPanel, OnEndSolving);
+                prime.GoSoroban(false);
+                prime.sorobanPanel.OnStartGame(gameType, new SorobanStandardGame(), prime.numpadPanel, OnEndSolving);
                 break;
         }
         
@@ -62,11 +62,11 @@ public class MapItem : MonoBehaviour
     private ManualHomeworkResponse GenerateExercise()
     {
         // Each topic flag is 0 or 1; the array length depends on the game type.
-        int[] t = new int[SorobanUtility.TOPIC_SIZE[(int)gameType]];
+        int[] topics = new int[SorobanUtility.TOPIC_SIZE[(int)gameType]];
 
-        for (int i = 0; i < t.Length; i++)
+        for (int i = 0; i < topics.Length; i++)
         {
-            t[i] = Random.Range(0, 2); 
+            topics[i] = Random.Range(0, 2); 
         }
 
         ManualHomeworkResponse response = new ManualHomeworkResponse
@@ -83,7 +83,7 @@ public class MapItem : MonoBehaviour
             optype = string.Empty,
             repeat = 0,
             speed = SorobanUtility.speedArray[Random.Range(0, 7)],
-            topic = t
+            topic = topics
         };
 
         return response;

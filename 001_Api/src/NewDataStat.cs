@@ -136,11 +136,10 @@ public class NewDataStat : Singleton<NewDataStat>
         }
     }
 
-    public void SetSaveKey(int _calculate)
+    public void SetSaveKey(int calculate)
     {
-        // The parameter shadows the _calculate field, so only the day key changes and the stored
-        // calculate value stays the same.
-        _keyForDay = DateTime.Today.ToShortDateString() + "_" + _name + "_" + _calculate;
+        // Only the day key changes; the stored _calculate value stays the same.
+        _keyForDay = DateTime.Today.ToShortDateString() + "_" + _name + "_" + calculate;
     }
 
     public void IncrementResult(bool isCorrect)

@@ -104,11 +104,11 @@ public class PuzzleManager : Singleton<PuzzleManager>
         }
     }
 
-    private void OpenHierarchy(Transform targeTransform, bool flag)
+    private void OpenHierarchy(Transform targetTransform, bool active)
     {
-        foreach (var tr in targeTransform.GetComponentsInChildren<Transform>(true))
+        foreach (var tr in targetTransform.GetComponentsInChildren<Transform>(true))
         {
-            tr.gameObject.SetActive(flag);
+            tr.gameObject.SetActive(active);
             tr.gameObject.layer = puzzleLayer;
         }
     }

@@ -121,13 +121,13 @@ public class SchoolBoard : Clickable
         if (input.Equals(exampleField)) {
             string examStr = exampleField.text.Trim();
 
-            GameType g;
-            int a, b;
-            if (ParseExampleString(examStr, out g, out a, out b, out exampleResult))
+            GameType gameType;
+            int number0, number1;
+            if (ParseExampleString(examStr, out gameType, out number0, out number1, out exampleResult))
             {
                 input.interactable = false;
                 input.readOnly = true;
-                Singleton<RoomController>.I.abacusAnimator.Init(a, AbacusAnimationHelper.GetSteps(a, b, g));
+                Singleton<RoomController>.I.abacusAnimator.Init(number0, AbacusAnimationHelper.GetSteps(number0, number1, gameType));
                 submitCallback?.Invoke(true);
             }
             else

@@ -35,8 +35,8 @@ public static class SecurePlayerPrefs
         {
             var des = new DESEncryption();
             
-            var dec = PlayerPrefs.GetString(hashedKey);
-            des.TryDecrypt(dec, new string(pass), out var result);
+            var encryptedValue = PlayerPrefs.GetString(hashedKey);
+            des.TryDecrypt(encryptedValue, new string(pass), out var result);
             
             return result;
         }

@@ -60,7 +60,7 @@ public class SeqGenerator
                 bool wait = true;
                 // Clears the wait flag and records the sequence only if it has not appeared
                 // before. Duplicates are dropped and do not count.
-                Action<SequenceResponse> batim = response =>
+                Action<SequenceResponse> onSequenceReceived = response =>
                 {
                     wait = false;
                     // Joins the response's parts into one string. Aggregate throws on an empty
@@ -80,7 +80,7 @@ public class SeqGenerator
                 h.Actions,
                 h.Capacity,
                 "",
-                h.Opnum, false, batim);
+                h.Opnum, false, onSequenceReceived);
                 // One request is in flight at a time; the coroutine yields each frame until the
                 // callback fires.
                 while (wait)

@@ -146,7 +146,7 @@ public class Session : Singleton<Session>
 	private Action<SequenceResponse> currentCallback;
 
 	public HomeworkType HomeworkType = HomeworkType.Manual;
-	private string contactFranchizeEmail = string.Empty;
+	private string contactFranchiseEmail = string.Empty;
 	private bool freshStart = true;
 
 	private bool autoHWPlaying;
@@ -433,9 +433,9 @@ public class Session : Singleton<Session>
 
 	public void SetVSync(bool vsync)
 	{
-		var v = vsync ? 1 : 0;
-		QualitySettings.vSyncCount = v;
-		SecurePlayerPrefs.SetInt(verticalSync, v);
+		var vSyncCount = vsync ? 1 : 0;
+		QualitySettings.vSyncCount = vSyncCount;
+		SecurePlayerPrefs.SetInt(verticalSync, vSyncCount);
 		SecurePlayerPrefs.Save();
 	}
 
@@ -446,10 +446,10 @@ public class Session : Singleton<Session>
 		SecurePlayerPrefs.SetInt("language", (int) Language);
 		SecurePlayerPrefs.Save();
 
-		var t = Singleton<UIPrimeController>.I.GetComponentsInChildren<LocalizationHelper>();
-		foreach (var c in t)
+		var localizationHelpers = Singleton<UIPrimeController>.I.GetComponentsInChildren<LocalizationHelper>();
+		foreach (var helper in localizationHelpers)
 		{
-			c.UpdateView();
+			helper.UpdateView();
 		}
 		
 		OnLanguageChange?.Invoke();
@@ -661,9 +661,9 @@ public class Session : Singleton<Session>
 		{
 			// Guests always use the default address. Signed-in users use it only when no contact
 			// address was stored.
-			if (!contactFranchizeEmail.Equals(string.Empty))
+			if (!contactFranchiseEmail.Equals(string.Empty))
 			{
-				franch_email = contactFranchizeEmail;
+				franch_email = contactFranchiseEmail;
 			}
 		}
 		
@@ -830,7 +830,7 @@ public class Session : Singleton<Session>
 		Singleton<UIPrimeController>.I.GoSchool();
 	}
 
-	public void OnMainSceneLoaded(bool goStandartGames = false)
+	public void OnMainSceneLoaded(bool goStandardGames = false)
 	{
 		Singleton<SocialManager>.I.UpdateAvatar();
 
@@ -846,7 +846,7 @@ public class Session : Singleton<Session>
 		{
 			CheckARAvailability();
 			
-			if (goStandartGames)
+			if (goStandardGames)
 			{
 				Singleton<GameSelection>.I.GoStandardGames();
 			}
@@ -895,7 +895,7 @@ public class Session : Singleton<Session>
 		};
 		dedManager.OpenTopic(Api.Types.AccessStatus.TopicIdToNew(themeIds.Max()), 1);
 		dedManager.CreateNewExercise(DateTime.UtcNow);
-		GCallback(dedManager.Steps.ToArray());
+		GeneratedSequenceCallback(dedManager.Steps.ToArray());
 	}
 
 	public void RequestMultiplicationSequence(int[] factors, int digits, Action<SequenceMultiplyResponse> callback)
@@ -1152,9 +1152,9 @@ public class Session : Singleton<Session>
 		}
 	}
 
-	private void AccessArCallback(bool s)
+	private void AccessArCallback(bool hasArAccess)
 	{
-		ArCityEnable = s;
+		ArCityEnable = hasArAccess;
 		Singleton<UIPrimeController>.I.ShowARPanel(Singleton<UIPrimeController>.I.arCallPanel.gameObject.activeSelf);
 	}
 
@@ -1255,7 +1255,7 @@ public class Session : Singleton<Session>
 
 			UserName = user.name;
 			UserId = $"id{user.id}";
-			contactFranchizeEmail = user.franch_email;
+			contactFranchiseEmail = user.franch_email;
 			
 			if (IsNewApi)
 			{
@@ -1597,13 +1597,13 @@ public class Session : Singleton<Session>
 		}
 
 		callback.Invoke(currentSequenceResponse);
-		var tt = Application.platform == RuntimePlatform.WindowsEditor
+		var sequenceSum = Application.platform == RuntimePlatform.WindowsEditor
 			         ? SorobanUtility.ParseSequenceStr(currentSequenceResponse?.sequence).Sum().ToString()
 			         : "";
-		Debug.Log(responseText + " : " + tt);
+		Debug.Log(responseText + " : " + sequenceSum);
 	}
 
-	private void GCallback(int[] sequence)
+	private void GeneratedSequenceCallback(int[] sequence)
 	{
 		var sequenceStrArr = new string[sequence.Length];
 		currentSequenceResponse = new SequenceResponse();
@@ -1649,7 +1649,7 @@ public class Session : Singleton<Session>
 		callback.Invoke(sequence);
 	}
 
-	private IEnumerator CheckOlypicAvailability()
+	private IEnumerator CheckOlympicAvailability()
 	{
 		var url = ApiHelper.OldServerUrl + OLYMPIC_AVAILABILITY;
 
@@ -1711,14 +1711,14 @@ public class Session : Singleton<Session>
 		if (!olympicAvailable)
 			return;
 
-		var gra = GameHelper.CalculateOlympicId(maxTopicId);
+		var olympicId = GameHelper.CalculateOlympicId(maxTopicId);
 		var gratzTextKey = "olympic_champion_notification";
 		// The leader notice refers to yesterday's date.
 		var date = DateTime.Now.AddDays(-1d);
 		var dateStr = date.ToString("dd.MM.yyyy");
 
 		var class_name = "";
-		switch (gra)
+		switch (olympicId)
 		{
 			// Olympic id 0 uses the graduate message with no class name. An id outside 0 to 5 uses
 			// the default message with an empty name.
@@ -1752,7 +1752,7 @@ public class Session : Singleton<Session>
 			                                              {
 			                                              Singleton<PopupController>.I.Show(gratzText, 4f);
 			                                              }
-			                                          }, gra);
+			                                          }, olympicId);
 	}
 
 	private IEnumerator LoadManualHomeworkCrt(Action<ManualHomeworkResponse> callback, GameType type)

@@ -203,12 +203,12 @@ public static class SorobanUtility
     
     for (int i = 0; i < numString.Length; i++)
     {
-      int delimiterPow = (int)numString.Length - i; // 2 for tens and so on.
-      int currentNumber = int.Parse(numString[i].ToString()); // number in delimiterPow category.
+      int digitPlace = numString.Length - i; // 2 for tens and so on.
+      int currentNumber = int.Parse(numString[i].ToString()); // number in digitPlace category.
       int specialNumber = 0; // Number for loading sound effect.
       // The tens and units are spoken as one clip (10..99), while higher places use digit*10^k:
       // 315 gives 300, 15; 305 gives 300, 5; 120 gives 100, 20.
-      if (delimiterPow == 2 && currentNumber != 0) // If we have 15, we must load 15 and iterate cycle to 5.
+      if (digitPlace == 2 && currentNumber != 0) // If we have 15, we must load 15 and iterate cycle to 5.
       {
         specialNumber = int.Parse(numString.Substring(i, 2));
         i++;
@@ -219,7 +219,7 @@ public static class SorobanUtility
         {
           continue;
         }
-        specialNumber = currentNumber * (int)Mathf.Pow(10, (delimiterPow - 1));
+        specialNumber = currentNumber * (int)Mathf.Pow(10, (digitPlace - 1));
       }
       clipsList.Add(Resources.Load<AudioClip>(System.IO.Path.Combine(path, specialNumber.ToString())));
     }

@@ -62,7 +62,7 @@ public class UIDisplayData : MonoBehaviour
 		int wrong = 0;
 		if (statistics != null)
 		{
-			foreach (var stat in statistics.Where(s => s.GetGetDayOnly() == day))
+			foreach (var stat in statistics.Where(s => s.GetDayOnly() == day))
 			{
 				int statRight = stat.result ? 1 : 0;
 				int statWrong = stat.result ? 0 : 1;

@@ -180,7 +180,7 @@ public class UINextSetPanel : MonoBehaviour
 		// the fields array needs one slot more than the rows written.
 		var index = 0;
 
-		SetFieldText(++index, Session.GetString("NextGameTopic") + " " + homework.GetGameTopicLolization());
+		SetFieldText(++index, Session.GetString("NextGameTopic") + " " + homework.GetGameTopicLocalization());
 
 		SetFieldText(++index, string.Format("{0} {1}", Session.GetString("NextGameCapacity"), homework.width));
 

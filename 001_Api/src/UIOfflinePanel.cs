@@ -14,7 +14,7 @@ public class UIOfflinePanel : MonoBehaviour
 	private float timer;
 
 	private bool isOffline;
-	private bool showPopup;
+	private bool popupShown;
 
 	public void Init(bool isActive)
 	{
@@ -45,7 +45,7 @@ public class UIOfflinePanel : MonoBehaviour
 	/// </summary>
 	private void OnDisable()
 	{
-		showPopup = false;
+		popupShown = false;
 		progressBar.gameObject.SetActive(false);
 		if (isOffline)
 		{
@@ -59,9 +59,9 @@ public class UIOfflinePanel : MonoBehaviour
 		// The "no connection" popup shows once per offline spell; repeat calls only restart the
 		// bar.
 		isOffline = true;
-		if (!showPopup)
+		if (!popupShown)
 		{
-			showPopup = true;
+			popupShown = true;
 			Singleton<PopupController>.I.Show(Session.GetLanguageString("no_connection"), 1.5f);
 		}
 

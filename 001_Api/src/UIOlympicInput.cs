@@ -99,22 +99,22 @@ public class UIOlympicInput : MonoBehaviour, INumpadInput
 
 			for (int j = 1; j < ansStr.Length - 1; j++)
 			{
-				int num = int.Parse(ansStr[j].ToString());
+				int digit = int.Parse(ansStr[j].ToString());
 
-				List<int> nums = new List<int>();
-				for (int k = num - SCATTER; k <= num + SCATTER; k++)
+				List<int> otherDigits = new List<int>();
+				for (int k = digit - SCATTER; k <= digit + SCATTER; k++)
 				{
-					if (num != k && (k >= 1 && k <= 9))
+					if (digit != k && (k >= 1 && k <= 9))
 					{
-						nums.Add(k);
+						otherDigits.Add(k);
 					}
 				}
 
-				// A middle digit always has at least one neighbour within 1..9, so nums is never
+				// A middle digit always has at least one neighbour within 1..9, so otherDigits is never
 				// empty.
-				int random = nums[Random.Range(0, nums.Count)];
+				int newDigit = otherDigits[Random.Range(0, otherDigits.Count)];
 
-				rndStr += random.ToString();
+				rndStr += newDigit.ToString();
 			}
 
 			rndStr += ansStr[ansStr.Length - 1].ToString();

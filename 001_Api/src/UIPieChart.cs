@@ -34,7 +34,7 @@ public class UIPieChart : MonoBehaviour
             partsSum += parts[i].Key;
         }
 
-        float percent = 360 * part;
+        float degrees = 360 * part;
         GameObject chartPart = new GameObject(color.ToString());
         chartPart.transform.SetParent(transform);
         chartPart.transform.localPosition = Vector3.zero;
@@ -53,6 +53,6 @@ public class UIPieChart : MonoBehaviour
         chartPart.GetComponent<RectTransform>().sizeDelta = new Vector2(GetComponent<RectTransform>().rect.width,
             GetComponent<RectTransform>().rect.height);
 
-        parts.Add(new KeyValuePair<float, Image>(percent, img));
+        parts.Add(new KeyValuePair<float, Image>(degrees, img));
     }
 }

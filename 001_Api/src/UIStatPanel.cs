@@ -136,7 +136,7 @@ public class UIStatPanel : MonoBehaviour
         // Simulator results come first; within a day, items are later sorted in UpdateView anyway.
         foreach (var stat in _simulatorStats.Concat(_homeworkStats).ToList())
         {
-            var dateTime = stat.GetGetDayOnly();
+            var dateTime = stat.GetDayOnly();
             if (!byTypeAndDates.ContainsKey(dateTime))
             {
                 byTypeAndDates.Add(dateTime, new SortedDictionary<GameType, int[]>());
@@ -334,40 +334,38 @@ public class UIStatPanel : MonoBehaviour
                                 e = DateTime.SpecifyKind(e.AddMilliseconds(epochTime), DateTimeKind.Utc);
                                 elemKey = e.ToLocalTime();
                             }
-                            var elemKeyFormated = new DateTime(elemKey.Year, elemKey.Month, elemKey.Day);
+                            var dayKey = new DateTime(elemKey.Year, elemKey.Month, elemKey.Day);
 
-                            if (!byTypeAndDates.ContainsKey(elemKeyFormated))
-                                byTypeAndDates.Add(elemKeyFormated, new SortedDictionary<GameType, int[]>());
-                            if (!byTypeAndDates[elemKeyFormated].ContainsKey(gType))
-                                byTypeAndDates[elemKeyFormated].Add(gType, new int[3]);
+                            if (!byTypeAndDates.ContainsKey(dayKey))
+                                byTypeAndDates.Add(dayKey, new SortedDictionary<GameType, int[]>());
+                            if (!byTypeAndDates[dayKey].ContainsKey(gType))
+                                byTypeAndDates[dayKey].Add(gType, new int[3]);
 
                             // The non-short-circuit & makes both TryParse calls run, so
-                            // calculateId is always assigned even when spendTime fails.
-                            if (int.TryParse(fields[5], out var spendTime) & int.TryParse(fields[7], out var calculateId))
+                            // calculateId is always assigned even when answerCount fails.
+                            if (int.TryParse(fields[5], out var answerCount) & int.TryParse(fields[7], out var calculateId))
                             {
                                 switch (calculateId)
                                 {
                                     case 0:
-                                        byTypeAndDates[elemKeyFormated][gType][0] += spendTime;
+                                        byTypeAndDates[dayKey][gType][0] += answerCount;
                                         break;
                                     case 1:
-                                        byTypeAndDates[elemKeyFormated][gType][1] += spendTime;
+                                        byTypeAndDates[dayKey][gType][1] += answerCount;
                                         break;
                                     default:
-                                        byTypeAndDates[elemKeyFormated][gType][2] += spendTime;
+                                        byTypeAndDates[dayKey][gType][2] += answerCount;
                                         break;
                                 }
                             }
 
                             bool isCorrect = int.TryParse(fields[6], out int correct) && correct != 0;
 
-                            // In this branch, spendTime is counted as the number of answers, not
-                            // as a duration.
-                            _correctAnswers += isCorrect ? spendTime : 0;
-                            _incorrectAnswers += isCorrect ? 0 : spendTime;
+                            _correctAnswers += isCorrect ? answerCount : 0;
+                            _incorrectAnswers += isCorrect ? 0 : answerCount;
 
-                            if (!byDates.ContainsKey(elemKeyFormated))
-                                byDates.Add(elemKeyFormated, new List<StatItem>());
+                            if (!byDates.ContainsKey(dayKey))
+                                byDates.Add(dayKey, new List<StatItem>());
 
                             // Parsed with the en-US culture so a decimal point reads the same
                             // whatever the device locale is.
@@ -381,12 +379,12 @@ public class UIStatPanel : MonoBehaviour
                                 theme = fields[3],
                                 capacity = (Capacity) (int.TryParse(fields[2], out var cap) ? cap : 0),
                                 speed = speed,
-                                correctAnswers = isCorrect ? spendTime : 0,
-                                incorrectAnswers = isCorrect ? 0 : spendTime,
+                                correctAnswers = isCorrect ? answerCount : 0,
+                                incorrectAnswers = isCorrect ? 0 : answerCount,
                                 calculateId = calculateId,
                                 isCorrect = isCorrect,
                             };
-                            byDates[elemKeyFormated].Add(item);
+                            byDates[dayKey].Add(item);
                         }
                     }
                     else if (gType == GameType.GuessNumber)
@@ -401,28 +399,28 @@ public class UIStatPanel : MonoBehaviour
                             e = DateTime.SpecifyKind(e.AddMilliseconds(epochTime), DateTimeKind.Utc);
                             elemKey = e.ToLocalTime();
                         }
-                        var elemKeyFormated = new DateTime(elemKey.Year, elemKey.Month, elemKey.Day);
+                        var dayKey = new DateTime(elemKey.Year, elemKey.Month, elemKey.Day);
 
-                        if (!byTypeAndDates.ContainsKey(elemKeyFormated))
-                            byTypeAndDates.Add(elemKeyFormated, new SortedDictionary<GameType, int[]>());
-                        if (!byTypeAndDates[elemKeyFormated].ContainsKey(gType))
-                            byTypeAndDates[elemKeyFormated].Add(gType, new int[3]);
+                        if (!byTypeAndDates.ContainsKey(dayKey))
+                            byTypeAndDates.Add(dayKey, new SortedDictionary<GameType, int[]>());
+                        if (!byTypeAndDates[dayKey].ContainsKey(gType))
+                            byTypeAndDates[dayKey].Add(gType, new int[3]);
 
                         if(int.TryParse(fields[3], out var correctCount))
                         {
                             // Both the correct and the wrong counts add into the single slot 2, so
                             // the slot holds the total attempts.
-                            byTypeAndDates[elemKeyFormated][gType][2] += correctCount;
+                            byTypeAndDates[dayKey][gType][2] += correctCount;
                             _correctAnswers += correctCount;
                         }
                         if(int.TryParse(fields[4], out var incorrectCount))
                         {
-                            byTypeAndDates[elemKeyFormated][gType][2] += incorrectCount;
+                            byTypeAndDates[dayKey][gType][2] += incorrectCount;
                             _incorrectAnswers += incorrectCount;
                         }
 
-                        if (!byDates.ContainsKey(elemKeyFormated))
-                            byDates.Add(elemKeyFormated, new List<StatItem>());
+                        if (!byDates.ContainsKey(dayKey))
+                            byDates.Add(dayKey, new List<StatItem>());
 
                         var speed = float.TryParse(fields[5],
                             System.Globalization.NumberStyles.Float,
@@ -439,7 +437,7 @@ public class UIStatPanel : MonoBehaviour
                             calculateId = 2,
                             isCorrect = false,
                         };
-                        byDates[elemKeyFormated].Add(item);
+                        byDates[dayKey].Add(item);
                     }
                     else
                     {
@@ -451,36 +449,36 @@ public class UIStatPanel : MonoBehaviour
                             e = DateTime.SpecifyKind(e.AddMilliseconds(epochTime), DateTimeKind.Utc);
                             elemKey = e.ToLocalTime();
                         }
-                        var elemKeyFormated = new DateTime(elemKey.Year, elemKey.Month, elemKey.Day);
+                        var dayKey = new DateTime(elemKey.Year, elemKey.Month, elemKey.Day);
 
-                        if (!byTypeAndDates.ContainsKey(elemKeyFormated))
-                            byTypeAndDates.Add(elemKeyFormated, new SortedDictionary<GameType, int[]>());
-                        if (!byTypeAndDates[elemKeyFormated].ContainsKey(gType))
-                            byTypeAndDates[elemKeyFormated].Add(gType, new int[3]);
+                        if (!byTypeAndDates.ContainsKey(dayKey))
+                            byTypeAndDates.Add(dayKey, new SortedDictionary<GameType, int[]>());
+                        if (!byTypeAndDates[dayKey].ContainsKey(gType))
+                            byTypeAndDates[dayKey].Add(gType, new int[3]);
 
-                        if (int.TryParse(fields[5], out var spendTime) & int.TryParse(fields[7], out var calculateId))
+                        if (int.TryParse(fields[5], out var answerCount) & int.TryParse(fields[7], out var calculateId))
                         {
                             switch (calculateId)
                             {
                                 case 0:
-                                    byTypeAndDates[elemKeyFormated][gType][0] += spendTime;
+                                    byTypeAndDates[dayKey][gType][0] += answerCount;
                                     break;
                                 case 1:
-                                    byTypeAndDates[elemKeyFormated][gType][1] += spendTime;
+                                    byTypeAndDates[dayKey][gType][1] += answerCount;
                                     break;
                                 default:
-                                    byTypeAndDates[elemKeyFormated][gType][2] += spendTime;
+                                    byTypeAndDates[dayKey][gType][2] += answerCount;
                                     break;
                             }
                         }
 
-                        if (!byDates.ContainsKey(elemKeyFormated))
-                            byDates.Add(elemKeyFormated, new List<StatItem>());
+                        if (!byDates.ContainsKey(dayKey))
+                            byDates.Add(dayKey, new List<StatItem>());
 
                         bool isCorrect = int.TryParse(fields[6], out var correct) && correct != 0;
 
-                        _correctAnswers += isCorrect ? spendTime : 0;
-                        _incorrectAnswers += isCorrect ? 0 : spendTime;
+                        _correctAnswers += isCorrect ? answerCount : 0;
+                        _incorrectAnswers += isCorrect ? 0 : answerCount;
 
                         // The field order differs from the Multiply branch: speed at index 3,
                         // theme at 2, capacity at 4.
@@ -492,12 +490,12 @@ public class UIStatPanel : MonoBehaviour
                             theme = fields[2],
                             capacity = (Capacity)(int.TryParse(fields[4], out var cap) ? cap : 0),
                             speed = speed,
-                            correctAnswers = isCorrect ? spendTime : 0,
-                            incorrectAnswers = isCorrect ? 0 : spendTime,
+                            correctAnswers = isCorrect ? answerCount : 0,
+                            incorrectAnswers = isCorrect ? 0 : answerCount,
                             calculateId = calculateId,
                             isCorrect = isCorrect,
                         };
-                        byDates[elemKeyFormated].Add(item);
+                        byDates[dayKey].Add(item);
                     }
                 }
             }
@@ -527,10 +525,10 @@ public class UIStatPanel : MonoBehaviour
         foreach (DateTime dateKey in byTypeAndDates.Keys) {
             // Each new row is placed first, so after walking the dates in ascending order the
             // newest day ends up on top.
-            UIStatDateItem udi = AddDateItem(dateKey);
+            UIStatDateItem dateItem = AddDateItem(dateKey);
             foreach (GameType type in byTypeAndDates[dateKey].Keys) {
-                if (byTypeAndDates[dateKey].TryGetValue(type, out var val_single_type))
-                    udi.UpdateByType(type, val_single_type);
+                if (byTypeAndDates[dateKey].TryGetValue(type, out var counts))
+                    dateItem.UpdateByType(type, counts);
             }   
         }  
     }
@@ -585,11 +583,11 @@ public class UIStatPanel : MonoBehaviour
     private UIStatDateItem AddDateItem(DateTime dateTime)
     {
         GameObject item = Instantiate(itemDatePrefab) as GameObject;
-        var udi = item.GetComponent<UIStatDateItem>().Init(dateTime); //Method for UIStatDateItem
+        var dateItem = item.GetComponent<UIStatDateItem>().Init(dateTime); //Method for UIStatDateItem
         item.transform.SetParent(content.transform);
         item.transform.localScale = Vector3.one;
         item.transform.SetAsFirstSibling();
-        return udi;
+        return dateItem;
     }
 
     /// <summary>

@@ -126,8 +126,8 @@ public class UIThemesManager : Singleton<UIThemesManager> {
         hundredToggle.isOn = false;
     }
 
-    public void UpdateThemes(int preset) {
-        SetMainThemeButtons(preset);
+    public void UpdateThemes(int levelId) {
+        SetMainThemeButtons(levelId);
     }
 
     public void OnSubmitThemes() {

@@ -7,12 +7,12 @@ using UnityEngine.UI;
 public class UIUserAuthToggle : MonoBehaviour
 {
     public TextMeshProUGUI nameLabel;
-    Action<UIUserAuthToggle> userChoosenMethod;
+    Action<UIUserAuthToggle> onUserChosen;
     Profile user;
     
     public void Init(Profile user, Action<UIUserAuthToggle> method)
     {
-        userChoosenMethod = method;
+        onUserChosen = method;
         this.user = user;
         // Long names are cut to 25 characters plus an ellipsis to fit the label.
         if (user.name.Length > 25)
@@ -69,7 +69,7 @@ public class UIUserAuthToggle : MonoBehaviour
         }
 
         // Status 0, or any status with no case above, goes on to sign in.
-        userChoosenMethod.Invoke(this);
+        onUserChosen.Invoke(this);
         Singleton<Session>.I.InitLoadingGamingScene(user);
     }
 }

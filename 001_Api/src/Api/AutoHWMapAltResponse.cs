@@ -14,8 +14,8 @@ namespace Api {
     {
       get
       {
-        string[] tmp = cycles_done.Split('/');
-        if (tmp.Length > 1 && int.TryParse(tmp[1], out int result)) return result;
+        string[] parts = cycles_done.Split('/');
+        if (parts.Length > 1 && int.TryParse(parts[1], out int result)) return result;
         return 0; 
       }
     }

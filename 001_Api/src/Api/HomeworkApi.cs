@@ -42,7 +42,7 @@ namespace Api
             ApiHelper.GetAndJson<HomeworkList>(path, jsonCallback, "");
         }
 
-        public static void GetСycleinfo(Action<CycleInfo> callback)
+        public static void GetCycleInfo(Action<CycleInfo> callback)
         {
             var path = "panel/student/cycleinfo";
             ApiHelper.Get<CycleInfo>(path, callback, "");
@@ -70,9 +70,9 @@ namespace Api
         public static void CommitHomeworkGameSeq(GameSequence sequence, bool success)
         {
             if (sequence.gameType == GameType.Mult)
-                СommitHomeworkMultSeq(sequence, success: success);
+                CommitHomeworkMultSeq(sequence, success: success);
             else    
-                СommitHomeworkSeq(sequence, success: success);
+                CommitHomeworkSeq(sequence, success: success);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Api
             
             GameSequence seq = new GameSequence(request.seq, (int)(request.speed * 1000));
 
-            СommitSeq(
+            CommitSeq(
                 homework, 
                 seq, 
                 request.result == 1,
@@ -109,7 +109,7 @@ namespace Api
             
             GameSequence seq = new GameSequence($"{request.abacus} x {request.factor}");
 
-            СommitMultSeq(
+            CommitMultSeq(
                 homework, 
                 seq, 
                 true,
@@ -167,20 +167,20 @@ namespace Api
             save.Save();
         }
 
-        static void СommitHomeworkSeq(GameSequence sequence, bool success, bool simulator = false)
+        static void CommitHomeworkSeq(GameSequence sequence, bool success, bool simulator = false)
         {
-            СommitSeq(currentHomework, sequence, success, simulator);
+            CommitSeq(currentHomework, sequence, success, simulator);
         }
 
-        static void СommitHomeworkMultSeq(GameSequence sequence, bool success, bool simulator = false)
+        static void CommitHomeworkMultSeq(GameSequence sequence, bool success, bool simulator = false)
         {
-            СommitMultSeq(currentHomework, sequence, success, simulator);
+            CommitMultSeq(currentHomework, sequence, success, simulator);
         }
         /// <summary>
         /// Commits without a callback. Simulator commits build their fields by hand; homework
         /// commits reuse the server JSON, with topic added and the rest overwritten.
         /// </summary>
-        static void СommitSeq(Homework homework, GameSequence sequence, bool success, bool simulator = false)
+        static void CommitSeq(Homework homework, GameSequence sequence, bool success, bool simulator = false)
         {
             var operations = new CommitOperations(sequence.operations).GetJson();
             Dictionary<string, string> dictionary;
@@ -218,7 +218,7 @@ namespace Api
         /// <summary>
         /// Multiplication commits send the single "operation" field instead of "operations".
         /// </summary>
-        static void СommitMultSeq(Homework homework, GameSequence sequence, bool success, bool simulator = false)
+        static void CommitMultSeq(Homework homework, GameSequence sequence, bool success, bool simulator = false)
         {
             var value = JsonConvert.SerializeObject(sequence.multValue);
             Dictionary<string, string> dictionary;

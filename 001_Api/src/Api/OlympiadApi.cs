@@ -23,10 +23,10 @@ namespace Api
             ApiHelper.Post("/panel/olympiad/stat", dictionary, callback);   
         }
 
-        public static void GetStat(int olympicId, System.Action<OlympicStatisticsRequest> callback)
+        public static void GetStat(int levelId, System.Action<OlympicStatisticsRequest> callback)
         { 
             // Passes the level id in the query string, since GET has no body.
-            var method = (string.Format("/panel/olympiad/stat?level_id={0}", olympicId));
+            var method = (string.Format("/panel/olympiad/stat?level_id={0}", levelId));
             ApiHelper.Get<OlympicStatisticsRequest>(method, callback, "");
         }
     }

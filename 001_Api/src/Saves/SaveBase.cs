@@ -48,13 +48,13 @@ namespace Saves
         {
             saveDate = DateTime.Now.ToUniversalTime().ToString(CultureInfo.InvariantCulture);
             UpdateSettings();
-            string temporary = JsonConvert.SerializeObject(this, Formatting.Indented);
-            string encrypt = string.Empty;
+            string json = JsonConvert.SerializeObject(this, Formatting.Indented);
+            string encrypted = string.Empty;
             if (_isEncrypt)
             {
-                encrypt = SaveManager.Encrypt(temporary);
+                encrypted = SaveManager.Encrypt(json);
             }
-            File.WriteAllText(_path, _isEncrypt ? encrypt : temporary);
+            File.WriteAllText(_path, _isEncrypt ? encrypted : json);
             Debug.Log($"Game saved: {_path}");
         }
 

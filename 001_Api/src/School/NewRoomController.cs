@@ -256,12 +256,12 @@ namespace School
                 {
                     this.Invoke(() =>
                     {
-                        ShowNextSecuence();
+                        ShowNextSequence();
                     }, 1);
                 }
                 else
                 {
-                    ShowNextSecuence();
+                    ShowNextSequence();
                 }
 
             }
@@ -306,7 +306,7 @@ namespace School
         public void AnotherTry()
         {
             _allTimer = _startSeqTimer;
-            ShowNextSecuence(_currentSeq);
+            ShowNextSequence(_currentSeq);
             anotherTryPanel.SetActive(false);
         }
 
@@ -317,7 +317,7 @@ namespace School
             anotherTryPanel.SetActive(false);
         }
 
-        public void OnExit(bool goStandartGames = false)
+        public void OnExit(bool goStandardGames = false)
         {
             if (mode == Mode.Homework && DisplayController.I != null)
             {
@@ -339,7 +339,7 @@ namespace School
             Singleton<UIPrimeController>.I?.GoTimerPanel(false);
             GameHelper.SceneLoad("Soroban", operation =>
             {
-                Session.I.OnMainSceneLoaded(goStandartGames);
+                Session.I.OnMainSceneLoaded(goStandardGames);
             });
         }
 
@@ -423,12 +423,12 @@ namespace School
 
         private void CheckAnswer(bool obj)
         {
-            bool flag = _currentIndex >= _currentSeq.operations.Length - 1;
+            bool isLastOperation = _currentIndex >= _currentSeq.operations.Length - 1;
             if (!Eabacus || homeworkType == GameType.Mult)
             {
                 return;
             }
-            if (!flag && !submitButton.activeSelf)
+            if (!isLastOperation && !submitButton.activeSelf)
             {
                 PaintCurrentSeq();
             }
@@ -441,10 +441,10 @@ namespace School
         private void CameraEndCallback()
         {
             Singleton<UIPrimeController>.I?.GoTimerPanel(true);
-            ShowNextSecuence();
+            ShowNextSequence();
         }
 
-        private void ShowNextSecuence(GameSequence seq = null)
+        private void ShowNextSequence(GameSequence seq = null)
         {
             
             if (homeworkType != GameType.Mult)
@@ -463,7 +463,7 @@ namespace School
             if (seq == null)
             {
                 _needAnotherTry = true;
-                HomeworkApi.currentHomework.GetSequance(SequenceLoaded);
+                HomeworkApi.currentHomework.GetSequence(SequenceLoaded);
             }
             else
             {
@@ -711,7 +711,7 @@ namespace School
                 Singleton<UIPrimeController>.I.offlinePanel.ChangePingText("error_request");
                 Singleton<UIPrimeController>.I.offlinePanel.ShowExitButton();
                 Debug.LogException(new Exception("CurrentSequenceResponse or operations == null"));
-                this.Invoke(() => { ShowNextSecuence(_requestedSeq); }, 3f);
+                this.Invoke(() => { ShowNextSequence(_requestedSeq); }, 3f);
                 return true;
             }
             Singleton<UIPrimeController>.I?.GoOfflinePanel(false);

@@ -63,7 +63,7 @@ namespace Utils
                 }
             }
 
-            var requestHeaders = string.Empty;
+            var requestBody = string.Empty;
             // In the editor or on a bad response, notes that an authorization header was sent,
             // without its value.
             if (Application.isEditor || !goodResponse)
@@ -74,12 +74,12 @@ namespace Utils
             }
 
             if (!string.IsNullOrEmpty(requestData))
-                requestHeaders = "Body: \"" + requestData + "\"\n";
+                requestBody = "Body: \"" + requestData + "\"\n";
 
             // Logged only when responseData is non-empty, so asset bundle requests log nothing
             // here unless the authorization note was added.
             if (!string.IsNullOrEmpty(responseData))
-                ExDebug.Log(url + ", " + requestHeaders + responseData);
+                ExDebug.Log(url + ", " + requestBody + responseData);
 
             // Errors are logged and reported even when responseData is empty.
             if (req.isHttpError || req.isNetworkError)
@@ -134,18 +134,18 @@ namespace Utils
 	        Application.logMessageReceived -= ApplicationOnlogMessageReceived;
         }
         
-        public static void SendUserReportToSoroban(string summery, string category, UnityWebRequest request)
+        public static void SendUserReportToSoroban(string summary, string category, UnityWebRequest request)
         {
 	        // Here the asset bundle check only decides whether response text is read.
-	        var goodResponse = !(request.downloadHandler is DownloadHandlerAssetBundle);
+	        var hasTextResponse = !(request.downloadHandler is DownloadHandlerAssetBundle);
 	        var responseData = string.Empty;
-	        if (goodResponse)
+	        if (hasTextResponse)
 		        responseData = "Response: " + request.downloadHandler.text;
 	        
 	        var body = $"HttpError. ResponseCode: {request.responseCode}\n" + "NetworkError: " + request.error + "Url: " + request.url + "\n" + responseData;
 			// A report is created only for response codes the reporting script allows.
 			if(UserReportingScript_Ex.I.CheckCanSendReportCode(System.Convert.ToInt32(request.responseCode)))
-				UserReportingScript_Ex.I.CreateUserReport(summery, category, body);
+				UserReportingScript_Ex.I.CreateUserReport(summary, category, body);
         }
     }
 }

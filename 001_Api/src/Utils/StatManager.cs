@@ -62,14 +62,14 @@ public class StatManager
 		if (_stat.stat == null)
 			return;
 
-		foreach (var gameType in _stat.stat)
+		foreach (var typeEntries in _stat.stat)
 		{
 			// Iterates backward so RemoveAt does not shift entries not yet checked.
-			for (var i = gameType.Value.Count - 1; i >= 0; i--)
+			for (var i = typeEntries.Value.Count - 1; i >= 0; i--)
 			{
-				var h = double.Parse(gameType.Value[i][1]);
-				if (dateLong > h)
-					gameType.Value.RemoveAt(i);
+				var entryTime = double.Parse(typeEntries.Value[i][1]);
+				if (dateLong > entryTime)
+					typeEntries.Value.RemoveAt(i);
 			}
 		}
 	}

@@ -17,13 +17,13 @@ namespace Api.Types
                     new Operation { operation = x.operation, time = x.time}
                     ).ToArray();
             
-            var n = 0;
+            var runningSum = 0;
             for (var i = 0; i < operations.Length; i++)
             {
                 var operation = operations[i];
-                var op = operation.GetNumber();
-                operation.operation = n + operation.operation;
-                n += op;
+                var number = operation.GetNumber();
+                operation.operation = runningSum + operation.operation;
+                runningSum += number;
             }
         }
         

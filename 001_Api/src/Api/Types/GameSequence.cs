@@ -62,7 +62,7 @@ namespace Api.Types
         public int GetResult()
         {
             return gameType == GameType.Mult
-                ? operations.Select(operation => operation.GetNumber()).Aggregate((operation, operation1) => operation * operation1)
+                ? operations.Select(operation => operation.GetNumber()).Aggregate((product, number) => product * number)
                 : operations.Sum(operation => operation.GetNumber());       
         }
         

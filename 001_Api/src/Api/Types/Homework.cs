@@ -34,7 +34,7 @@ namespace Api.Types
         /// Mult homework arrives as text such as "7x8" and is wrapped in a GameSequence. A null
         /// callback is skipped only on that path.
         /// </summary>
-        public void GetSequance(Action<GameSequence> callback)
+        public void GetSequence(Action<GameSequence> callback)
         {
             if (HomeworkType == GameType.Mult)
             {
@@ -81,7 +81,7 @@ namespace Api.Types
 		/// "FB" is tested before "F" and "B". For an unknown prefix the result is the level alone,
 		/// after a space.
 		/// </summary>
-		public string GetGameTopicLolization()
+		public string GetGameTopicLocalization()
         {
             var topicName = string.Empty;
 
@@ -163,12 +163,12 @@ namespace Api.Types
         /// </summary>
         public string GetAllowedMultipliers()
         {
-            var mutList = new[]
+            var multipliers = new[]
             {
                 GetAllowedMultiplier()
             };
 
-            var jsonString = JsonConvert.SerializeObject(mutList);
+            var jsonString = JsonConvert.SerializeObject(multipliers);
             return jsonString;
         }
 

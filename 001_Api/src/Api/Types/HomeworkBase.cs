@@ -54,12 +54,12 @@ namespace Api.Types
         }
         public DateTime GetDate()
         {
-            // Throws on a null or unparsable date. GetGetDayOnly falls back to today instead and
+            // Throws on a null or unparsable date. GetDayOnly falls back to today instead and
             // drops the time.
             return DateTime.Parse(date);
         }
         
-        public DateTime GetGetDayOnly()
+        public DateTime GetDayOnly()
         {
             if (!DateTime.TryParse(date, out DateTime dt))
                 dt = DateTime.Today;

@@ -39,7 +39,7 @@ namespace Api.Types
         /// </summary>
         public float GetAverageTime()
         {
-            var n = 0;
+            var totalTime = 0;
             if (HomeworkType == GameType.GuessNumber)
                 return time;
 
@@ -47,10 +47,10 @@ namespace Api.Types
             {
                 foreach (var s in seq)
                 {
-                    n += int.Parse(s.Split(';').Last());
+                    totalTime += int.Parse(s.Split(';').Last());
                 }
 
-                return ((float) n)/((float) seq.Length);
+                return ((float) totalTime)/((float) seq.Length);
             }
 
             return time*1000;
