@@ -80,9 +80,8 @@ public class AudioController : Singleton<AudioController>
                 sequenceAudio[i] = SorobanUtility.Combine(SorobanUtility.NoteSequence(sequence[i]));
                 continue;
             }
-            var tmp = SorobanUtility.Combine(SorobanUtility.AudioSequence(sequence[i]));
             // Falls back to the short beep when no spoken clip can be combined.
-            sequenceAudio[i] = tmp ?? pik;
+            sequenceAudio[i] = SorobanUtility.Combine(SorobanUtility.AudioSequence(sequence[i])) ?? pik;
         }
     }
 
@@ -123,8 +122,7 @@ public class AudioController : Singleton<AudioController>
                 sequenceAudio[i] = SorobanUtility.Combine(SorobanUtility.NoteSequence(number));
                 continue;
             }
-            var tmp = SorobanUtility.Combine(SorobanUtility.AudioSequence(number));
-            sequenceAudio[i] = tmp ?? pik;
+            sequenceAudio[i] = SorobanUtility.Combine(SorobanUtility.AudioSequence(number)) ?? pik;
         }
     }
 

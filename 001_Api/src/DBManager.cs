@@ -247,7 +247,6 @@ public class DBManager : Singleton<DBManager>
                 });
 
                 SqliteDataReader reader = dbcmd.ExecuteReader();
-                int i = 1;
                 while (reader.Read())
                 {
                    
@@ -262,7 +261,6 @@ public class DBManager : Singleton<DBManager>
                         data.fields[j] = values[j].ToString();
                     }
                     datalist.Add(data);
-                    i++;
                 }
                 
                 reader.Close();

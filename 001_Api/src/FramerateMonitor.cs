@@ -15,13 +15,13 @@ public class FramerateMonitor : UserReportingMonitor {
   {
     float deltaTime = Time.deltaTime;
     // A zero deltaTime gives infinity, which counts as fast and resets the timer.
-    if ((double) (1f / deltaTime) < (double) this.MinimumFramerate)
+    if (1f / deltaTime < this.MinimumFramerate)
       this.duration += deltaTime;
     else
       this.duration = 0.0f;
     // Only an unbroken run of slow frames longer than the limit triggers, and resetting allows a
     // later report.
-    if ((double) this.duration <= (double) this.MaximumDurationInSeconds)
+    if (this.duration <= this.MaximumDurationInSeconds)
       return;
     this.duration = 0.0f;
     this.Trigger();

@@ -258,7 +258,7 @@ public class Jigsaw : MonoBehaviour
                         float x = -jigsawWidth * 0.5f + j + 0.5f;
                         float z = -jigsawHeight * 0.5f - i + 1.5f;
 
-                        Transform instance = GameObject.Instantiate(prefab, transform) as Transform;
+                        Transform instance = GameObject.Instantiate(prefab, transform);
                         instance.localPosition = new Vector3(x, 0, z);
                         instance.localEulerAngles = Vector3.zero;
                         instance.localScale = Vector3.one / 10;

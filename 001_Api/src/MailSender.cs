@@ -48,11 +48,10 @@ public class MailSender : Singleton<MailSender>
 
         // Each send completes with its own callback, even when another Send came in between.
         client.SendCompleted += (sender, e) => this.callback = callback;
-        client.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
+        client.SendCompleted += SendCompletedCallback;
         client.SendCompleted += (sender, e) => { message.Dispose(); client.Dispose(); };
 
-        string userState = subject;
-        client.SendAsync(message, userState);
+        client.SendAsync(message, subject);
     }
 
     private void SendCompletedCallback(object sender, AsyncCompletedEventArgs e)

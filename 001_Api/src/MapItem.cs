@@ -69,7 +69,7 @@ public class MapItem : MonoBehaviour
             topics[i] = Random.Range(0, 2); 
         }
 
-        ManualHomeworkResponse response = new ManualHomeworkResponse
+        return new ManualHomeworkResponse
         {
             actions = SorobanUtility.actionsArray[Random.Range(0, 4)],
             am = 1,
@@ -85,7 +85,5 @@ public class MapItem : MonoBehaviour
             speed = SorobanUtility.speedArray[Random.Range(0, 7)],
             topic = topics
         };
-
-        return response;
     }
 }

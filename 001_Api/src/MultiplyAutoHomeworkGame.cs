@@ -22,12 +22,12 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
         Singleton<Session>.I.PlayingStopped();
 
         anotherTryPanel.gameObject.SetActive(false);
-        ((MonoBehaviour)host).CancelInvoke(blinkRMethodName);
+        host.CancelInvoke(blinkRMethodName);
         repeatText.gameObject.SetActive(false);
 
         if (Singleton<Session>.I.IsHomeworkSet)
         {
-            ((UISorobanMultiplyPanel)host).OnReset();
+            host.OnReset();
             Singleton<PopupController>.I.Show(Session.GetLanguageString("leave_homework"), 4, PopupType.Default);
             Singleton<HomeworkController>.I.QuitHomework();
         }
@@ -36,7 +36,7 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
 
         if (showTimeCrt != null)
         {
-            ((MonoBehaviour)host).StopCoroutine(showTimeCrt);
+            host.StopCoroutine(showTimeCrt);
         }
 
         Singleton<UIPrimeController>.I.GoTimerPanel(false);
@@ -44,10 +44,10 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
         gameSettings.CalculateId = 2;
         abacusCtrl.ToggleKnuckles(true);
         answerInput.interactable = false;
-        ((UISorobanMultiplyPanel)host).HideAllSubPanels();
+        host.HideAllSubPanels();
         Singleton<UIPrimeController>.I.GoSorobanMultiply(false);
         Singleton<DisplayController>.I.GoSettings();
-        ((IReusable)host).Finish(Vector2.zero);
+        host.Finish(Vector2.zero);
     }
 
     public override void ConfirmAnswer(params object[] args)
@@ -72,14 +72,14 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
 
         float time = Time.time - activeCallbacks.StartAction.y;
 
-        bool replayed = ((Replay)host).IsReplay;
+        bool replayed = host.IsReplay;
         // A wrong answer in a replay is not recorded or shown, so the player can try again.
         if (isSucceeded || !replayed)
         {
             answerInput.text = nextCorrectAnswer.ToString();
 
             activeCallbacks.Add(CallbackAction.DataSave);
-            Singleton<HomeworkController>.I.RegisterResult(GameType.Multiply, (ICallback)host, nextCorrectAnswer, inputAnswerInt, (int)args[0], currentResponse.factor);
+            Singleton<HomeworkController>.I.RegisterResult(GameType.Multiply, host, nextCorrectAnswer, inputAnswerInt, (int)args[0], currentResponse.factor);
         }
 
         Singleton<Session>.I.PauseTimer();
@@ -90,18 +90,18 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
             if (Singleton<Session>.I.IsWinStreakBonus)
             {
                 float danceTime = Singleton<AudioController>.I.PlayDance(0);
-                Singleton<SorobanAnimator>.I.Dance(danceTime, (ICallback)host);
+                Singleton<SorobanAnimator>.I.Dance(danceTime, host);
             }
             else
             {
                 Singleton<AudioController>.I.PlayCorrectAnswer();
-                Singleton<SorobanAnimator>.I.Happy((ICallback)host);
+                Singleton<SorobanAnimator>.I.Happy(host);
             }
         }
         else
         {
             Singleton<AudioController>.I.PlayWrongAnswer();
-            Singleton<SorobanAnimator>.I.Angry((ICallback)host);
+            Singleton<SorobanAnimator>.I.Angry(host);
         }
 
         if (Session.ShowAnimation)
@@ -110,7 +110,7 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
         }
 
         // A sushi event adds a second animation wait.
-        bool eatEvent = Singleton<TableManager>.I.CheckSushiEatingEvent((ICallback)host);
+        bool eatEvent = Singleton<TableManager>.I.CheckSushiEatingEvent(host);
         if (eatEvent)
         {
             activeCallbacks.Add(CallbackAction.Animation);
@@ -140,18 +140,18 @@ public class MultiplyAutoHomeworkGame : MultiplyGame
             answerInput.ActivateInputField();
         }
 
-        ((MonoBehaviour)host).CancelInvoke(blinkRMethodName);
+        host.CancelInvoke(blinkRMethodName);
         repeatText.gameObject.SetActive(false);
 
         gameCount--;
         if (gameCount > 0)
         {
-            ((IReusable)host).NextGame();
+            host.NextGame();
             return false;
         }
         else
         {
-            ((IReusable)host).Finish(Vector2.zero);
+            host.Finish(Vector2.zero);
             // With no auto-homework time left the homework ends; otherwise the controller starts
             // again.
             if ((int)Singleton<Session>.I.AutoHWTimer <= 0)

@@ -125,8 +125,7 @@ public class PuzzleManager : Singleton<PuzzleManager>
 
     public CardResponse GetCard(int numericValue)
     {
-        var card = allCards.Find(response => response.ARCode == numericValue && response.Issued);
-        return card;
+        return allCards.Find(response => response.ARCode == numericValue && response.Issued);
     }
 
     public void OnExit()

@@ -332,7 +332,7 @@ public class Session : Singleton<Session>
 			{
 				// The raycast result is passed even when nothing is hit. In that case
 				// hit.transform is null.
-				Physics.Raycast(SceneCamera.MainCamera.ScreenPointToRay(mousePos), out hit, Mathf.Infinity, (int) eventManager.WorldLayerMask);
+				Physics.Raycast(SceneCamera.MainCamera.ScreenPointToRay(mousePos), out hit, Mathf.Infinity, eventManager.WorldLayerMask);
 				eventManager.OnClick(mousePos, hit.transform);
 			}
 			else
@@ -1045,8 +1045,7 @@ public class Session : Singleton<Session>
 		// API or login state.
 		if (gameType == GameType.GuessNumber)
 		{
-			var testScores = Singleton<DBManager>.I.GetGuessNumberScores((int) StatRange.WEEK);
-			callback.Invoke(testScores);
+			callback.Invoke(Singleton<DBManager>.I.GetGuessNumberScores((int) StatRange.WEEK));
 
 			return;
 		}

@@ -296,8 +296,7 @@ public static class SorobanUtility
 
   public static string GetTopicShortName(GameType gameType, int[] topic)
   {
-    string outStr;
-    return GetTopicShortName(gameType, topic, out outStr);
+    return GetTopicShortName(gameType, topic, out _);
   }
 
   public static string GetTopicShortName(GameType gameType, int[] topic, out string topicName)
@@ -470,9 +469,7 @@ public static class SorobanUtility
     int minutes = (int) (t / 60);
     int seconds = (int) (t - minutes * 60);
 
-    string separated = (minutes < 10 ? "0" : string.Empty) + minutes + ":" + (seconds < 10 ? "0" : string.Empty) + seconds;
-
-    return separated;
+    return (minutes < 10 ? "0" : string.Empty) + minutes + ":" + (seconds < 10 ? "0" : string.Empty) + seconds;
   }
   
   public static List<T> FindAllObjectsOfType<T>()
@@ -497,7 +494,7 @@ public static class SorobanUtility
 
   private static void PrepareTranslit()
   {
-    Dictionary<string, string> _transliter = new Dictionary<string, string>
+    transliter = new Dictionary<string, string>
     {
       {"а", "a"},
       {"б", "b"},
@@ -566,8 +563,6 @@ public static class SorobanUtility
       {"Ю", "Yu"},
       {"Я", "Ya"},
     };
-    
-    transliter = _transliter;
   }
 
   public static string GetNextCyclesDone(string cycles_done)

@@ -518,8 +518,7 @@ public class UIStatPanel : MonoBehaviour
     {
         // сортируем
         foreach (DateTime dateKey in byDates.Keys) {
-            var item_ = byDates[dateKey];
-            item_.Sort();
+            byDates[dateKey].Sort();
         }
 
         foreach (DateTime dateKey in byTypeAndDates.Keys) {
@@ -582,7 +581,7 @@ public class UIStatPanel : MonoBehaviour
 
     private UIStatDateItem AddDateItem(DateTime dateTime)
     {
-        GameObject item = Instantiate(itemDatePrefab) as GameObject;
+        GameObject item = Instantiate(itemDatePrefab);
         var dateItem = item.GetComponent<UIStatDateItem>().Init(dateTime); //Method for UIStatDateItem
         item.transform.SetParent(content.transform);
         item.transform.localScale = Vector3.one;
@@ -600,7 +599,7 @@ public class UIStatPanel : MonoBehaviour
         {
             if (item.correctAnswers > 0)
             {
-                GameObject elem = Instantiate(itemSingleDatePrefab) as GameObject;
+                GameObject elem = Instantiate(itemSingleDatePrefab);
                 elem.GetComponent<UIStatSingleDateItem>().Init(
                     item.dateTime.ToShortTimeString(),
                     (int)item.capacity,
@@ -617,7 +616,7 @@ public class UIStatPanel : MonoBehaviour
 
             if (item.incorrectAnswers > 0)
             {
-                GameObject elem = Instantiate(itemSingleDatePrefab) as GameObject;
+                GameObject elem = Instantiate(itemSingleDatePrefab);
                 elem.GetComponent<UIStatSingleDateItem>().Init(
                     item.dateTime.ToShortTimeString(),
                     (int)item.capacity,
@@ -639,7 +638,7 @@ public class UIStatPanel : MonoBehaviour
         if (item.gameType != default(GameType) && item.gameType != GameType.Plus && item.gameType != GameType.Minus && item.gameType != GameType.Multiply)
             return;
 
-        GameObject it = Instantiate(itemSingleDatePrefab) as GameObject;
+        GameObject it = Instantiate(itemSingleDatePrefab);
         it.GetComponent<UIStatSingleDateItem>().Init(
             item.dateTime.ToShortTimeString(),
             (int)item.capacity,

@@ -565,8 +565,7 @@ namespace School
             {
                 StartTimer(HomeworkApi.currentHomework.Width * 4);
                 _result = _currentSeq.GetResult();
-                int number = _currentSeq.GetMultNumber();
-                abacus.AnimateNumber(number);
+                abacus.AnimateNumber(_currentSeq.GetMultNumber());
                 ShowNumpad(true);
                 abacus.SetNumberString(string.Format("x {0}", _currentSeq.GetMultTwoNumber()));
             }

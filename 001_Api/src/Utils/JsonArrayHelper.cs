@@ -18,8 +18,7 @@ namespace Utils
 			{
 				// Each element is turned back into JSON text, since JsonUtility reads single
 				// objects, not arrays.
-				JSONNode jsonNode2 = jsonNode[i].ToString();
-				list.Add(JsonUtility.FromJson<T>(jsonNode2));
+				list.Add(JsonUtility.FromJson<T>(jsonNode[i].ToString()));
 			}
 			return list.ToArray();
 		}

@@ -120,8 +120,7 @@ namespace Utils
             string text;
             if (index > 0)
             {
-                var invert = condition.Length - index;
-                text = condition.Substring(0, condition.Length - invert);
+                text = condition.Substring(0, index);
             }
             else
                 text = condition;

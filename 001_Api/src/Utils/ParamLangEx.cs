@@ -10,8 +10,7 @@ namespace Utils
             // sharing SystemLanguage's numeric values.
             if (lang == SystemLanguage.ChineseTraditional)
                 lang = SystemLanguage.ChineseSimplified;
-            var item = (ParamLanguage) lang;
-            return item.ToString().ToLower();
+            return ((ParamLanguage) lang).ToString().ToLower();
         }
     }
 }

@@ -86,8 +86,7 @@ namespace Api.Types
         {
             if (operations.Length > 1)
             {
-                var mOne = operations[1];
-                return mOne.GetNumber();
+                return operations[1].GetNumber();
             }
             return 0;
         }

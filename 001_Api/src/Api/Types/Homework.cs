@@ -168,8 +168,7 @@ namespace Api.Types
                 GetAllowedMultiplier()
             };
 
-            var jsonString = JsonConvert.SerializeObject(multipliers);
-            return jsonString;
+            return JsonConvert.SerializeObject(multipliers);
         }
 
         /// <summary>
@@ -178,8 +177,7 @@ namespace Api.Types
         /// </summary>
         public int GetAllowedMultiplier()
         {
-            var numberString = game_topic.Substring(1);
-            return int.Parse(numberString);
+            return int.Parse(game_topic.Substring(1));
         }
 
         /// <summary>

@@ -43,12 +43,10 @@ namespace Api.Types
         {
             if (operation.Contains("-"))
             {
-                var result = operation.Replace("-", "");
-                return -int.Parse(result);
+                return -int.Parse(operation.Replace("-", ""));
             }
              
-            var result1 = operation.Replace("+", "");
-            return int.Parse(result1);
+            return int.Parse(operation.Replace("+", ""));
         }
     }
 }

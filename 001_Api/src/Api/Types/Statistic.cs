@@ -50,7 +50,7 @@ namespace Api.Types
                     totalTime += int.Parse(s.Split(';').Last());
                 }
 
-                return ((float) totalTime)/((float) seq.Length);
+                return ((float) totalTime)/seq.Length;
             }
 
             return time*1000;
