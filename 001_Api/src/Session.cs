@@ -1269,7 +1269,7 @@ public class Session : Singleton<Session>
 			else
 			{
                 // The old "student" role maps to role id 5, and every other role maps to 0.
-                RoleId = user.role.Equals(OLD_DEFAULT_ROLE_ID) ? 5 : 0;
+                RoleId = user.role.Equals(OLD_DEFAULT_ROLE_ID) ? DEFAULT_ROLE_ID : 0;
                 Role = user.role;
 				payNotification = user.notification == 1;
 			}

@@ -633,9 +633,9 @@ public class UIStatPanel : MonoBehaviour
             return;
         }
         
-        // Besides GuessNumber, only the default type, Plus, Minus and Multiply get a row; any
+        // Besides GuessNumber, only PlusMinus, Plus, Minus and Multiply get a row; any
         // other type is skipped.
-        if (item.gameType != default(GameType) && item.gameType != GameType.Plus && item.gameType != GameType.Minus && item.gameType != GameType.Multiply)
+        if (item.gameType != GameType.PlusMinus && item.gameType != GameType.Plus && item.gameType != GameType.Minus && item.gameType != GameType.Multiply)
             return;
 
         GameObject it = Instantiate(itemSingleDatePrefab);

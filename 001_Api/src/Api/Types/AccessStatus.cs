@@ -72,7 +72,7 @@ namespace Api.Types
 			var value = maxTopicId - 53;
 			if(value < 0) value = 0;
 			
-			var index = new List<int>{2, 11, 12, 5, 6, 7, 9, 8, 4, 3}.IndexOf(value + (value >= 8 ? 3 : 2));
+			var index = multTopics.IndexOf(value + (value >= 8 ? 3 : 2));
 			if(index >= 0)
 				value = index;
 			return value;
