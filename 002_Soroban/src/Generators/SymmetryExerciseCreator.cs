@@ -181,8 +181,8 @@ namespace Soroban.Generators
         {
             for (int slot = 0; slot < BEST_EDGES_PER_NODE; slot++)
             {
-                // A fine at OpCodeQuality.InfiniteFine or above is never stored, so cleared slots keep meaning "no
-                // edge".
+                // A fine at OpCodeQuality.InfiniteFine or above is never stored, so cleared slots keep
+                // meaning "no edge".
                 if (!op.HasFiniteFine)
                     return;
                 Debug.Assert(to==op.OpCode.To);

@@ -89,8 +89,8 @@ namespace Soroban.Generators
                 f = to;
             }
 
-            // Entries whose total reaches the "impossible" fine of OpCodeQuality.InfiniteFine are left out, so
-            // GetRange may return an empty range.
+            // Entries whose total reaches the "impossible" fine of OpCodeQuality.InfiniteFine are left
+            // out, so GetRange may return an empty range.
             if (fine < OpCodeQuality.InfiniteFine)
             {
                 table.Add(new OpCodeQuality(){OpCode=symmetryOpCode, Fine=fine});
